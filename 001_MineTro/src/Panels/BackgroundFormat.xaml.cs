@@ -1,0 +1,15 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Resources;
+
+namespace MineTro.Panels
+{
+    public partial class BackgroundFormat : UserControl
+    {
+        public BackgroundFormat()
+        {
+            // Builds the panel from its XAML; must run before named elements are used.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,5 @@
+using System.Windows.Markup;
+using MineTro.Data.Styles;
+
+namespace MineTro {
+}

@@ -1,0 +1,9 @@
+namespace GNUstep.Foundation
+{
+	/// <summary>
+	/// Declares no members, so instances carry no state or behavior.
+	/// </summary>
+	public class NSNotificationQueue
+	{
+	}
+}

@@ -1,0 +1,3 @@
+namespace MineTro.Utils.Collections.Generic
+{
+}

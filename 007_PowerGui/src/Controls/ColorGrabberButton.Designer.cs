@@ -1,0 +1,37 @@
+namespace PowerGui.Controls
+{
+    partial class ColorGrabberButton
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+               components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Component Designer generated code
+
+        /// <summary> 
+        /// Required method for Designer support - do not modify 
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.SuspendLayout();
+            // 
+            // ColorGrabberButton
+            // 
+            this.Size = new System.Drawing.Size(97, 50);
+            this.ResumeLayout(false);
+
+        }
+
+        #endregion
+
+
+    }
+}
