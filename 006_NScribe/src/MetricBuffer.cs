@@ -20,9 +20,10 @@ namespace NScribe
 				if(value < 0)
 					throw new ArgumentOutOfRangeException();
 			
-				// Example: with a 60-byte element, a value of 10 asks realloc for 600 bytes.
+				// Example: with a 60-byte element, a value of 10 asks realloc for 600 bytes. A value
+				// of 0 still keeps one byte, since realloc to 0 bytes frees the block.
 				uint newSize = (uint)(value*sizeof(tagTEXTMETRICW));
-				tagTEXTMETRICW* array = (tagTEXTMETRICW*)Module1.realloc((void*)this.ptr, newSize);
+				tagTEXTMETRICW* array = (tagTEXTMETRICW*)Module1.realloc((void*)this.ptr, Math.Max(newSize, 1u));
 				if (array == null)
 					throw new OutOfMemoryException();
 				

@@ -37,17 +37,17 @@ namespace NScribe
 		}
 
 		public static void ApplyDigitSubstitution(CultureInfo culture,
-			ScriptControl sc, ref ScriptState ss)
+			ref ScriptControl sc, ref ScriptState ss)
 		{
 			Script.ApplyDigitSubstitution(
-				Script.RecordDigitSubstitution(culture), sc, ref ss);
+				Script.RecordDigitSubstitution(culture), ref sc, ref ss);
 		}
 
-		public static void ApplyDigitSubstitution(ScriptControl sc, ref ScriptState ss)
+		public static void ApplyDigitSubstitution(ref ScriptControl sc, ref ScriptState ss)
 		{
 			// A null culture is passed through to the culture-based digit substitution record.
 			Script.ApplyDigitSubstitution(
-				Script.RecordDigitSubstitution(null), sc, ref ss);
+				Script.RecordDigitSubstitution(null), ref sc, ref ss);
 		}
 
 		/// <summary>

@@ -12,8 +12,8 @@ namespace NScribe
 
 		unsafe public CultureInfo Langid
 		{
-			// The low 16 bits of the first word hold the language id.
-			get {return System.Globalization.CultureInfo.GetCultureInfo((int)(*(uint*)properties & 0xFFFF));}}
+			// The low 16 bits of the first word hold the language id; 0 (neutral) is the invariant culture.
+			get {int id = (int)(*(uint*)properties & 0xFFFF); return id == 0 ? CultureInfo.InvariantCulture : System.Globalization.CultureInfo.GetCultureInfo(id);}}
 		unsafe public bool Numeric {get {return (*(uint*)properties & 0x00010000)!=0;}}
 		unsafe public bool Complex {get {return (*(uint*)properties & 0x00020000)!=0;}}
 		unsafe public bool NeedsWordBreaking {get {return (*(uint*)properties & 0x00040000)!=0;}}
