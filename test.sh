@@ -4,4 +4,11 @@ set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build MineTro.sln -c Debug -nologo -v q
 runner="$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-MONO_IOMAP=all xvfb-run -a mono "$runner" tests/MineTro.Tests/bin/Debug/net48/MineTro.Tests.dll "$@"
+log=$(mktemp)
+status=0
+MONO_IOMAP=all xvfb-run -a mono "$runner" tests/MineTro.Tests/bin/Debug/net48/MineTro.Tests.dll "$@" | tee "$log" || status=$?
+# the summary as a plain closing line: "N passed, N failed"
+sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' "$log" \
+  | awk '{ printf "%d passed, %d failed, %d skipped\n", $1-$2-$3-$4, $2+$3, $4 }'
+rm -f "$log"
+exit $status

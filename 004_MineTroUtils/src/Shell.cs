@@ -85,7 +85,7 @@ namespace MineTro.Utils {
 			if(!string.IsNullOrEmpty(subject))
 				text.AppendFormat("?subject={0}", MailEncode(subject));
 			if(!string.IsNullOrEmpty(body))
-				text.AppendFormat("&body={0}", MailEncode(body));
+				text.AppendFormat("{0}body={1}", string.IsNullOrEmpty(subject) ? "?" : "&", MailEncode(body));
 
 			return text.ToString();
 		}

@@ -16,7 +16,7 @@ namespace MineTro.Utils.Drawing {
 		/// </summary>
 		/// <param name="color">HSVA color representation to be converted.</param>
 		/// <returns>The converted color.</returns>
-		public static Color HsvaToColor(HsvaColor color) {
+		public static System.Drawing.Color HsvaToColor(HsvaColor color) {
 			return HsvaToColor(color.Hue, color.Saturation, color.Value, color.Alpha);
 		}
 
@@ -30,7 +30,7 @@ namespace MineTro.Utils.Drawing {
 		/// <param name="value">Specifies the color's value as a percentage from
 		/// 0..100.</param>
 		/// <returns>The converted color.</returns>
-		public static Color HsvaToColor(float hue, float saturation, float value) {
+		public static System.Drawing.Color HsvaToColor(float hue, float saturation, float value) {
 			return HsvaToColor(hue, saturation, value, 255);
 		}
 		/// <summary>
@@ -45,7 +45,7 @@ namespace MineTro.Utils.Drawing {
 		/// <param name="alpha">Specifies the color's alpha channel as an integer value
 		/// from 0..255.</param>
 		/// <returns>The converted color.</returns>
-		public static Color HsvaToColor(float hue, float saturation, float value, float alpha) {
+		public static System.Drawing.Color HsvaToColor(float hue, float saturation, float value, float alpha) {
 			return HsvaToColor(hue, saturation, value, alpha, HsvScalingMode.H360_S100_V100);
 		}
 
@@ -64,7 +64,7 @@ namespace MineTro.Utils.Drawing {
 		/// <returns>The converted color.</returns>
 		/// <exception cref="ArgumentOutOfRangeException">If any of the specified values
 		/// are not in their range.</exception>
-		public static Color HsvaToColor(float hue, float saturation, float value, float alpha, HsvScalingMode mode) {
+		public static System.Drawing.Color HsvaToColor(float hue, float saturation, float value, float alpha, HsvScalingMode mode) {
 			CheckValues(hue, saturation, value, alpha, mode);
 
 			double h = 0, s = 0, v = 0;
@@ -141,7 +141,7 @@ namespace MineTro.Utils.Drawing {
 			}
 
 			// Channels and alpha are truncated, not rounded: 0.5 * 255 = 127.5 becomes 127.
-			return Color.FromArgb((int)alpha, (int)(r * 255), (int)(g * 255), (int)(b * 255));
+			return System.Drawing.Color.FromArgb((int)alpha, (int)(r * 255), (int)(g * 255), (int)(b * 255));
 		}
 
 		static void CheckValues(float hue, float saturation, float value, float alpha, HsvScalingMode mode) {
@@ -199,7 +199,7 @@ namespace MineTro.Utils.Drawing {
 		/// <param name="color">Color to be converted.</param>
 		/// <returns>The converted color.</returns>
 		/// <exception cref="Exception">If the color conversion fails.</exception>
-		public static HsvaColor ColorToHsva(Color color) {
+		public static HsvaColor ColorToHsva(System.Drawing.Color color) {
 			return RgbaToHsva(color.R, color.G, color.B, color.A);
 		}
 		/// <summary>

@@ -95,7 +95,7 @@ namespace MineTro.Utils.IO {
 				// results in "<local application data>\<company>\<product>" of the entry assembly
 
 				Assembly assembly = Assembly.GetEntryAssembly();
-				string dir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+				string dir = global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.LocalApplicationData);
 
 				AssemblyCompanyAttribute c = (AssemblyCompanyAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyCompanyAttribute));
 				AssemblyProductAttribute p = (AssemblyProductAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyProductAttribute));

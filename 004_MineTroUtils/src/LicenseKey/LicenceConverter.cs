@@ -149,8 +149,8 @@ namespace MineTro.Utils.LicenseKey
         private static DateTime? GetDateTime(byte b1, byte b2)
         {
             // Layout: 7 bits of year offset from 2000, then 5 bits of day and 4 bits of month. For
-            // example, 15 March 2010 is stored as 0x15 0xF3: year 10 << 1 = 0x14, the day's high
-            // bit 1 gives 0x15, then (15 & 0x0F) << 4 = 0xF0 with month 3 gives 0xF3.
+            // example, 15 March 2010 is stored as 0x14 0xF3: year 10 << 1 = 0x14, the day's high
+            // bit 0 leaves 0x14, then (15 & 0x0F) << 4 = 0xF0 with month 3 gives 0xF3.
             int y = 2000 + ((b1 >> 1) & (0x7F));
             int d = ((b1 & 1) << 4 | ((b2 & 0xF0) >> 4));
             int m = b2 & 0x0F;
@@ -179,8 +179,7 @@ namespace MineTro.Utils.LicenseKey
             if (date.Year < 2000 || date.Year > (2000 + 0x7f))
                 throw new ArgumentException("Years should be in the range [2000 - 2127]");
 
-            // The modulo with 0x7F maps year 2127 to 0, so it reads back as 2000.
-            int year = (date.Year - 2000) % 0x7F;
+            int year = date.Year - 2000;
             int month = date.Month;
             int day = date.Day;
 

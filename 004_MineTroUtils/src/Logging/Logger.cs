@@ -173,7 +173,7 @@ namespace MineTro.Utils.Logging
             //it is NOT allowed to change the write line with FormatString for hierarchical loggings!
             foreach (LogSink s in Sinks)
             {
-                s.Write(str);
+                s.WriteLine(str);
             }
         }
 

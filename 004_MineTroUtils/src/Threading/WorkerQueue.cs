@@ -84,8 +84,10 @@ namespace MineTro.Utils.Threading {
 				_flush = true;
 				_signalContinueExecution.Set();
 				_worker.Join();
-				InitializeNewWorkerThread();
+				// Cleared before the new worker starts, or it could see the flag on an empty
+				// queue and end at once.
 				_flush = false;
+				InitializeNewWorkerThread();
 			}
 		}
 

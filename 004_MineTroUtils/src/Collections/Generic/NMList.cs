@@ -80,15 +80,10 @@ namespace MineTro.Utils.Collections.Generic
         public virtual void RemoveAt(int index)
         {
             T item = this[index];
-            // Null items are removed with no events; Clear relies on this by removing nulls
-            // directly from the inner list.
-            if (item != null)
-            {
-                this.OnItemRemoving(item);
-                this.InnerList.RemoveAt(index);
-                this.OnItemRemoved(item, index);
-                this.OnListChanged();
-            }
+            this.OnItemRemoving(item);
+            this.InnerList.RemoveAt(index);
+            this.OnItemRemoved(item, index);
+            this.OnListChanged();
         }
 
         /// <summary>
@@ -698,12 +693,12 @@ namespace MineTro.Utils.Collections.Generic
         {
             if (value is T)
             {
+                int index = this.InnerList.Count;
                 this.Add((T)value);
-                // Returns 1 instead of the new index, and 0 when value is not a T, even if the
-                // item was skipped as a duplicate.
-                return 1;
+                // -1 when the item was skipped as a duplicate or is not a T.
+                return this.InnerList.Count > index ? index : -1;
             }
-            return 0;
+            return -1;
         }
 
         void IList.Clear()

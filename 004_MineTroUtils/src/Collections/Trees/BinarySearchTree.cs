@@ -266,18 +266,21 @@ namespace MineTro.Utils.Collections.Trees
         }
 
         /// <summary>
-        /// The search lands on some node with an equal key. The walk then follows RightValue while
-        /// keys still compare equal, until it reaches the object.Equals match.
+        /// The search lands on some node with an equal key. The walk goes back to the first node of
+        /// that run of equal keys, then follows RightValue while keys still compare equal, until it
+        /// reaches the object.Equals match.
         /// </summary>
         public bool Remove(T item)
         {
             Node<T> node;
-            if (this.Find(item, out node) == 0)
+            if (this.Find(item, out node) == 0 && node != null)
             {
+                while (node.LeftValue != null && Root.Compare(node.LeftValue.Value, item) == 0)
+                    node = node.LeftValue;
                 while (!object.Equals(item, node.Value))
                 {
                     node = node.RightValue;
-                    if (Root.Compare(node.Value, item) != 0)
+                    if (node == null || Root.Compare(node.Value, item) != 0)
                         return false;
                 }
                 RemoveNode(node);

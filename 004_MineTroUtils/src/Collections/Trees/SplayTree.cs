@@ -37,9 +37,7 @@ namespace MineTro.Utils.Collections.Trees
             get { return maxSize; }
             set
             {
-                // The check tests the current size, not the new value, so a value below 8 can pass
-                // while the current size is still 8 or more.
-                if (maxSize < 8)
+                if (value < 8)
                 {
                     throw new ArgumentOutOfRangeException("value");
                 }

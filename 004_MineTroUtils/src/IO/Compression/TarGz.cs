@@ -81,7 +81,7 @@ namespace MineTro.Utils.IO.Compression
               {
                 Directory.CreateDirectory(System.IO.Path.GetDirectoryName(name));
               }
-              using(Stream stream = File.Create(name))
+              using(Stream stream = System.IO.File.Create(name))
               {
                 tarInputStream.CopyEntryContents(stream);
               }

@@ -28,7 +28,7 @@ namespace MineTro.Utils.IO.Compression
                     // ends in a backslash.
                     string relativePath = f.Remove(0, directory.Length).TrimStart('\\');
                     stream.PutNextEntry(new ZipEntry(relativePath));
-                    using (var fs = File.OpenRead(f))
+                    using (var fs = System.IO.File.OpenRead(f))
                     {
                         StreamHelper.Copy(fs, stream);
 

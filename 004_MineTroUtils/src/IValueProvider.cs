@@ -1,0 +1,7 @@
+namespace MineTro.Utils
+{
+    public interface IValueProvider<T>
+    {
+        T Value { get; }
+    }
+}

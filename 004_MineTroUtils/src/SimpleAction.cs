@@ -1,0 +1,4 @@
+namespace MineTro.Utils
+{
+    public delegate void SimpleAction();
+}

@@ -1,0 +1,12 @@
+namespace MineTro.Utils.Windows.Forms
+{
+    /// <summary>
+    /// Which area Screen.CaptureScreen takes.
+    /// </summary>
+    public enum CaptureType
+    {
+        PrimaryScreen,
+        VirtualScreen,
+        WorkingArea
+    }
+}
