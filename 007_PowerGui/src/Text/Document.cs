@@ -705,7 +705,7 @@ namespace PowerGui.Text
 		/// because it minimize the events generated.</remarks></param>
 		internal void SetTextStyles(int offset, ReadOnlyAttributedRange newstyles)
 			{
-			if	( styles != null && styles.Length > 0)
+			if	( newstyles != null && newstyles.Length > 0)
 				{
 				AttributedRange	oldstyle= styles.Subrange(offset, newstyles.Length);
 				DocumentEventArgs dea =	new DocumentEventArgs(this, DocumentChangeType.StyleChange, offset, (ReadOnlyAttributedRange)oldstyle, newstyles); 

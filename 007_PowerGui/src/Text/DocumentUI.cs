@@ -10,6 +10,8 @@ using MineTro.Utils;
 using MineTro.Utils.Drawing;
 using MineTro.Utils.Drawing.Drawing2D;
 using MineTro.Utils.Collections.Generic;
+using Color = System.Drawing.Color;
+using Image = System.Drawing.Image;
 
 namespace PowerGui.Text
 {

@@ -109,16 +109,17 @@ namespace PowerGui.Text
                 if (gdigraphics == null)
                 {
                     GdiUnit gdiunit = GdiUnit.Pixel;
-                    // Only units with a GDI equivalent are mapped; Display is treated as inches,
-                    // and Inch, Millimeter and World throw.
+                    // Only units with a GDI equivalent are mapped; Display is the pixel of the
+                    // screen, and Millimeter and World throw.
                     switch (graphics.PageUnit)
                     {
-                        case GraphicsUnit.Display:
+                        case GraphicsUnit.Inch:
                             gdiunit = GdiUnit.Inch;
                             break;
                         case GraphicsUnit.Document:
                             gdiunit = GdiUnit.Document;
                             break;
+                        case GraphicsUnit.Display:
                         case GraphicsUnit.Pixel:
                             gdiunit = GdiUnit.Pixel;
                             break;

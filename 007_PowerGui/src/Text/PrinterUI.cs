@@ -4,7 +4,6 @@ namespace PowerGui.Text
 	using System.Drawing;
 	using System.Drawing.Printing;
 
-	using PowerGui.Grid;
 
 	public class PrinterUI : PrintDocument
 	{

@@ -9,7 +9,7 @@ namespace PowerGui.Text
 	/// Read only persistent hashtable
 	/// </summary>
 	[Serializable]
-	public sealed class ReadonlyHashtable : IDictionary, ISerializable
+	public sealed class ReadonlyHashtable : IDictionary, ISerializable, IStyle
 	{
 		/// <summary>
 		/// Only constructors assign this table. Set and Add build a new instance from a clone, so
@@ -202,6 +202,29 @@ namespace PowerGui.Text
 			return new ReadonlyHashtable(newHash, false);
 		}
 		#endregion
+
+		/// <summary>
+		/// A table never changes, so it is its own copy.
+		/// </summary>
+		object ICloneable.Clone()
+		{
+			return this;
+		}
+
+		/// <summary>
+		/// Takes from model the values of the keys listed in flag (an ICollection); a key model
+		/// lacks is removed.
+		/// </summary>
+		IStyle IStyle.Apply(IStyle model, object flag)
+		{
+			ReadonlyHashtable values = (ReadonlyHashtable)model;
+			Hashtable taken = new Hashtable();
+			foreach(object key in (ICollection)flag)
+			{
+				taken[key] = values[key];
+			}
+			return Add(taken);
+		}
 
 		#region Accessors
 		/// <summary>

@@ -115,10 +115,10 @@ namespace PowerGui.Text
                         // A control run's width is the sum of its glyph advances.
                         if (run.ControlRun)
                         {
-                            int[] tmp1 = line.LogWidths;
+                            float[] tmp1 = line.LogWidths;
                             if (line.LogicalLine != null)
                             {
-                                int[] tmp2 = line.LogicalLine.LogWidths;
+                                float[] tmp2 = line.LogicalLine.LogWidths;
                             }
 
                             run.Width = 0;
@@ -150,11 +150,46 @@ namespace PowerGui.Text
 		}
 		
 		/// <summary>
-		/// Sets cached visual runs
+		/// Gets or sets cached visual runs: the runs in the order they are displayed, left to right
 		/// </summary>
         public ScriptRun[] VisiRuns
 		{
-            // Write-only cache; cleared whenever Line changes.
+			get
+			{
+				// Built lazily from Runs as Uniscribe's ScriptLayout does: from the highest bidi
+				// level down to the lowest odd one, every sequence of runs at that level or above
+				// is reversed. Left to right text keeps the logical order.
+				if (visiRuns == null)
+				{
+					ScriptRun[] logical = Runs;
+					visiRuns = (ScriptRun[])logical.Clone();
+					int[] levels = new int[logical.Length];
+					int highest = 0, lowestOdd = int.MaxValue;
+					for (int i = 0; i < levels.Length; i++)
+					{
+						levels[i] = (int)logical[i].A.S.BidiLevel;
+						highest = Math.Max(highest, levels[i]);
+						if ((levels[i] & 1) != 0)
+							lowestOdd = Math.Min(lowestOdd, levels[i]);
+					}
+					for (int level = highest; level >= lowestOdd; level--)
+					{
+						for (int start = 0; start < levels.Length; start++)
+						{
+							if (levels[start] < level)
+								continue;
+							int end = start;
+							while (end + 1 < levels.Length && levels[end + 1] >= level)
+								end++;
+							Array.Reverse(visiRuns, start, end - start + 1);
+							Array.Reverse(levels, start, end - start + 1);
+							start = end;
+						}
+					}
+				}
+				return visiRuns;
+			}
+            // An assigned array replaces the cache until Line changes.
             set { visiRuns = value; }
 		}
 	}

@@ -8,7 +8,6 @@ using System.Security.Permissions;
 using System.ComponentModel.Design;
 using System.Drawing.Design;
 using MineTro.Utils.Drawing.Drawing2D;
-using PowerGui.Rtf;
 using NScribe;
 using PowerGui.Utils;
 namespace PowerGui.Text {

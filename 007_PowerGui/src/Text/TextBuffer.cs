@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.IO;
 using System.Text;
-using PowerGui.Scanner;
 
 namespace PowerGui.Text
 {
@@ -696,7 +695,7 @@ namespace PowerGui.Text
             else
             {
                 // Within one line, only the characters between the two positions are removed.
-                fstart.Replace(posStart, posEnd - posStart, null);
+                fstart.Replace(posStart, posEnd - posStart, (string)null);
             }
             length -= len;
         }

@@ -461,7 +461,7 @@ namespace PowerGui.Text {
                 return;
             Range os = new Range(_oldSelectionAnchorOffset, _oldSelectionLeadingOffset);
             Range ns = new Range(sao, slo);
-            new ChangedEventArgs<Range>(os, ns);
+            OnSelectionOffsetChanged(new ChangedEventArgs<Range>(os, ns));
             // The current offsets become the baseline for the next comparison.
             _oldSelectionAnchorOffset = sao;
             _oldSelectionLeadingOffset = slo;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using PowerGui.Engine;
 
 namespace PowerGui.Text {
     public class VisualLineEnumerator: IEnumerable<LineRun> {

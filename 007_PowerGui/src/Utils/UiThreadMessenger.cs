@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms; //Only message enging. NO UI is used.
-using MineTro.Concurrency;
 
 namespace PowerGui.Utils {
 

@@ -38,7 +38,8 @@ namespace PowerGui.Text.RtfRead
 			
 			// The base style sits beneath a working copy, so Reset always has an unchanged base to
 			// return to.
-			currentStyle = new RtfStyle(new RtfStyle(fontNames[0], 10, colorTable[0]));
+			// Sizes are in half-points: 24 is RTF's default size of 12 points.
+			currentStyle = new RtfStyle(new RtfStyle(fontNames[0], 24, colorTable[0]));
 			
 			Translate(rtf.RootNode, 0, true);
 		}
@@ -192,12 +193,11 @@ namespace PowerGui.Text.RtfRead
 				currentStyle.pointSize = node.Parameter;
 				break;
 			case "b":
-				// A bare \b carries no parameter and therefore turns bold off here; only \b1 or a
-				// higher value turns it on.
-				currentStyle.isBold = (node.HasParameter && node.Parameter > 0);
+				// A bare \b turns bold on, as does \b1 or a higher value; \b0 turns it off.
+				currentStyle.isBold = (!node.HasParameter || node.Parameter > 0);
 				break;
 			case "i":
-				currentStyle.isItalic = (node.HasParameter && node.Parameter > 0);
+				currentStyle.isItalic = (!node.HasParameter || node.Parameter > 0);
 				break;
 			case "ul":
 				currentStyle.underline = 1;
