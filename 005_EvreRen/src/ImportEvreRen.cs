@@ -1,7 +1,5 @@
 using MineTro.Data;
-using MineTro.Data3;
 using MineTro.Utils;
-using MineTro.Utils3;
 
 namespace EvreRen
 {
@@ -30,6 +28,14 @@ namespace EvreRen
 
         public event System.ComponentModel.ProgressChangedEventHandler ImportProgressChanged;
 
+
+        public NMMapsDoc ImportDocument(string filePath)
+        {
+            return NMMapsDoc.Open(filePath, delegate(object sender, System.ComponentModel.ProgressChangedEventArgs e)
+            {
+                OnImportProgressChanged(e.ProgressPercentage);
+            });
+        }
 
         public bool CanCancelImport()
         {

@@ -35,7 +35,7 @@ namespace MineTro.Utils.Logging
         private static Logger _shared;
         public static Logger Shared
         {
-            get { return _shared; }
+            get { return _shared ?? (_shared = new Logger()); }
             set { _shared = value; }
         }
 

@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using MineTro.Data;
+using MineTro.Utils.IO.Compression;
+using MineTro.Utils.Logging;
+using PowerGui.Text;
+using Xunit;
+using Importer = global::EvreRen.ImportEvreRen;
+
+namespace MineTro.Tests.EvreRen
+{
+    public class ImportTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "EvreRenTests_" + Path.GetRandomFileName());
+
+        public ImportTests()
+        {
+            Directory.CreateDirectory(_dir);
+            if (Logger.Shared == null)
+                Logger.Shared = new Logger(); // reading a document logs through it
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+
+        private static string Text(NMMapBranch branch)
+        {
+            return branch.EnclosedTextArea.Text.String;
+        }
+
+        private static NMMapsDoc Open(string file, List<int> progress)
+        {
+            Importer import = new Importer();
+            Assert.True(import.CanImportDocument(file));
+            import.ImportProgressChanged += (s, e) => progress.Add(e.ProgressPercentage);
+            return import.ImportDocument(file);
+        }
+
+        [Fact]
+        public void SavedDocumentOpensThroughImporterWithWhatWasSet()
+        {
+            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
+            NMMap map = doc.Maps[0];
+            map.MapName = "First";
+            doc.AddDefaultMap().MapName = "Second";
+            NMMapBranch root = map.Root;
+            root.EnclosedTextArea.Text.String = "Plan";
+            Document rootText = root.EnclosedTextArea.Text.Text;
+            rootText.SetTextStyle(0, 2, StyleFlag.Bold, true);
+            rootText.SetTextStyle(0, 2, StyleFlag.ForeColor, Color.FromArgb(255, 200, 0, 0));
+            NMMapBranch oval = root.CreateChild(GRAPHIC_CLASS.OVAL);
+            oval.EnclosedTextArea.Text.String = "Oval";
+            NMMapBranch line = root.CreateChild(GRAPHIC_CLASS.LINE);
+            line.EnclosedTextArea.Text.String = "Line";
+            oval.CreateChild(GRAPHIC_CLASS.FLEXIBRANCH).EnclosedTextArea.Text.String = "Flexi";
+            NMAttachedText note = new NMAttachedText();
+            oval.BranchNotes.Add(note);
+            note.Text.String = "a note";
+            oval.CreateHyperlinkUrl("http://example.org/page");
+            line.HasBoundary = true;
+            line.BoundarySettings.LineWidth = 3f;
+            map.CreateLinkLine(oval.MainGraphic, line.MainGraphic);
+            oval.Priority = 2;
+            oval.PercentageComplete = 40f;
+            oval.StartDate = new DateTime(2024, 3, 1, 9, 0, 0);
+            Bitmap background = new Bitmap(6, 4);
+            background.SetPixel(1, 1, Color.Blue);
+            doc.BackgroundSettings.Image = background;
+            string file = Path.Combine(_dir, "plan.nmind");
+            doc.Save(file, true);
+
+            List<int> progress = new List<int>();
+            NMMapsDoc opened = Open(file, progress);
+
+            Assert.Contains(100, progress);
+            Assert.Equal(new[] { "First", "Second" }, new[] { opened.Maps[0].MapName, opened.Maps[1].MapName });
+            NMMapBranch root2 = opened.Maps[0].Root;
+            Assert.Equal("Plan", Text(root2));
+            TextStyle bold = new TextStyle(root2.EnclosedTextArea.Text.Text.TextStyle.GetAttributes(0).ToHashtable());
+            TextStyle plain = new TextStyle(root2.EnclosedTextArea.Text.Text.TextStyle.GetAttributes(3).ToHashtable());
+            Assert.True(bold.Bold);
+            Assert.Equal(Color.FromArgb(255, 200, 0, 0).ToArgb(), bold.ForeColor.ToArgb());
+            Assert.False(plain.Bold);
+            NMMapBranch oval2 = root2.Children[0], line2 = root2.Children[1];
+            Assert.Equal(new[] { "Oval", "Line", "Flexi" }, new[] { Text(oval2), Text(line2), Text(oval2.Children[0]) });
+            Assert.Equal(new[] { GRAPHIC_CLASS.OVAL, GRAPHIC_CLASS.LINE, GRAPHIC_CLASS.FLEXIBRANCH },
+                new[] { oval2.BranchType, line2.BranchType, oval2.Children[0].BranchType });
+            Assert.Equal("a note", oval2.BranchNotes[0].Text.String);
+            Assert.Equal(NMHyperlinkLinkType.Url, oval2.Hyperlinks[0].LinkType);
+            Assert.Equal("http://example.org/page", oval2.Hyperlinks[0].LinkUrl);
+            Assert.True(line2.HasBoundary);
+            Assert.Equal(3f, line2.BoundarySettings.LineWidth);
+            Assert.Single(opened.Maps[0].LinkLines);
+            Assert.Same(oval2.MainGraphic, opened.Maps[0].LinkLines[0].StartGraphic);
+            Assert.Same(line2.MainGraphic, opened.Maps[0].LinkLines[0].EndGraphic);
+            Assert.Equal(2, oval2.Priority);
+            Assert.Equal(40f, oval2.PercentageComplete);
+            Assert.Equal(new DateTime(2024, 3, 1, 9, 0, 0), oval2.StartDate);
+            Bitmap background2 = (Bitmap)opened.BackgroundSettings.Image;
+            Assert.Equal(new Size(6, 4), background2.Size);
+            Assert.Equal(Color.Blue.ToArgb(), background2.GetPixel(1, 1).ToArgb());
+        }
+
+        [Theory]
+        [InlineData(null, false)]
+        [InlineData("3.0", false)]
+        [InlineData("4.1", true)]
+        public void OnlyPackagesOfVersion4Or41AreClaimed(string version, bool claimed)
+        {
+            string file = Path.Combine(_dir, "doc.nmind");
+            if (version == null)
+                File.WriteAllText(file, "just text, no package");
+            else
+            {
+                string content = Path.Combine(_dir, "content");
+                Directory.CreateDirectory(Path.Combine(content, "MineTro"));
+                File.WriteAllText(Path.Combine(content, "MineTro/fileVersion.txt"), version);
+                File.WriteAllText(Path.Combine(content, "MineTro/Contents.xml"), "<NMMapsDoc/>");
+                using (Stream s = File.Create(file)) TarGz.Compress(content, s);
+            }
+            Assert.Equal(claimed, new Importer().CanImportDocument(file));
+        }
+
+        [Fact]
+        public void BackupAndAutoSaveCopiesOpenTheSameWay()
+        {
+            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
+            doc.Maps[0].Root.EnclosedTextArea.Text.String = "saved";
+            string file = Path.Combine(_dir, "map.nmind");
+            doc.Save(file, true);
+            // As DocumentWindow does: the backup is a copy of the file before it is saved again;
+            // auto-save writes the document beside it without renaming it.
+            File.Copy(file, Path.ChangeExtension(file, ".nmbak"), true);
+            doc.Maps[0].Root.EnclosedTextArea.Text.String = "edited";
+            doc.Save(Path.ChangeExtension(file, ".nmautosave"), false);
+
+            NMMapsDoc backup = Open(Path.ChangeExtension(file, ".nmbak"), new List<int>());
+            NMMapsDoc autoSave = Open(Path.ChangeExtension(file, ".nmautosave"), new List<int>());
+
+            Assert.Equal("saved", Text(backup.Maps[0].Root));
+            Assert.Equal("edited", Text(autoSave.Maps[0].Root));
+            Assert.Equal(Path.ChangeExtension(file, ".nmbak"), backup.Filename);
+        }
+
+        [Fact]
+        public void ClipboardCopyOfMapCarriesItsImages()
+        {
+            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
+            NMMap map = doc.Maps[0];
+            byte[] png;
+            using (Bitmap star = new Bitmap(5, 3))
+            using (MemoryStream ms = new MemoryStream())
+            {
+                star.SetPixel(2, 1, Color.Red);
+                star.Save(ms, ImageFormat.Png);
+                png = ms.ToArray();
+            }
+            map.Root.CreateAdornment("star.png", png);
+
+            NMMap copy = NMMap.FromXmlCopy(map.XmlCopy());
+            NMMapsDoc other = NMMapsDoc.CreateDefaultDocument();
+            other.Maps.Add(copy);
+
+            Bitmap image = (Bitmap)copy.Root.EnclosedGraphics[0].Graphic.Image;
+            Assert.Equal(new Size(5, 3), image.Size);
+            Assert.Equal(Color.Red.ToArgb(), image.GetPixel(2, 1).ToArgb());
+            Assert.Equal(Text(map.Root), Text(copy.Root));
+        }
+    }
+}
