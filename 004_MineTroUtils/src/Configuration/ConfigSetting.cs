@@ -15,6 +15,33 @@ namespace MineTro.Utils.Configuration
 
         private XmlElement _element;
 
+        /// <summary>
+        /// The entries below the setting, one item element (key, value) per entry; assigning
+        /// replaces them all (null leaves none).
+        /// </summary>
+        public IDictionary<string, string> stringDictionary
+        {
+            get
+            {
+                Dictionary<string, string> result = new Dictionary<string, string>();
+                foreach (ConfigSetting item in GetNamedChildren("dictionaryItem"))
+                    result[item["key"].Value] = item["value"].Value;
+                return result;
+            }
+            set
+            {
+                foreach (ConfigSetting item in GetNamedChildren("dictionaryItem"))
+                    item.Remove();
+                if (value == null) return;
+                foreach (KeyValuePair<string, string> entry in value)
+                {
+                    ConfigSetting item = this["dictionaryItem" + NewItemSuffix];
+                    item["key"].Value = entry.Key;
+                    item["value"].Value = entry.Value;
+                }
+            }
+        }
+
         internal ConfigSetting(XmlElement element)
         {
             _element = element;

@@ -257,6 +257,41 @@ namespace MineTro.Utils.Win32
                 this.Close();
             }
         }
+        static MagnifyGlassColorGrabber instance;
+
+        /// <summary>
+        /// The glass shared by all callers. It closes after each grab, so a new one is made once
+        /// the last one is disposed.
+        /// </summary>
+        public static MagnifyGlassColorGrabber Instance
+        {
+            get
+            {
+                if (instance == null || instance.IsDisposed)
+                    instance = new MagnifyGlassColorGrabber();
+                return instance;
+            }
+        }
+
+        /// <summary>
+        /// Shows the glass over owner's screen until a colour is picked or the grab is cancelled.
+        /// </summary>
+        public void StartGrabbing(Control owner)
+        {
+            Show(owner);
+        }
+
+        /// <summary>
+        /// Ends a running grab as Escape does; does nothing when the glass is not shown.
+        /// </summary>
+        public void CancelGrabbing()
+        {
+            if (!Visible)
+                return;
+            this.FireOperationCanceledEvent();
+            this.Close();
+        }
+
         /// <summary>
         /// The virtual screen is captured before the window is shown, so the first cached image
         /// cannot contain the glass. The hook is started and the cursor hidden here; OnClosing

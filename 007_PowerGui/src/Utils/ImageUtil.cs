@@ -53,5 +53,40 @@ namespace PowerGui.Utils {
             s.Flush();
         }
        
+
+        /// <summary>The image the bytes hold; null when there are none or they are no image.</summary>
+        public static Image GetImage(byte[] data)
+        {
+            if (data == null || data.Length == 0) return null;
+            try
+            {
+                using (MemoryStream ms = new MemoryStream(data))
+                using (Image img = Image.FromStream(ms))
+                    return new Bitmap(img);
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>The image as PNG bytes; null for no image.</summary>
+        public static byte[] GetData(Image img)
+        {
+            if (img == null) return null;
+            using (MemoryStream ms = new MemoryStream())
+            {
+                img.Save(ms, ImageFormat.Png);
+                return ms.ToArray();
+            }
+        }
+
+        /// <summary>The size of the image in points (1/72 inch), from its resolution.</summary>
+        public static SizeF GetPointSize(Image img)
+        {
+            float dpiX = img.HorizontalResolution > 0 ? img.HorizontalResolution : 72f;
+            float dpiY = img.VerticalResolution > 0 ? img.VerticalResolution : 72f;
+            return new SizeF(img.Width * 72f / dpiX, img.Height * 72f / dpiY);
+        }
     }
 }

@@ -11,6 +11,7 @@ namespace MineTro.Data
     {
         Auto = 0,
         Custom = 1,
+        StretchToFit = 2,
     }
     internal enum FlipTo
     {

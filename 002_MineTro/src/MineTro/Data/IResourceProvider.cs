@@ -4,58 +4,10 @@ using System.Drawing;
 using System.IO;
 using MineTro.Data.Utils;
 using MineTro.Utils.IO;
+using PowerGui.Utils;
 
 namespace MineTro.Data
 {
-    /// <summary>
-    /// The provider used for saving textures, label text files, etc.
-    /// </summary>
-    interface IResourceProvider
-    {
-        /// <summary>
-        /// Gets the ID.
-        /// </summary>
-        /// <value>The ID.</value>
-        Guid ID
-        {
-            get;
-        }
-
-        /// <summary>
-        /// Loads the image.
-        /// </summary>
-        /// <param name="name">The name.</param>
-        Image LoadImage(string name);
-        
-        /// <summary>
-        /// Has the data.
-        /// </summary>
-        /// <param name="name">The name.</param>
-        bool HasData(string name);
-        /// <summary>
-        /// Loads the data.
-        /// </summary>
-        /// <param name="name">The name.</param>
-        byte[] LoadData(string name);
-        /// <summary>
-        /// Removes the object.
-        /// </summary>
-        /// <param name="name">The name.</param>
-        void RemoveObject(string name);
-        /// <summary>
-        /// Saves the data.
-        /// </summary>
-        /// <param name="name">The name.</param>
-        /// <param name="data">The data.</param>
-        void SaveData(string name, byte[] data);
-        /// <summary>
-        /// Saves the data.
-        /// </summary>
-        /// <param name="name">The name.</param>
-        /// <param name="reader">The reader.</param>
-        void SaveData(string name, Stream reader);
-    }
-
     /// <summary>
     /// Keeps every resource in memory as a byte array, keyed by name.
     /// </summary>

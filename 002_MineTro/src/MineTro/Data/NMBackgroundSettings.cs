@@ -1,3 +1,4 @@
+using PowerGui.Utils;
 namespace MineTro.Data {
 	#region Using Directives
 
@@ -7,7 +8,6 @@ namespace MineTro.Data {
 	using System.Xml.Schema;
 	using System.Xml.Serialization;
 	using System.Xml.XPath;
-	using MineTro.CSScribe;
 	using MineTro.Data.Utils;
 	using MineTro.Utils;
 

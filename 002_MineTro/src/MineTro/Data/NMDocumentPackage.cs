@@ -1,3 +1,4 @@
+using PowerGui.Utils;
 namespace MineTro.Data {
 	#region Using Directives
 
@@ -15,6 +16,7 @@ namespace MineTro.Data {
 	using MineTro.Utils.IO.Compression;
 	using MineTro.Utils.Logging;
 	using File = System.IO.File;
+	using Path = System.IO.Path;
 	using SD = System.Drawing;
 	using SW = System.Windows;
 

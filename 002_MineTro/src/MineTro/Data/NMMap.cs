@@ -16,6 +16,7 @@ using MineTro.Utils.Drawing;
 using MineTro.Utils.Logging;
 using PowerGui.Text;
 using Document = PowerGui.Text.Document;
+using Color = System.Drawing.Color;
 
 namespace MineTro.Data
 {
@@ -66,7 +67,7 @@ namespace MineTro.Data
                        delegate { return Document.IsSwSceneBOPage; },
                        "IsSwSceneBOPage");
             _swSceneBOPageText = new InheritedObject<string>(
-                NMPreferences.Instance.SwSceneTONPageText, this,
+                NMPreferences.Instance.SwSceneBOPageText, this,
                 delegate { return Document.SwSceneBOPageText; },
                 "SwSceneBOPageText");
             _isSwSceneTONPage = new InheritedObject<bool>(
@@ -1403,6 +1404,27 @@ namespace MineTro.Data
 
         public event EventHandler<GenericEventArgs<bool>> ShowResourcesAllocatedChanged;
 
+        /// <summary>Whether the percentage-complete indicators show (the map's own HidePercentComplete).</summary>
+        public bool ShowPercentageComplete
+        {
+            get { return !HidePercentComplete.Value; }
+            set { HidePercentComplete.Value = !value; }
+        }
+
+        /// <summary>Whether the priority indicators show (the map's own HidePriorities).</summary>
+        public bool ShowPriorities
+        {
+            get { return !HidePriorities.Value; }
+            set { HidePriorities.Value = !value; }
+        }
+
+        /// <summary>Whether the screenwriting text indicators show (the map's own HideSWTextIndicators).</summary>
+        public bool ShowScreenwritingTextIndicators
+        {
+            get { return !HideSWTextIndicators.Value; }
+            set { HideSWTextIndicators.Value = !value; }
+        }
+
         private InheritedObject<bool> _hideSWTextIndicators;
 
         public InheritedObject<bool> HideSWTextIndicators
@@ -1800,7 +1822,7 @@ namespace MineTro.Data
 
             //higest priority to handles to selected Graphics
             foreach (NMGraphic gr in localSelectedGraphics) {
-               if (gr.KnobAt(point) != GraphicKnob.None)
+               if (gr.KnobAt(point) != NMKnob.None)
                   return gr;
             }
             // then link lines
@@ -2014,7 +2036,7 @@ namespace MineTro.Data
 
                 // RainbowSaturation is stored as a fraction, so it is scaled by 100 for percent
                 // mode. Value is full and alpha is opaque.
-                HsvaColor hsva = new HsvaColor(dA, RainbowSaturation*100, 100,255,HsvScalingMode.Percent);
+                HsvaColor hsva = new HsvaColor(dA, RainbowSaturation*100, 100,255,HsvScalingMode.H360_S100_V100);
                 return hsva.ToColor();
             }
             else
@@ -2749,14 +2771,14 @@ namespace MineTro.Data
 
                 ReadDataFromXml(navigator);
                 ReadScreenwritingDataFromXml(navigator);
-                // Numbers are refreshed once after everything is read, because the list-changed
-                // handler skips this step while loading.
-                RefreshAllOutlineNumbers();
             }
             finally
             {
                 IsLoading = false;
             }
+            // Numbers are refreshed once after everything is read, because the list-changed
+            // handler skips this step while loading.
+            RefreshAllOutlineNumbers();
         }
 
         public void WriteXml(XmlWriter writer)

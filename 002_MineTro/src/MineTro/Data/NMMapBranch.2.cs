@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Xml.Serialization;
-using MineTro.Data.Properties;
 using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
 using System.Windows.Forms;
@@ -162,8 +161,8 @@ namespace MineTro.Data {
         /// Returns the bounds of the priority indicator, accounting for the offset of this branch's other suffix images.  Returns RectangleF.Empty if this branch has no priority.
         /// </summary>
         public RectangleF BoundsOfPriorityIcon() {
-            // A Priority of -1 means no priority is set.
-            if (Map.HidePriorities.Value || this.Priority == -1) { return RectangleF.Empty; }
+            // A Priority of 0 (or less) means no priority is set.
+            if (Map.HidePriorities.Value || this.Priority <= 0) { return RectangleF.Empty; }
             var resp = RectOfRightEndGraphics();
             resp.X += GetSuffixImageOffset(SuffixImageType.Priority, 0);
             resp.Width = 16;

@@ -6,7 +6,6 @@ using MineTro.Utils.Collections.Generic;
 using MineTro.Data.Collections;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using TZ4Net;
 
 namespace MineTro.Data
 {

@@ -13,7 +13,6 @@ using MineTro.Utils;
 using MineTro.Utils.Logging;
 using System.Windows.Forms;
 using MineTro.Utils.Collections.Generic;
-using MineTro.Data.Resources;
 using MineTro.Data.Utils;
 using MineTro.Data.Graphics;
 
@@ -582,6 +581,7 @@ namespace MineTro.Data
 				if (_map == value) return; // No change required
 				if (_map != null && value != null) throw new InvalidOperationException("2 map for one branch"); // Not allowed to do this, cocoa implementation has an exception also here
 				_map = value;
+				AdoptLocalResources();
 
 				if (this.ConnectionGraphic != null)
 				{
@@ -624,14 +624,18 @@ namespace MineTro.Data
 		internal set
 			{
 				_parent = value;
-				// The connection graphic is dropped on any parent assignment, even when the same
-				// parent is set again.
-				ConnectionGraphic = null;
+				// A connection graphic of the kind the new place needs (a title connection under a
+				// root, a child connection elsewhere), or one just read while loading, is kept and
+				// bound to its new ends; any other is dropped and the getter makes a new one.
+				if (_connectionGraphic != null && value != null && (IsLoading || (value.Parent == null) == (_connectionGraphic is NMTitleConnection)))
+					_connectionGraphic.Branch = this;
+				else
+					ConnectionGraphic = null;
 
 				bool rootchild = (Parent == null);
 				foreach (NMMapBranch branch in Children)
 				{
-					if (!rootchild || !(branch.ConnectionGraphic is NMTitleConnection) || rootchild || !(branch.ConnectionGraphic is NMChildConnection))
+					if ((rootchild && !(branch.ConnectionGraphic is NMTitleConnection)) || (!rootchild && !(branch.ConnectionGraphic is NMChildConnection)))
 					{
 						branch.ConnectionGraphic = null;
 					}

@@ -10,7 +10,6 @@ using MineTro.Data.Graphics;
 using System.Xml.Linq;
 using System.Drawing;
 using System.Resources;
-using MineTro.Data.Localization;
 using System.Windows.Forms;
 using PowerGui;
 using MineTro.Utils.Logging;

@@ -8,13 +8,11 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using MineTro.Data.Graphics;
 using MineTro.Data.Utils;
-using MineTro.Native;
 using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
-using MineTro.Utils.IO.Xml;
 using MineTro.Utils.Logging;
-using MineTro.Utils.Mac;
 using PowerGui.Text;
+using PowerGui.Utils;
 
 namespace MineTro.Data {
 	public partial class NMMapBranch : NMBase, ICommonDataObject, IUndoSource, IXmlSerializable {
@@ -143,7 +141,7 @@ namespace MineTro.Data {
 
 		#region public NMHyperlink CreateHyperlinkMineTroDocument(string url, string title)
 		public NMHyperlink CreateHyperlinkMineTroDocument(string url, string title) {
-			return CreateHyperlink(NMHyperlinkLinkType.MineTroDocumentFile, url, title, null, Color.Empty);
+			return CreateHyperlink(NMHyperlinkLinkType.MineTroDocumentUrl, url, title, null, Color.Empty);
 		}
 		#endregion
 
@@ -202,7 +200,7 @@ namespace MineTro.Data {
 				if (points == null) { return null; }
 				switch (BoundarySettings.CornerStyle) {
 					case BoundaryCornerStyle.Rounded:
-						path = points.GetRoundedOutline(BoundarySettings.CurveRadius);
+						path = Geometry.GetRoundedOutline(points, BoundarySettings.CurveRadius);
 						break;
 					case BoundaryCornerStyle.Square:
 					default:
@@ -213,7 +211,7 @@ namespace MineTro.Data {
 					// straight polygon edges, so corners become flat cuts instead of arcs.
 					case BoundaryCornerStyle.Chamfered:
 						path = new GraphicsPath();
-						using (GraphicsPath tmp = points.GetRoundedOutline(BoundarySettings.CurveRadius)) {
+						using (GraphicsPath tmp = Geometry.GetRoundedOutline(points, BoundarySettings.CurveRadius)) {
 							path.AddPolygon(tmp.PathPoints);
 						}
 						break;

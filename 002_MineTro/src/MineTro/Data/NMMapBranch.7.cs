@@ -62,7 +62,7 @@ namespace MineTro.Data
 				PowerGui.Text.LineStyle ls = new PowerGui.Text.LineStyle();
 				ls.FirstLineIndent = level * 20;
 				ls.LineIndent = 20 + level * 20;
-				doc.ApplyLineStyles(oldLength, doc.Length - oldLength, ls.ToHastable(PowerGui.Text.LineStyleFlag.FirstLineIndent | PowerGui.Text.LineStyleFlag.LineIndent));
+				doc.ApplyLineStyles(oldLength, doc.Length - oldLength, ls.ToHashtable(PowerGui.Text.LineStyleFlag.FirstLineIndent | PowerGui.Text.LineStyleFlag.LineIndent));
                 // Moves past the start of the next block, so the second style pass does not
                 // restyle the last character written above.
                 oldLength = doc.Length+1;
@@ -92,7 +92,7 @@ namespace MineTro.Data
 				PowerGui.Text.LineStyle ls = new PowerGui.Text.LineStyle();
 				ls.FirstLineIndent = level * 30;
 				ls.LineIndent = 30 + level * 20;
-				doc.ApplyLineStyles(oldLength, doc.Length - oldLength, ls.ToHastable(PowerGui.Text.LineStyleFlag.FirstLineIndent | PowerGui.Text.LineStyleFlag.LineIndent));
+				doc.ApplyLineStyles(oldLength, doc.Length - oldLength, ls.ToHashtable(PowerGui.Text.LineStyleFlag.FirstLineIndent | PowerGui.Text.LineStyleFlag.LineIndent));
             }
 
 			foreach (NMMapBranch subBranch in Children)

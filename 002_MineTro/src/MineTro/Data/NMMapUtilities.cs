@@ -1,8 +1,6 @@
 using System;
-using MsgBox = PowerGui.Agt.Message;
 using MineTro.Utils;
 using MineTro.Data.Utils;
-using TZ4Net;
 using MineTro.Data.Graphics;
 
 namespace MineTro.Data
@@ -74,7 +72,7 @@ namespace MineTro.Data
       // any image (when that is enclosed rather than attached)
       if ((_g == br.MainGraphic) || (_g.IsLinkedGraphics) ||
         (_g == br.ConnectionGraphic) ||
-        (((br.MainGraphic.TextPosition == GRAPHIC_CLASS.ENCLOSED_TEXT_AREA) && (_g == br.EnclosedImage))))
+        (((br.MainGraphic.TextPosition == TEXT_POSITION.INSIDE) && (_g == br.EnclosedImage))))
       {
           // Beyond the flags, a shadow is drawn only when an inherited shadow exists.
           if (_g.InheritedShadow() != null)

@@ -13,6 +13,7 @@ using MineTro.Data.Utils;
 using MineTro.Utils;
 using MineTro.Utils.Collections.Generic;
 using MineTro.Utils.Logging;
+using PowerGui.Utils;
 
 namespace MineTro.Data
 {
@@ -1293,7 +1294,7 @@ namespace MineTro.Data
         public string Filename
         {
             get { return _fileName; }
-            private set { _fileName = value; }
+            set { _fileName = value; }
         }
 
         /// <summary>
@@ -2176,9 +2177,12 @@ namespace MineTro.Data
             {
                 OutlineNumbersToLevel = node.ValueAsInt;
             }
-            // Outline formats read from the file are added to the list the constructor filled from
-            // preferences; the list is not cleared first. Unknown format names are logged and
-            // skipped.
+            // Outline formats read from the file replace the list the constructor filled from
+            // preferences. Unknown format names are logged and skipped.
+            if (navigator.SelectSingleNode("/NMMapsDoc/outlineFormatSettings") != null)
+            {
+                OutlineFormatSettings.Clear();
+            }
             foreach (XPathNavigator formatNode in navigator.Select("/NMMapsDoc/outlineFormatSettings/string"))
             {
                 string format = formatNode.Value;

@@ -8,7 +8,6 @@ namespace MineTro.Data {
 	using MineTro.Data.Utils;
 	using MineTro.Utils;
 
-	using MsgStr = MineTro.Localization.MineTroStrings;
 
 	/// <summary>
 	/// Resource with undoable, change-notifying properties that can be saved to and loaded from

@@ -298,7 +298,7 @@ namespace MineTro.Data.Graphics
 
     #endregion
 
-    private ConnectionStyle _style = ConnectionStyle.Line;
+    private ConnectionStyle _style = ConnectionStyle.Straight;
 
 
 
@@ -362,15 +362,18 @@ namespace MineTro.Data.Graphics
     #region Xml I/O
     
     /// <summary>
-    /// Only the line style is read back; the first two side lookups are overwritten before they are
-    /// used.
+    /// Reads back the two sides and the line style that WriteAdditionalXmlData writes.
     /// </summary>
     public override void ReadXml(System.Xml.XPath.XPathNavigator navigator)
     {
       base.ReadXml(navigator);
       System.Xml.XPath.XPathNavigator node = null;
       node = navigator.SelectSingleNode("NMGraphic/connectionFromParentSide");
+      if (node != null)
+        SideToParent = NMXmlHelper.EnumReader<ConnectionSide>.Read(node.ValueAsInt);
       node = navigator.SelectSingleNode("NMGraphic/connectionToParentSide");
+      if (node != null)
+        SideToChild = NMXmlHelper.EnumReader<ConnectionSide>.Read(node.ValueAsInt);
       node = navigator.SelectSingleNode("NMGraphic/parentConnectionLineStyle");
       if (node != null)
         Style = (ConnectionStyle)NMXmlHelper.EnumReader<ConnectionStyle>.Read(node.ValueAsInt);

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Xml;
 using MineTro.Data.Utils;
+using PowerGui.Utils;
 
 namespace MineTro.Data.Graphics
 {

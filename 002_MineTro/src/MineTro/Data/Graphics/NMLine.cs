@@ -74,7 +74,7 @@ namespace MineTro.Data.Graphics {
 		}
 
 		public override Boolean HitTest(SD.PointF point, Boolean isSel) {
-			if (isSel && this.KnobAt(point) != NMKnob.NONE) {
+			if (isSel && this.KnobAt(point) != NMKnob.None) {
 				return true;
 			}
 			var b = this.Bounds;

@@ -411,10 +411,11 @@ namespace MineTro.Data.Graphics
     }
 
     /// <summary>
-    /// Writes only the graphic number; the base class data is not written from this override.
+    /// Writes the base class data (sides and line style) and the graphic number.
     /// </summary>
     public override void WriteAdditionalXmlData(System.Xml.XmlWriter writer)
     {
+      base.WriteAdditionalXmlData(writer);
       NMXmlHelper.WriteString(writer, "connectedGraphicNumber", this.ConnectedGraphicNumber.ToString());
     }
     

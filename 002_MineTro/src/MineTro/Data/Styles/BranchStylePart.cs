@@ -1,3 +1,4 @@
+using PowerGui.Utils;
 namespace MineTro.Data.Styles {
 	#region Using Directives
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using MineTro.Data.Utils;
+using PowerGui.Utils;
 
 namespace MineTro.Data.Styles
 {
@@ -50,8 +51,8 @@ namespace MineTro.Data.Styles
                         settings.ImageOffset = new PointF(BackgroundImageOffsetX, BackgroundImageOffsetY);
                         settings.ImageOpacity = BackgroundImageOpacity;
                         // This must come after the Image assignment, because the size is read from
-                        // the image just set.
-                        settings.ImageSize = settings.Image.Size;
+                        // the image just set; a style without an image gives an empty size.
+                        settings.ImageSize = settings.Image != null ? (SizeF)settings.Image.Size : SizeF.Empty;
                         settings.ImageTileMode = backgroundImageTileMode;
                     }
                 }

@@ -169,22 +169,27 @@ namespace MineTro.Data.Styles
                 {
                     return (T)value;
                 }
-                // Enums convert only from a boxed value of exactly the underlying type. Any other
-                // stored type, including double, falls through to the default.
+                // Enums convert from a boxed value of exactly the underlying type or from a stored
+                // number; any other stored type falls through to the default.
                 if (type.IsEnum)
                 {
                     if (value.GetType() == Enum.GetUnderlyingType(type))
                     {
                         return (T)Enum.ToObject(type, value);
                     }
+                    // Numbers read back as float (NSNumber) name the enum value too.
+                    if (value is float || value is double)
+                    {
+                        return (T)Enum.ToObject(type, Convert.ToInt64(value));
+                    }
                 }
-                else if (value is double)
+                else if (value is double || value is float)
                 {
-                    // A double reads as true only when it is exactly 1.0, so 0.5 and 2.0 both read
-                    // as false.
+                    // Numbers read back as float (NSNumber) are handled like doubles. A number
+                    // reads as true only when it is exactly 1.0, so 0.5 and 2.0 both read as false.
                     if (type == typeof(bool))
                     {
-                        return (T)Convert.ChangeType((double)value == 1d, type);
+                        return (T)Convert.ChangeType(Convert.ToDouble(value) == 1d, type);
                     }
                     // Convert.ChangeType rounds to the nearest even integer, so 2.5 read as int
                     // gives 2. A target type it cannot reach throws InvalidCastException.
@@ -338,6 +343,59 @@ namespace MineTro.Data.Styles
         public void WriteXml(XmlWriter writer)
         {
             CleanUpData();
+            WriteDictionary(writer, Data);
+        }
+
+        /// <summary>
+        /// Writes a dictionary in the form ReadXml reads: nested dictionaries, arrays, colours,
+        /// fonts and data in their NS elements, numbers, booleans and enums as NSNumber, anything
+        /// else as text.
+        /// </summary>
+        private static void WriteDictionary(XmlWriter writer, IDictionary<string, object> data)
+        {
+            writer.WriteStartElement("NSDictionary");
+            foreach (var kvp in data)
+            {
+                if (kvp.Value == null) continue;
+                writer.WriteStartElement("dictionaryItem");
+                writer.WriteElementString("key", kvp.Key);
+                writer.WriteStartElement("value");
+                WriteValue(writer, kvp.Value);
+                writer.WriteEndElement();
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+        }
+
+        private static void WriteValue(XmlWriter writer, object value)
+        {
+            if (value is IDictionary<string, object>)
+                WriteDictionary(writer, (IDictionary<string, object>)value);
+            else if (value is System.Drawing.Color)
+                NMXmlHelper.WriteNSColor(writer, (System.Drawing.Color)value);
+            else if (value is System.Drawing.Font)
+                NMXmlHelper.WriteNSFontData(writer, (System.Drawing.Font)value);
+            else if (value is byte[])
+                writer.WriteElementString("NSData", Convert.ToBase64String((byte[])value));
+            else if (value is bool)
+                writer.WriteElementString("NSNumber", (bool)value ? "1" : "0");
+            else if (value is string)
+                writer.WriteString((string)value);
+            else if (value is System.Collections.IEnumerable)
+            {
+                writer.WriteStartElement("NSArray");
+                foreach (object item in (System.Collections.IEnumerable)value)
+                {
+                    writer.WriteStartElement("arrayItem");
+                    WriteValue(writer, item);
+                    writer.WriteEndElement();
+                }
+                writer.WriteEndElement();
+            }
+            else if (value is IConvertible)
+                writer.WriteElementString("NSNumber", Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
+            else
+                writer.WriteString(value.ToString());
         }
 
         /// <summary>

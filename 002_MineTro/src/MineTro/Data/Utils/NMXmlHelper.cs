@@ -83,7 +83,7 @@ namespace MineTro.Data.Utils
 			writer.WriteEndElement();
 		}
 		
-		public static void WriteString(XmlWriter writer, string name, string value)
+		public static void WriteString(this XmlWriter writer, string name, string value)
 		{
 			if (value != null)
 			{
@@ -91,7 +91,7 @@ namespace MineTro.Data.Utils
 			}
 		}
 
-		public static void WriteString(XmlWriter writer, string name, object value)
+		public static void WriteString(this XmlWriter writer, string name, object value)
 		{
 
 			if (value != null)
@@ -105,7 +105,7 @@ namespace MineTro.Data.Utils
 			}
 		}
 
-		public static void WriteFloat(XmlWriter writer, string name, float value)
+		public static void WriteFloat(this XmlWriter writer, string name, float value)
 		{
 			writer.WriteElementString(name, XmlConvert.ToString(value));
 		}
@@ -153,11 +153,11 @@ namespace MineTro.Data.Utils
 			return new NSRange(location, length);
 		}
 
-		public static void WriteNSRange(XmlWriter writer, string name, NSRange range)
+		public static void WriteNSRange(this XmlWriter writer, string name, NSRange range)
 		{
 			if (name != null) writer.WriteStartElement(name);
 
-			WriteString(writer, "start", range.location.ToString());
+			WriteString(writer, "location", range.location.ToString());
 			WriteString(writer, "length", range.length.ToString());
 
 			if (name != null) writer.WriteEndElement();
@@ -454,12 +454,12 @@ namespace MineTro.Data.Utils
 				return offs;
 		}
 		
-		public static void WriteNSCalendarDate(XmlWriter writer, DateTime dtm)
+		public static void WriteNSCalendarDate(this XmlWriter writer, DateTime dtm)
 		{
 			WriteNSCalendarDate(writer, null, dtm);
 		}
 
-		public static void WriteNSCalendarDate(XmlWriter writer, string name, DateTime dtm)
+		public static void WriteNSCalendarDate(this XmlWriter writer, string name, DateTime dtm)
 		{
 			// DateTime.MinValue means no date, so nothing is written, not even the wrapping
 			// element.
@@ -487,7 +487,7 @@ namespace MineTro.Data.Utils
 		#endregion
 
 		#region NSColor
-		public static Color ReadColorElement(XmlReader reader)
+		public static Color ReadColorElement(this XmlReader reader)
 		{
 			float redComp = 0.0f;
 			float greenComp = 0.0f;
@@ -527,12 +527,12 @@ namespace MineTro.Data.Utils
 			return System.Drawing.Color.FromArgb((int)(alphaComp*255), (int)(redComp*255), (int)(greenComp*255), (int)(blueComp*255));
 		}
 		
-		public static void WriteNSColor(XmlWriter writer, System.Drawing.Color color)
+		public static void WriteNSColor(this XmlWriter writer, System.Drawing.Color color)
 		{
 			WriteNSColor(writer, null, color);
 		}
 
-		public static void WriteNSColor(XmlWriter writer, string name, System.Drawing.Color color)
+		public static void WriteNSColor(this XmlWriter writer, string name, System.Drawing.Color color)
 		{
 			// An empty colour writes nothing, including the optional wrapper element.
 			if (color.IsEmpty) return;
@@ -551,7 +551,7 @@ namespace MineTro.Data.Utils
 		}
 		#endregion
 
-		public static void WriteBoolean(XmlWriter writer, string element, bool value)
+		public static void WriteBoolean(this XmlWriter writer, string element, bool value)
 		{
 			WriteString(writer, element, value ? "YES" : "NO");
 		}
@@ -607,19 +607,19 @@ namespace MineTro.Data.Utils
 				return null;
 			}
 
-			return FontHelper.GetFont(name, fsize);
+			return FontManager.GetFont(name, fsize);
 		}
 
 		public static void WriteNSFontData(XmlWriter writer, Font font)
 		{
 			writer.WriteStartElement("NSFont");
-			WriteString(writer, "fontName", FontHelper.GetMacFontName(font));
+			WriteString(writer, "fontName", FontManager.GetMacOSXName(font));
 			WriteFloat(writer, "size", font.Size);
 			writer.WriteEndElement();
 		}
 		#endregion
 
-		public static SizeF ReadSizeF(XmlReader reader)
+		public static SizeF ReadSizeF(this XmlReader reader)
 		{
 			float width = 0.0f;
 			float height = 0.0f;
@@ -633,7 +633,7 @@ namespace MineTro.Data.Utils
 			return new SizeF(width, height);
 		}
 
-		public static void WriteSizeF(XmlWriter writer, string name, SizeF size)
+		public static void WriteSizeF(this XmlWriter writer, string name, SizeF size)
 		{
 			writer.WriteStartElement(name);
 			WriteFloat(writer, "width", size.Width);
@@ -641,7 +641,7 @@ namespace MineTro.Data.Utils
 			writer.WriteEndElement();
 		}
 
-		public static PointF ReadPointF(XmlReader reader) 
+		public static PointF ReadPointF(this XmlReader reader) 
 		{
 			float x = 0.0f;
 			float y = 0.0f;
@@ -654,7 +654,7 @@ namespace MineTro.Data.Utils
 			return new PointF(x, y);
 		}
 		
-		public static void WritePointF(XmlWriter writer, string name, PointF value) 
+		public static void WritePointF(this XmlWriter writer, string name, PointF value) 
 		{
 			if (name != null) writer.WriteStartElement(name);
 			WriteFloat(writer, "x", value.X);
@@ -993,7 +993,7 @@ namespace MineTro.Data.Utils
 			{
 				case "YES":
 				case "NO":
-					setvalue((defaultAlign == "YES") ? true : false);
+					setvalue((defaultAlign.ToUpper() == "YES") ? true : false);
 					break;
 				case "1":
 				case "0":
