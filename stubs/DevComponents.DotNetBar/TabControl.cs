@@ -75,6 +75,13 @@ namespace DevComponents.DotNetBar
 				if (c is TabControlPanel) c.SetBounds(0, h, Width, Math.Max(0, Height - h));
 		}
 
+		/// <summary>Lays the strip out once shown, for sizes set while layout was suspended.</summary>
+		protected override void OnCreateControl()
+		{
+			base.OnCreateControl();
+			PerformLayout();
+		}
+
 		protected override void OnControlAdded(ControlEventArgs e)
 		{
 			base.OnControlAdded(e);

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 namespace PowerGui.Controls
 {
     using MineTro.Utils.Win32;
+    using ColorGrabberToolMagnifyGlass = MineTro.Utils.Win32.MagnifyGlassColorGrabber;
     using DevComponents.DotNetBar;
     public partial class ColorGrabberButton : ButtonX
     {

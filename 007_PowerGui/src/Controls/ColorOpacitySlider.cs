@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Design;
 using System.Windows.Forms;
 using MineTro.Utils.Drawing;
+using Color = System.Drawing.Color;
 
 #endregion
 

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using PowerGui.Utils;
 using DevComponents.DotNetBar;
 using MineTro.Utils.Drawing;
+using Color = System.Drawing.Color;
 
 namespace PowerGui.Controls {
     public partial class ColorSliders : NumericColorEditor {

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using MineTro.Utils.Drawing;
+using Color = System.Drawing.Color;
 
 namespace PowerGui.Controls
 {

@@ -117,10 +117,12 @@ namespace PowerGui.DotNetBar {
                 RibbonControl Ribbon = this.Control as RibbonControl;
 
                 Type panelType = GetPossibleType();
-                // Returns before the try block, so the transaction opened above is neither
-                // committed nor cancelled.
-                if (panelType == null)
+                // With no type chosen the transaction opened above is cancelled, so it does not
+                // stay open.
+                if (panelType == null) {
+                    transaction.Cancel();
                     return;
+                }
 
                 try {
                     CreatePanel(panelType);

@@ -33,7 +33,7 @@ namespace PowerGui.DotNetBar {
 				Rectangle r =
 					ctl.RectangleToScreen(DisplayRectangle);
 				Rectangle screenSize = Screen.FromControl(ctl).WorkingArea;
-				this.PopupContainerControl.Location = PopupControl.GetPopupLocation(r, PopupSide.BottomRight, this.PopupContainerControl.Size, screenSize);
+				this.PopupContainerControl.Location = PopupControl.GetPopupLocation(r, PowerGui.Controls.PopupSide.BottomRight, this.PopupContainerControl.Size, screenSize);
 				PowerGui.Controls.PopupManager.Shared.ShowPopup(pi);
 			} else {
 				PowerGui.Controls.PopupManager.Shared.Popdown(pi.Popup);

@@ -38,7 +38,7 @@ namespace PowerGui.Utils {
 
 			using (RegistryKey baseKey = OpenRecentKey()) {
 				// Loading stops at the first missing value and skips empty strings.
-				for (int i = 0; i < max; i++) {
+				for (int i = 0; i < maxCount; i++) {
 					string name = string.Format("File {0}", i);
 					string value = baseKey.GetValue(name) as string;
 					if (value == null) {
