@@ -54,17 +54,17 @@ namespace NRichEdit
 		#region Constructor
 		public EditManager(TextView view, DevComponents.DotNetBar.DotNetBarManager mngr) : base(mngr)
 		{		
-			Control = view;
 #region stuff dependent from DotNetBar. Future stuff. May be put out later.
 			((DevComponents.DotNetBar.ComboBoxItem)DotBar.GetItem("comboFont")).FontCombo = true;
 			((System.Windows.Forms.ComboBox)((DevComponents.DotNetBar.ComboBoxItem)DotBar.GetItem("comboFontSize")).ComboBoxEx).DataSource =
-				new int[] { 8, 9, 10, 11, 12, 14, 16, 18, 20, 22, 24, 26, 28, 36, 38, 48, 72 };
+				new float[] { 8, 9, 10, 11, 12, 14, 16, 18, 20, 22, 24, 26, 28, 36, 38, 48, 72 };
 			((DevComponents.DotNetBar.ComboBoxItem)DotBar.GetItem("comboFontSize")).ComboBoxEx.KeyDown +=
 				new KeyEventHandler(HComboFontKeyDown);
 
 			((DevComponents.DotNetBar.PopupItem)(ButtonItem)this.DotBar.GetItem("bTextColor")).PopupSide =
 				DevComponents.DotNetBar.ePopupSide.Right;			
 #endregion
+			Control = view;
 		}//ctor
 		#endregion
 	
@@ -241,7 +241,7 @@ namespace NRichEdit
 					}
 				case "bLeftAlignment":
 					{
-						TextAlignment = TextAlignment.Near;
+						TextAlignment = TextAlignment.Left;
 						break;
 					}
 				case "bCenterAlign":
@@ -251,7 +251,7 @@ namespace NRichEdit
 					}
 				case "bRightAlign":
 					{
-						TextAlignment = TextAlignment.Far;
+						TextAlignment = TextAlignment.Right;
 						break;
 					}
 				#endregion
@@ -291,9 +291,9 @@ namespace NRichEdit
 			GetBI("bBold").Checked = Bold;
 			GetBI("bItalic").Checked = Italic;
 			PowerGui.Text.TextAlignment alignment = TextAlignment;
-			GetBI("bLeftAlignment").Checked = alignment == PowerGui.Text.TextAlignment.Near;
+			GetBI("bLeftAlignment").Checked = alignment == PowerGui.Text.TextAlignment.Left;
 			GetBI("bCenterAlign").Checked = alignment == PowerGui.Text.TextAlignment.Center;
-			GetBI("bRightAlign").Checked = alignment == PowerGui.Text.TextAlignment.Far;
+			GetBI("bRightAlign").Checked = alignment == PowerGui.Text.TextAlignment.Right;
 			// Suppresses the combo click handlers while their selection is set from the view, so
 			// showing the current font and size does not write them back into the selection.
 			dontFeedbackCombo = true;
@@ -550,9 +550,9 @@ namespace NRichEdit
 				// Reads back from the view rather than using value, so the buttons show what the
 				// view actually applied.
 				TextAlignment ta = TextAlignment;
-				GetBI("bLeftAlignment").Checked = ta == PowerGui.Text.TextAlignment.Near;
+				GetBI("bLeftAlignment").Checked = ta == PowerGui.Text.TextAlignment.Left;
 				GetBI("bCenterAlign").Checked = ta == PowerGui.Text.TextAlignment.Center;
-				GetBI("bRightAlign").Checked = ta == PowerGui.Text.TextAlignment.Far;
+				GetBI("bRightAlign").Checked = ta == PowerGui.Text.TextAlignment.Right;
 			}
 		}
 

@@ -56,7 +56,7 @@ namespace NRichEdit
 			// Preset sizes only. Any size the user types that parses as a number is also accepted.
 			comboFontSize.ComboBoxEx.Items.Clear();
 			comboFontSize.ComboBoxEx.Items.AddRange(new object[] {
-				8, 9, 10, 11, 12, 14, 16, 18, 20, 22, 24, 28, 32, 36, 40, 48, 56, 64, 72 });
+				8f, 9f, 10f, 11f, 12f, 14f, 16f, 18f, 20f, 22f, 24f, 28f, 32f, 36f, 40f, 48f, 56f, 64f, 72f });
 
 			comboFontSize.ComboBoxEx.KeyDown += new KeyEventHandler(HComboFontKeyDown);
 			comboFontSize.ComboBoxEx.SelectedValueChanged += new System.EventHandler(this.ComboBoxEx_SelectedValueChanged);
@@ -588,7 +588,7 @@ namespace NRichEdit
 		{
 			get
 			{
-				if (TextView == null) return PowerGui.Text.TextAlignment.Unknown;
+				if (TextView == null) return PowerGui.Text.TextAlignment.Natural;
 				return TextView.TextAlignment;
 			}
 			set

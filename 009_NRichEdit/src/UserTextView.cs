@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using PowerGui.Text;
-using MineTro.Windows.Forms;
 
 namespace NRichEdit
 {
