@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using MineTro.Data;
 using MineTro.Utils.IO.Compression;
 using MineTro.Utils.Logging;
@@ -31,6 +32,12 @@ namespace MineTro.Tests.EvreRen
         private static string Text(NMMapBranch branch)
         {
             return branch.EnclosedTextArea.Text.String;
+        }
+
+        /// <summary>Each branch in tree order with its shape's and its text's bounds.</summary>
+        private static string Layout(NMMap map)
+        {
+            return string.Join("; ", map.AllBranches(false).Select(b => Text(b) + b.MainGraphic.Bounds + b.EnclosedTextArea.Bounds));
         }
 
         private static NMMapsDoc Open(string file, List<int> progress)
@@ -73,11 +80,14 @@ namespace MineTro.Tests.EvreRen
             doc.BackgroundSettings.Image = background;
             string file = Path.Combine(_dir, "plan.nmind");
             doc.Save(file, true);
+            string layout = Layout(map);
 
             List<int> progress = new List<int>();
             NMMapsDoc opened = Open(file, progress);
 
             Assert.Contains(100, progress);
+            Assert.Equal(layout, Layout(opened.Maps[0]));
+            Assert.Equal(layout, Layout(NMMap.FromXmlCopy(map.XmlCopy())));
             Assert.Equal(new[] { "First", "Second" }, new[] { opened.Maps[0].MapName, opened.Maps[1].MapName });
             NMMapBranch root2 = opened.Maps[0].Root;
             Assert.Equal("Plan", Text(root2));
@@ -88,6 +98,7 @@ namespace MineTro.Tests.EvreRen
             Assert.False(plain.Bold);
             NMMapBranch oval2 = root2.Children[0], line2 = root2.Children[1];
             Assert.Equal(new[] { "Oval", "Line", "Flexi" }, new[] { Text(oval2), Text(line2), Text(oval2.Children[0]) });
+            Assert.Equal("1.1", oval2.Children[0].OutlineNumber);
             Assert.Equal(new[] { GRAPHIC_CLASS.OVAL, GRAPHIC_CLASS.LINE, GRAPHIC_CLASS.FLEXIBRANCH },
                 new[] { oval2.BranchType, line2.BranchType, oval2.Children[0].BranchType });
             Assert.Equal("a note", oval2.BranchNotes[0].Text.String);

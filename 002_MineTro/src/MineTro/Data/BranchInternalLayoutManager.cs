@@ -82,7 +82,7 @@ namespace MineTro.Data
         /// </summary>
         private static void Fit(NMMapBranch b, SizeF text, SizeF img)
         {
-            if (b.IsUndoingOrRedoing) return;
+            if (b.IsUndoingOrRedoing || b.IsLoading) return;
             NMGraphic mg = b.MainGraphic;
             bool onTop = mg.TextPosition == TEXT_POSITION.ON_TOP;
             float width = b.TotalWidthToAllowForOtherEnclosedGraphics() + Math.Max(text.Width, img.Width) + b.TotalWidthForSuffixImages();

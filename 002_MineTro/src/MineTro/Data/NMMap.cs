@@ -703,6 +703,9 @@ namespace MineTro.Data
                           }
                           branch.IsLoading = false;
                        }
+                       // Numbers are refreshed once the cached widths are back, as the reader's
+                       // numbering is skipped while loading.
+                       map.RefreshAllOutlineNumbers();
                 }
             }
             return map;
@@ -2776,9 +2779,6 @@ namespace MineTro.Data
             {
                 IsLoading = false;
             }
-            // Numbers are refreshed once after everything is read, because the list-changed
-            // handler skips this step while loading.
-            RefreshAllOutlineNumbers();
         }
 
         public void WriteXml(XmlWriter writer)

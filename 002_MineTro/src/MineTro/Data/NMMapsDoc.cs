@@ -1994,6 +1994,8 @@ namespace MineTro.Data
                             branch.MakeNaturalSize(true);
                         }
                     }
+                    // Numbers are refreshed once the branches are sized in their document.
+                    map.RefreshAllOutlineNumbers();
                 }
                 finally
                 {
