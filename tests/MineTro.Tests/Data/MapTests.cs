@@ -15,12 +15,6 @@ namespace MineTro.Tests.Data
     [Collection("MineTro.Data")]
     public class MapTests
     {
-        public MapTests()
-        {
-            if (Logger.Shared == null)
-                Logger.Shared = new Logger(); // error paths log through it
-        }
-
         internal static NMMapBranch Child(NMMapBranch parent, string text)
         {
             NMMapBranch b = parent.CreateChild(GRAPHIC_CLASS.RECTANGLE);

@@ -13,12 +13,6 @@ namespace MineTro.Tests.Data
     [Collection("MineTro.Data")]
     public class PersistenceTests
     {
-        public PersistenceTests()
-        {
-            if (Logger.Shared == null)
-                Logger.Shared = new Logger(); // error paths log through it
-        }
-
         private static bool IsBold(Document text, int offset)
         {
             return Equals(text.TextStyle.GetAttributes(offset).Attributes[StyleFlag.Bold], true);

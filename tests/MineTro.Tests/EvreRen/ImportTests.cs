@@ -20,8 +20,6 @@ namespace MineTro.Tests.EvreRen
         public ImportTests()
         {
             Directory.CreateDirectory(_dir);
-            if (Logger.Shared == null)
-                Logger.Shared = new Logger(); // reading a document logs through it
         }
 
         public void Dispose()

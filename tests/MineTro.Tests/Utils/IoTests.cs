@@ -19,8 +19,6 @@ namespace MineTro.Tests.Utils
         public IoTests()
         {
             Directory.CreateDirectory(_dir);
-            if (Logger.Shared == null)
-                Logger.Shared = new Logger(); // error paths log through it
         }
 
         public void Dispose() { Directory.Delete(_dir, true); }

@@ -17,12 +17,6 @@ namespace MineTro.Tests.Utils
 {
     public class MiscTests
     {
-        public MiscTests()
-        {
-            if (Logger.Shared == null)
-                Logger.Shared = new Logger(); // error paths log through it
-        }
-
         [Fact]
         public void LicenceKeyTextAndTea()
         {
