@@ -10,7 +10,6 @@ using MineTro.Data;
 using MineTro.Data.Graphics;
 using MineTro.Data.Styles;
 using MineTro.Utils.Configuration;
-using MineTro.Utils.Logging;
 using Xunit;
 
 namespace MineTro.Tests.Data
@@ -18,12 +17,6 @@ namespace MineTro.Tests.Data
     [Collection("MineTro.Data")]
     public class SettingsTests
     {
-        public SettingsTests()
-        {
-            if (Logger.Shared == null)
-                Logger.Shared = new Logger(); // error paths log through it
-        }
-
         private static string Item(string key, string value)
         {
             return "<dictionaryItem><key>" + key + "</key><value>" + value + "</value></dictionaryItem>";

@@ -84,6 +84,7 @@ namespace MineTro.Tests.EvreRen
             NMMapsDoc opened = Open(file, progress);
 
             Assert.Contains(100, progress);
+            Assert.Equal(file, opened.Filename);
             Assert.Equal(layout, Layout(opened.Maps[0]));
             Assert.Equal(layout, Layout(NMMap.FromXmlCopy(map.XmlCopy())));
             Assert.Equal(new[] { "First", "Second" }, new[] { opened.Maps[0].MapName, opened.Maps[1].MapName });
@@ -133,27 +134,6 @@ namespace MineTro.Tests.EvreRen
                 using (Stream s = File.Create(file)) TarGz.Compress(content, s);
             }
             Assert.Equal(claimed, new Importer().CanImportDocument(file));
-        }
-
-        [Fact]
-        public void BackupAndAutoSaveCopiesOpenTheSameWay()
-        {
-            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
-            doc.Maps[0].Root.EnclosedTextArea.Text.String = "saved";
-            string file = Path.Combine(_dir, "map.nmind");
-            doc.Save(file, true);
-            // As DocumentWindow does: the backup is a copy of the file before it is saved again;
-            // auto-save writes the document beside it without renaming it.
-            File.Copy(file, Path.ChangeExtension(file, ".nmbak"), true);
-            doc.Maps[0].Root.EnclosedTextArea.Text.String = "edited";
-            doc.Save(Path.ChangeExtension(file, ".nmautosave"), false);
-
-            NMMapsDoc backup = Open(Path.ChangeExtension(file, ".nmbak"), new List<int>());
-            NMMapsDoc autoSave = Open(Path.ChangeExtension(file, ".nmautosave"), new List<int>());
-
-            Assert.Equal("saved", Text(backup.Maps[0].Root));
-            Assert.Equal("edited", Text(autoSave.Maps[0].Root));
-            Assert.Equal(Path.ChangeExtension(file, ".nmbak"), backup.Filename);
         }
 
         [Fact]

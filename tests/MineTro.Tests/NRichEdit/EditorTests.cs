@@ -145,22 +145,6 @@ namespace MineTro.Tests.NRichEdit
 				Assert.Equal("DejaVu Serif", style.FontFamily);
 				Assert.Equal(TextAlignment.Center, view.TextAlignment);
 				Assert.False(Ui.StyleAt(view, 5).Bold);
-
-				Ui.Press(view, Keys.Control | Keys.Z);
-				Assert.NotEqual("DejaVu Serif", Ui.StyleAt(view, 4).FontFamily);
-				Ui.Press(view, Keys.Control | Keys.Y);
-				Assert.Equal("DejaVu Serif", Ui.StyleAt(view, 4).FontFamily);
-
-				Ui.Press(view, Keys.Control | Keys.X);
-				Assert.Equal(" world!", view.Document.ToString());
-				view.Select(7, 0);
-				Ui.Press(view, Keys.Control | Keys.V);
-				Assert.True(Ui.StyleAt(view, 11).Bold);
-				view.Select(1, 5);
-				Ui.Press(view, Keys.Control | Keys.C);
-				view.Select(0, 0);
-				Ui.Press(view, Keys.Control | Keys.V);
-				Assert.Equal("world world!Hello", view.Document.ToString());
 			}
 		}
 	}

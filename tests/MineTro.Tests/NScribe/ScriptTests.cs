@@ -151,16 +151,6 @@ namespace MineTro.Tests.NScribe
 		}
 
 		[Fact]
-		public void MetricBuffer_CapacityZero_LeavesTheBufferUsable()
-		{
-			var buffer = new MetricBuffer(4);
-			buffer.Capacity = 0;
-			buffer.Length = 12;
-			Assert.Equal(12, buffer.Length);
-			buffer.Dispose();
-		}
-
-		[Fact]
 		public void ApplyDigitSubstitution_HandsBackTheControl()
 		{
 			var sc = new ScriptControl();

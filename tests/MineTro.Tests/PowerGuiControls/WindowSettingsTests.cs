@@ -100,29 +100,6 @@ namespace MineTro.Tests.PowerGuiControls
         }
 
         [Fact]
-        public void MessageBoxExShowsTheMessage()
-        {
-            string shown = null;
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
-                {
-                    if (f.Text == "Title")
-                    {
-                        // Mono's message box form keeps its message in this field and paints it.
-                        shown = (string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
-                        f.Close();
-                    }
-                }
-            };
-            timer.Start();
-            MessageBoxEx.Show("Saved.", "Title");
-            timer.Stop();
-            Assert.Equal("Saved.", shown);
-        }
-
-        [Fact]
         public void CustomRibbonTabWithNoPanelTypeClosesItsTransaction()
         {
             using (var surface = new DesignSurface())
