@@ -20,7 +20,7 @@ using Color = System.Drawing.Color;
 
 namespace MineTro.Data
 {
-    public class NMMap : NMMapBase, ICommonDataObject, IUndoSource, IXmlSerializable
+    public partial class NMMap : NMMapBase, ICommonDataObject, IUndoSource, IXmlSerializable
     {
         #region InheritedObjects
 

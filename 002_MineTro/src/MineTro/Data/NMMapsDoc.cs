@@ -20,7 +20,7 @@ namespace MineTro.Data
     /// <summary>
     /// A document holding one or more maps together with their shared resources and settings.
     /// </summary>
-    public class NMMapsDoc : NMMapBase, ICommonDataObject, IUndoSource, IDisposable, IXmlSerializable
+    public partial class NMMapsDoc : NMMapBase, ICommonDataObject, IUndoSource, IDisposable, IXmlSerializable
     {
         #region Fields
 

@@ -53,6 +53,7 @@ namespace MineTro.Data
         private void _text_DocumentChanged(object sender, DocumentEventArgs e)
         {
             if (Owner != null) Owner.IsDirty = true;
+            if (Owner != null) Owner.OnFilterTextChanged();
             if (TextChanged != null) TextChanged(this, new GenericEventArgs<NMRichText>(this));
         }
 
