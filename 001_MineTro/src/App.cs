@@ -176,7 +176,7 @@ namespace MineTro
                 {
                     if (DocumentWindow.ActiveWindow != null)
                     {
-                        DocumentWindow.ActiveWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new VoidTarget(Quit));
+                        DocumentWindow.ActiveWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new SimpleAction(Quit));
                     }
                 }
                 );
@@ -192,7 +192,7 @@ namespace MineTro
             if ((String.IsNullOrEmpty(file)) && (!String.IsNullOrEmpty(branchToSelect)))
             {
                 DocumentWindow.ActiveWindow.Dispatcher.Invoke(DispatcherPriority.Normal,
-                    new VoidTarget(delegate()
+                    new SimpleAction(delegate()
                     {
                         DocumentWindow.ActiveWindow.docViewer.SelectBranch(branchToSelect);
                     }));
@@ -201,7 +201,7 @@ namespace MineTro
             {
                 //нека е на главната нишка , защото може да се изпълни Dispatcher invoke кода в DocumentWindow конструктура 
                 this.Dispatcher.Invoke(DispatcherPriority.Normal,
-                    new VoidTarget(delegate()
+                    new SimpleAction(delegate()
                     {
                         // The pair matches the pattern ProcessArguments reads: an existing file
                         // followed by a non-file branch name.
@@ -420,7 +420,7 @@ namespace MineTro
             foreach (WF.Form f in fList)
             {
                 // Closes are posted with BeginInvoke and run after this method returns.
-                f.BeginInvoke(new VoidTarget(f.Close));
+                f.BeginInvoke(new SimpleAction(f.Close));
             }
             #endregion
 

@@ -214,7 +214,7 @@ namespace MineTro
             Closed += new EventHandler(DocumentWindow_Closed);
             // The Home tab is selected after construction finishes, replacing any tab selected
             // while the window was being built.
-            Dispatcher.BeginInvoke(DispatcherPriority.Render, new VoidTarget(delegate
+            Dispatcher.BeginInvoke(DispatcherPriority.Render, new SimpleAction(delegate
                 {
                     ribbonControl.SelectedItem = ribbonTabHome;
                 })
@@ -419,7 +419,7 @@ namespace MineTro
                 DataProvider.Initialize();
                 MineTro.ImageLibrary.ThreadedImageLoader.Initialize(App.EnablePlatinumFeatures);
                 //Process showing the Welcome Tutorial Window
-                Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new VoidTarget(delegate
+                Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new SimpleAction(delegate
                 {
                     if (MineTro.GUI.Tutor.TutorialMessageBox.QueryUserShowTutorials())
                         ShowTutorWindow();
@@ -1858,7 +1858,7 @@ namespace MineTro
                 && e.Value.Messages.Length > 0
                 && e.Value.Messages[0] is string)
             {
-                Dispatcher.BeginInvoke(new EmptyAction(delegate
+                Dispatcher.BeginInvoke(new SimpleAction(delegate
                 {
                     this.statusText.Text = e.Value.Messages[0] as string;
                     if (statusTimer == null)

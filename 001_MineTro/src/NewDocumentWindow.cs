@@ -62,7 +62,7 @@ namespace MineTro
             {
                 // The loading flag can change off the UI thread, so the status bar update is
                 // marshalled to this window's dispatcher.
-                Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Utils.VoidTarget(UpdateTemplatesLoadingVisibility));
+                Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Utils.SimpleAction(UpdateTemplatesLoadingVisibility));
             };
         }
 
