@@ -46,6 +46,8 @@ namespace MineTro.Controls
                 if (value > 500) value = 500;
                 if (_zoom == value) return;
                 _zoom = value;
+                // The selected map's view shows the map's zoom.
+                if (SelectedMap != null) SelectedMap.ZoomAmount = (float)value;
                 OnPropertyChanged("Zoom");
             }
         }

@@ -184,7 +184,7 @@ namespace MineTro.Controls
                     (size.Width - zoom * min.Width) / 2, (size.Height - zoom * min.Height) / 2);
 
                 Brush backBrush = new SolidColorBrush(
-                    MineTro.Utils.Drawing.Color.ToColor(view.Map.BackgroundSettings.OpaqueColor));
+                    MineTro.Utils.Drawing.Color.ToColor(view.Map.BackgroundSettings.Value.OpaqueColor));
                 // The background covers the whole scroll extent, and the image is placed at its
                 // own bounds inside it.
                 dc.DrawRectangle(backBrush, null, new Rect(origin.X, origin.Y, min.Width * zoom, min.Height * zoom));

@@ -68,6 +68,16 @@ namespace MineTro.Data {
 			}
 		}
 
+		/// <summary>
+		/// The background colour made fully opaque, as views paint it under the map; white when no
+		/// colour is set.
+		/// </summary>
+		public Color OpaqueColor {
+			get {
+				return this._color.IsEmpty ? Color.White : Color.FromArgb(255, this._color);
+			}
+		}
+
 		public Image Image {
 			get {
 				if (!String.IsNullOrEmpty(this.ImageFilename) && this.GetResourceProvider() != null) {

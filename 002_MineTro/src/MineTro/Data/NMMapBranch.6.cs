@@ -768,7 +768,7 @@ namespace MineTro.Data {
 				if (EnclosedImage != null) yield return EnclosedImage;
 				if (EnclosedTextArea != null) yield return EnclosedTextArea;
 				foreach (NMEnclosedGraphic eGr in EnclosedGraphics) {
-					if (onlyVisible) { if (Map != null && !Map.ShowingAttachedGraphics.Value) continue; }
+					if (onlyVisible) { if (Map != null && !Map.ShowingAttachedGraphics.Value || !eGr.IsVisible) continue; }
 					yield return eGr.Graphic;
 				}
 			}
