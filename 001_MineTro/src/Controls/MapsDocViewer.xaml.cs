@@ -246,6 +246,7 @@ namespace MineTro.Controls
             // selected view's selection.
             view.MapUI.GraphicsSelection.SelectionChanged +=
                 delegate { this.UpdateSelectionProperties(); };
+            view.View.DoubleClicked += view_DoubleClicked;
             return view;
         }
 

@@ -1,9 +1,11 @@
 using System;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 using MineTro.Data;
 using MineTro.GUI;
 using MineTro.GUI.ImportExports;
+using MineTro.Search;
 using Xunit;
 
 namespace MineTro.Tests.View
@@ -188,20 +190,24 @@ namespace MineTro.Tests.View
         }
 
         [Fact]
-        public void ShowingABranchSelectsItAndScrollsItIntoView()
+        public void NavigatingToASearchResultSelectsTheBranchAndScrollsToIt()
         {
             NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
             NMMap map = doc.Maps[0];
             NMMapBranch far = Child(Child(Child(map.Root, GRAPHIC_CLASS.RECTANGLE, "One"), GRAPHIC_CLASS.RECTANGLE, "Two"), GRAPHIC_CLASS.RECTANGLE, "Far away");
+            doc.AddDefaultMap();
             using (Form form = new Form())
             {
                 NovaView view = Show(form, map, new Size(150, 120));
                 view.AutoScrollPosition = PointF.Empty;
                 Assert.False(view.AutoScrollArea.Contains(far.BranchBounds));
-                Assert.True(view.Select("Far away"));
+                SearchResultDescriptor found = Assert.Single(new Searcher("far away", doc, SearchOptions.None).Results);
+                Assert.True(view.CanNavigateTo(found));
+                view.NavigateTo(found);
                 Assert.Equal(new[] { far }, view.MapUI.SelectedBranches);
                 Assert.True(view.AutoScrollArea.Contains(far.BranchBounds));
-                Assert.False(view.Select("nowhere"));
+                SearchResultDescriptor elsewhere = new Searcher(doc.Maps[1].Root.EnclosedTextArea.Text.String, doc.Maps[1], SearchOptions.None).Results.First();
+                Assert.False(view.CanNavigateTo(elsewhere));
             }
         }
     }

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using MineTro.Data;
 using MineTro.Data.Graphics;
+using MineTro.Search;
 using MineTro.Utils;
 using PowerGui.Controls;
 using PowerGui.Text;
@@ -136,6 +137,19 @@ namespace MineTro.GUI
             ScrollToVisible(r);
         }
 
+        /// <summary>True for a search result found in one of this map's branches.</summary>
+        public bool CanNavigateTo(SearchResultDescriptor result)
+        {
+            NMMapBranch branch = result == null ? null : result.SourceObject as NMMapBranch;
+            return branch != null && map != null && branch.Map == map;
+        }
+
+        /// <summary>Selects the branch the search result was found in and scrolls it into view.</summary>
+        public void NavigateTo(SearchResultDescriptor result)
+        {
+            if (CanNavigateTo(result)) ShowBranch((NMMapBranch)result.SourceObject);
+        }
+
         /// <summary>Selects the first branch, in outline order, whose text is the given text.</summary>
         public bool Select(string branchText)
         {
@@ -161,11 +175,18 @@ namespace MineTro.GUI
                 mapUI.Click(ToClient(e.Location), (ModifierKeys & Keys.Control) != 0);
         }
 
+        /// <summary>A double-click on a graphic: a branch's text is then edited in place.</summary>
         protected override void OnMouseDoubleClick(MouseEventArgs e)
         {
             base.OnMouseDoubleClick(e);
-            if (e.Button == MouseButtons.Left && mapUI.SelectedBranches.Length == 1) StartEditing();
+            if (e.Button != MouseButtons.Left || map == null) return;
+            NMGraphic gr = mapUI.GraphicAt(ToClient(e.Location));
+            if (gr == null) return;
+            if (DoubleClicked != null) DoubleClicked(this, new GenericEventArgs<NMGraphic>(gr));
+            if (mapUI.SelectedBranches.Length == 1) StartEditing();
         }
+
+        public event EventHandler<GenericEventArgs<NMGraphic>> DoubleClicked;
 
         /// <summary>A character typed on a selected branch starts editing and replaces its text.</summary>
         protected override void OnKeyPress(KeyPressEventArgs e)

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Forms.Integration;
+using System.Windows.Input;
 using System.Windows.Media;
 using MineTro.Data;
+using MineTro.Search;
 
 namespace MineTro.GUI
 {
@@ -20,6 +23,7 @@ namespace MineTro.GUI
             host = new WindowsFormsHost { Child = view };
             AddLogicalChild(host);
             AddVisualChild(host);
+            CommandBindings.Add(new CommandBinding(Commands.AddSuggestion, command_AddSuggestion_exec, command_AddSuggestion_can));
         }
 
         public NovaView View
@@ -125,6 +129,37 @@ namespace MineTro.GUI
         }
 
         #endregion
+
+        /// <summary>
+        /// Adds the suggested word as a child of the selected branch (or the root). The parameter
+        /// is the word, or the word paired with its definitions (a KeyValuePair keyed by it).
+        /// </summary>
+        void command_AddSuggestion_exec(object sender, ExecutedRoutedEventArgs e)
+        {
+            string word = e.Parameter as string;
+            if (word == null && e.Parameter != null)
+            {
+                System.Reflection.PropertyInfo key = e.Parameter.GetType().GetProperty("Key");
+                if (e.Parameter.GetType().IsGenericType && e.Parameter.GetType().GetGenericTypeDefinition() == typeof(KeyValuePair<,>))
+                    word = key.GetValue(e.Parameter, null) as string;
+            }
+            if (!string.IsNullOrEmpty(word)) view.AddChild(word);
+        }
+
+        void command_AddSuggestion_can(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = Map != null && !IsPresentationMode;
+        }
+
+        public bool CanNavigateTo(SearchResultDescriptor result)
+        {
+            return view.CanNavigateTo(result);
+        }
+
+        public void NavigateTo(SearchResultDescriptor result)
+        {
+            view.NavigateTo(result);
+        }
 
         public bool Select(string branchText)
         {
