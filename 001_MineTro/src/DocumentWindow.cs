@@ -44,7 +44,7 @@ namespace MineTro
     /// This is a main window, containing links to other windows, toolbar and statusbar
     /// Interaction logic for DocumentWindow.xaml
     /// </summary>
-    public partial class DocumentWindow : RibbonWindow , ISearchResultNavigator
+    public partial class DocumentWindow : RibbonWindow , ISearchResultNavigator, IAutoSave
     {
         #region static parts
         #region UndoManagerGroupsProperty
@@ -1258,7 +1258,7 @@ namespace MineTro
                             using (JpgExportDialog jpgDialog = new JpgExportDialog())
                             {
                                 if (jpgDialog.ShowImage(image) == System.Windows.Forms.DialogResult.OK)
-                                    ImageUtil.SaveJpeg(file, image, ImportExportSettings.Shared.JpgExportQuality);
+                                    PowerGui.Utils.ImageUtil.SaveJpeg(file, image, ImportExportSettings.Shared.JpgExportQuality);
                             }
                         }
                         return;
@@ -1282,10 +1282,9 @@ namespace MineTro
                     case ".xps":
                         Logger.Shared.Log(LogSeverity.Error, "Unsupported SaveFile extension", Path.GetExtension(file).ToLower());
                         return;
-                    // A template is registered with the template list and then falls through to
-                    // the native save below. It is kept out of the recent files.
+                    // A template takes the native save below and then joins the template list
+                    // (once it is written). It is kept out of the recent files.
                     case ".nmtemplate":
-                        MineTro.GUI.DataProvider.AddTemplate(file);
                         break;
                     case ".nmind":
 
@@ -1309,6 +1308,8 @@ namespace MineTro
                         System.IO.File.Copy(file, backupFile, true);
                     }
                 Document.Save(file, true);
+                if (ext == ".nmtemplate")
+                    MineTro.GUI.DataProvider.AddTemplate(file);
             }
             catch (Exception e)
             {
@@ -1327,7 +1328,7 @@ namespace MineTro
             {
                 // The first plugin that claims the file does the import. Later plugins are never
                 // asked.
-                foreach (Type pluginType in PluginManager.Instance.ImportPlugins)
+                foreach (Type pluginType in MineTro.GUI.Plugins.PluginManager.Instance.ImportPlugins)
                 {
                     IImport import = Activator.CreateInstance(pluginType) as IImport;
                     if (import.CanImportDocument(file))

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Text;
-using MineTro.GUI;
+using PowerGui.Utils;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Tar;
 using ICSharpCode.SharpZipLib.GZip;
@@ -103,7 +103,6 @@ namespace MineTro.Resources {
                         TarEntry te;
                         while ((te = tar.GetNextEntry()) != null) {
                             String entryFile = te.Name;
-                            entryFile.ToLower();
                             if (te.IsDirectory) {
                                 continue;
                             }
@@ -116,7 +115,7 @@ namespace MineTro.Resources {
 
                                 // If an archive holds more than one metaData.plist, the last one
                                 // read is used. Root is its directory plus '/'.
-                                if (Path.GetFileName(entryFile) == "metaData.plist") {
+                                if (Path.GetFileName(entryFile).ToLower() == "metadata.plist") {
                                     details = new ImageLibrary();
                                     details.Root = Path.GetDirectoryName(entryFile) + "/";
                                     ms.Position = 0;
@@ -162,7 +161,6 @@ namespace MineTro.Resources {
                         ZipEntry ze;
                         while ((ze = zstream.GetNextEntry()) != null) {
                             String entryFile = ze.Name;
-                            entryFile.ToLower();
                             if (!ze.IsFile) {
                                 continue;
                             }
@@ -179,7 +177,7 @@ namespace MineTro.Resources {
                                     ms.Write(data, 0, size);
                                 }
 
-                                if (Path.GetFileName(entryFile) == "metaData.plist") {
+                                if (Path.GetFileName(entryFile).ToLower() == "metadata.plist") {
                                     details = new ImageLibrary();
                                     details.Root = Path.GetDirectoryName(entryFile) + "/";
                                     ms.Position = 0;
@@ -250,7 +248,9 @@ namespace MineTro.Resources {
             if (localizedNames.ContainsKey(name)) {
                 return localizedNames[name];
             }
-            string[] parts = name.Split('/');
+            // Empty parts (the '/' a folder's FullName ends with) are dropped, so every part gets
+            // one '/'.
+            string[] parts = name.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < parts.Length; i++) {
                 if (Strings.GraphicCategories.ContainsKey(parts[i])) {
                     parts[i] = Strings.GraphicCategories[parts[i]];

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using MineTro.GUI;
+using PowerGui.Utils;
 
 namespace MineTro.Resources {
 

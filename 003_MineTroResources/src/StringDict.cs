@@ -65,12 +65,14 @@ namespace MineTro.Resources {
                     // and four hex digits becomes that UTF-16 code unit.
                     case '\\':
                         //unicode char
-                        if (line.Substring(i, 3) == "\\\\U") {
+                        // The escape is 7 characters long; i is left on its last one, which the
+                        // loop steps past. A backslash ending the line stays as it is.
+                        if (i + 7 <= line.Length && line.Substring(i, 3) == "\\\\U") {
                             int unicodeChar;
                             Int32.TryParse(line.Substring(i + 3, 4), NumberStyles.HexNumber, null, out unicodeChar);
-                            i += 7;
+                            i += 6;
                             ch = (char)unicodeChar;
-                        } else {
+                        } else if (i + 1 < line.Length) {
                             ch = line[++i];
                         }
                         break;

@@ -17,7 +17,7 @@ namespace MineTro.Resources {
         static public List<string> LoadXmlStringArray(XmlReader xr)
         {
             List<string> ret = new List<string>();
-            if (xr.NodeType != XmlNodeType.Element && xr.Name != "array") {
+            if (xr.NodeType != XmlNodeType.Element || xr.Name != "array") {
                 throw new ArgumentException();
             }
             if (xr.IsEmptyElement) {
@@ -28,7 +28,7 @@ namespace MineTro.Resources {
             while ((xr.Name == "string") && (xr.NodeType == XmlNodeType.Element)) {
                 ret.Add(xr.ReadElementContentAsString());
             }
-            if (xr.NodeType != XmlNodeType.EndElement && xr.Name != "array") {
+            if (xr.NodeType != XmlNodeType.EndElement || xr.Name != "array") {
                 throw new ArgumentException();
             }
             xr.Read();
@@ -41,7 +41,7 @@ namespace MineTro.Resources {
         /// </summary>
         static public List<T> LoadXmlArray<T>(XmlReader xr) where T : XmlPlist, new() {
             List<T> ret = new List<T>();
-            if (xr.NodeType != XmlNodeType.Element && xr.Name != "array") {
+            if (xr.NodeType != XmlNodeType.Element || xr.Name != "array") {
                 throw new ArgumentException();
             }
 

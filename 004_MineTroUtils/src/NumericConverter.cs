@@ -92,7 +92,8 @@ namespace MineTro.Utils
         /// <typeparam name="T">The target type.</typeparam>
         /// <param name="value">The value.</param>
         /// <returns></returns>
-        public static T ConvertTo<T>(object value)
+        /// <remarks>Also callable as an extension: <c>value.ConvertTo&lt;long&gt;()</c>.</remarks>
+        public static T ConvertTo<T>(this object value)
         {
             return (T)ConvertTo(value, typeof(T));
         }

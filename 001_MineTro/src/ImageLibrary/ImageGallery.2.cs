@@ -68,7 +68,7 @@ namespace MineTro.ImageLibrary
           DataObject data = new DataObject();
           data.SetData(LibImg);
 
-          CdiNamedImage img = LibImg.ToNamedImage();
+          NamedImageData img = LibImg.ToNamedImage();
 
           data.SetData(this.DragType, img);
           data.SetData(DataFormats.Bitmap, LibImg.Image);

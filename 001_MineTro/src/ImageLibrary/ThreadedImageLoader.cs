@@ -350,7 +350,7 @@ namespace MineTro.ImageLibrary
                 continue;
 
               // Any file that is not .zip is read as a gzipped tarball.
-              Images.ArchiveFormat format = Images.ArchiveFormat.TarBallGz;
+              Images.ArchiveFormat format = Images.ArchiveFormat.TGz;
               if (Path.GetExtension(file).ToLower() == ".zip")
                 format = Images.ArchiveFormat.Zip;
 
@@ -389,7 +389,7 @@ namespace MineTro.ImageLibrary
               Logger.Shared.Log(LogSeverity.Info, string.Format("Loading Image from {0}.", folder));
               foreach (string file in Directory.GetFiles(folder))
               {
-                if (ImageUtil.IsImage(file))
+                if (PowerGui.Utils.ImageUtil.IsImage(file))
                 {
                   LibImage image = new LibImage(file);
                   // set the minimage to ensure it's a well formated image (if not it will automatically do so when image.Image is accessed.

@@ -70,6 +70,34 @@ namespace PowerGui.Utils {
             }
         }
 
+        /// <summary>The image read from the rest of the stream; null when it holds no image.</summary>
+        public static Image GetImage(Stream s)
+        {
+            using (MemoryStream ms = new MemoryStream())
+            {
+                s.CopyTo(ms);
+                return GetImage(ms.ToArray());
+            }
+        }
+
+        static readonly string[] ImageExtensions = { ".png", ".jpg", ".jpeg", ".jpe", ".gif", ".bmp", ".tif", ".tiff", ".ico", ".wmf", ".emf" };
+
+        /// <summary>True when the file name has the extension of an image format GDI+ reads.</summary>
+        public static bool IsImage(string file)
+        {
+            string ext = Path.GetExtension(file ?? "").ToLowerInvariant();
+            return Array.IndexOf(ImageExtensions, ext) >= 0;
+        }
+
+        /// <summary>Writes the image to the file as JPEG at the given quality (0-100).</summary>
+        public static void SaveJpeg(string file, Image img, int quality)
+        {
+            ImageCodecInfo codec = Array.Find(ImageCodecInfo.GetImageEncoders(), c => c.FormatID == ImageFormat.Jpeg.Guid);
+            EncoderParameters ep = new EncoderParameters(1);
+            ep.Param[0] = new EncoderParameter(Encoder.Quality, (long)Math.Max(0, Math.Min(100, quality)));
+            img.Save(file, codec, ep);
+        }
+
         /// <summary>The image as PNG bytes; null for no image.</summary>
         public static byte[] GetData(Image img)
         {
