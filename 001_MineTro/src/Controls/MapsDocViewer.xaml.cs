@@ -46,6 +46,8 @@ namespace MineTro.Controls
                 if (value > 500) value = 500;
                 if (_zoom == value) return;
                 _zoom = value;
+                // The selected map's view shows the map's zoom.
+                if (SelectedMap != null) SelectedMap.ZoomAmount = (float)value;
                 OnPropertyChanged("Zoom");
             }
         }
@@ -244,6 +246,7 @@ namespace MineTro.Controls
             // selected view's selection.
             view.MapUI.GraphicsSelection.SelectionChanged +=
                 delegate { this.UpdateSelectionProperties(); };
+            view.View.DoubleClicked += view_DoubleClicked;
             return view;
         }
 
