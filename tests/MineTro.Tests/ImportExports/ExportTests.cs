@@ -1,12 +1,18 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using MineTro.Data;
+using MineTro.GUI;
 using MineTro.GUI.ImportExports;
 using MineTro.Tests.Data;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
 using PowerGui.Text;
+using PowerGui.Utils;
 using Xunit;
 
 namespace MineTro.Tests.ImportExports
@@ -64,6 +70,61 @@ namespace MineTro.Tests.ImportExports
                 string withoutNotes = DocExchange.FromRtf(null, null, RtfExports.ToRtf(doc, dialog.TX_INCL)).ToString();
                 InOrder(withoutNotes, "First", "Alpha", "Second", "Beta");
                 Assert.DoesNotContain("Remember", withoutNotes);
+            }
+        }
+
+        [Fact]
+        public void PngAndJpegHoldTheMapImageAndALowerQualityIsSmaller()
+        {
+            NMMap map = TwoMaps().Maps[1];
+            RectangleF bounds = MapDrawing.DrawingBounds(map);
+            string png = Path.Combine(dir, "map.png"), low = Path.Combine(dir, "low.jpeg"), high = Path.Combine(dir, "high.jpeg");
+            int quality = ImportExportSettings.Shared.JpgExportQuality;
+            try
+            {
+                using (Bitmap image = Map2Image.ToBitmap(map))
+                {
+                    image.Save(png, ImageFormat.Png);
+                    using (JpgExportDialog dialog = new JpgExportDialog())
+                    {
+                        dialog.Show();
+                        ((NumericUpDown)dialog.Controls.Find("quality", false)[0]).Value = 10;
+                        ((Button)dialog.AcceptButton).PerformClick();
+                    }
+                    ImageUtil.SaveJpeg(low, image, ImportExportSettings.Shared.JpgExportQuality);
+                    ImageUtil.SaveJpeg(high, image, 95);
+                }
+                Assert.Equal(10, ImportExportSettings.Shared.JpgExportQuality);
+                using (Image back = Image.FromFile(png))
+                {
+                    Assert.InRange(back.Width, bounds.Width, bounds.Width + 40);
+                    Assert.InRange(back.Height, bounds.Height, bounds.Height + 40);
+                    using (Image jpeg = Image.FromFile(low))
+                        Assert.Equal(back.Size, jpeg.Size);
+                }
+                Assert.True(new FileInfo(low).Length < new FileInfo(high).Length);
+            }
+            finally
+            {
+                ImportExportSettings.Shared.JpgExportQuality = quality;
+            }
+        }
+
+        [Fact]
+        public void PdfHasAPageAMapAndTheDocumentTitle()
+        {
+            NMMapsDoc doc = TwoMaps();
+            doc.Filename = Path.Combine(dir, "Plans.nmind");
+            doc.Creator = "Ann";
+            string file = Path.Combine(dir, "Plans.pdf");
+            using (PdfExportDialog dialog = new PdfExportDialog(doc))
+                PdfExport.ExportToFile(dialog.MapsToExport, file, dialog.ExportMapBackground, PdfExport.PdfDocumentMetadata.FromMineTroDocumentMetadata(doc));
+
+            using (PdfDocument pdf = PdfReader.Open(file, PdfDocumentOpenMode.Import))
+            {
+                Assert.Equal(2, pdf.PageCount);
+                Assert.Equal("Plans", pdf.Info.Title);
+                Assert.Equal("Ann", pdf.Info.Author);
             }
         }
 

@@ -36,13 +36,14 @@ namespace MineTro.GUI
 
         /// <summary>
         /// Draws the part of the map inside clip. Selected graphics get a highlight with their
-        /// knobs; the text area being edited in place is left to the editor.
+        /// knobs; the text area being edited in place is left to the editor. Without background the
+        /// map's colour and image are left out.
         /// </summary>
-        public static void Draw(Graphics g, NMMap map, RectangleF clip, ICollection<NMGraphic> selected, NMTextArea editing)
+        public static void Draw(Graphics g, NMMap map, RectangleF clip, ICollection<NMGraphic> selected, NMTextArea editing, bool background = true)
         {
             if (map == null) return;
             g.SmoothingMode = SmoothingMode.AntiAlias;
-            DrawBackground(g, map, clip);
+            if (background) DrawBackground(g, map, clip);
             if (map.Root == null) return;
             bool shadows = map.ShowingShadows.Value;
             List<NMMapBranch> branches = new List<NMMapBranch>(map.AllBranches(true));
@@ -61,19 +62,19 @@ namespace MineTro.GUI
 
         /// <summary>
         /// The part of the map inside area drawn into a new bitmap at the given scale, on the map's
-        /// background.
+        /// background, or on white without it.
         /// </summary>
-        public static Bitmap ToBitmap(NMMap map, RectangleF area, float scale)
+        public static Bitmap ToBitmap(NMMap map, RectangleF area, float scale, bool background = true)
         {
             int width = Math.Max(1, (int)Math.Ceiling(area.Width * scale));
             int height = Math.Max(1, (int)Math.Ceiling(area.Height * scale));
             Bitmap bitmap = new Bitmap(width, height);
             using (Graphics g = Graphics.FromImage(bitmap))
             {
-                g.Clear(OpaqueBackground(map));
+                g.Clear(background ? OpaqueBackground(map) : Color.White);
                 g.ScaleTransform(scale, scale);
                 g.TranslateTransform(-area.X, -area.Y);
-                Draw(g, map, area);
+                Draw(g, map, area, null, null, background);
             }
             return bitmap;
         }
