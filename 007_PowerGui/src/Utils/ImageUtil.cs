@@ -54,19 +54,6 @@ namespace PowerGui.Utils {
         }
        
 
-        /// <summary>Writes the image to file as JPEG at the given quality (0 to 100).</summary>
-        public static void SaveJpeg(string file, Image img, int quality) {
-            ImageCodecInfo codec = null;
-            foreach(ImageCodecInfo encoder in ImageCodecInfo.GetImageEncoders()) {
-                if(encoder.FormatID == ImageFormat.Jpeg.Guid)
-                    codec = encoder;
-            }
-            using(EncoderParameters ep = new EncoderParameters(1)) {
-                ep.Param[0] = new EncoderParameter(Encoder.Quality, (long)quality);
-                img.Save(file, codec, ep);
-            }
-        }
-
         /// <summary>The image the bytes hold; null when there are none or they are no image.</summary>
         public static Image GetImage(byte[] data)
         {
