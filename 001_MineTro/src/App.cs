@@ -122,6 +122,8 @@ namespace MineTro
             else
             {
                 foreach (string[] args in pendingArgs) ProcessArguments(args);
+                // Arguments that name no existing file open nothing: a new map opens instead.
+                if (DocumentWindow.OpenDocuments.Count == 0) OpenFile(null, null);
             }
 
         }
@@ -129,13 +131,13 @@ namespace MineTro
         void SetupResources()
         {
             // The logo checks platinum first, then pro, then falls back to express.
-            Resources.Add("logoSource", new Uri("pack://application:,,/images/" + (EnablePlatinumFeatures ? "logo_platinum.png" : EnableProFeatures ? "logo_pro.png" : "logo_express.png"), UriKind.RelativeOrAbsolute));
+            Resources.Add("logoSource", new Uri("pack://application:,,,/images/" + (EnablePlatinumFeatures ? "logo_platinum.png" : EnableProFeatures ? "logo_pro.png" : "logo_express.png"), UriKind.RelativeOrAbsolute));
 
             Style tt = new Style(typeof(DevComponents.WpfRibbon.SuperToolTip));
             // Tooltip direction follows the UI culture, which is why Setup sets CurrentUICulture
             // before calling this.
-            tt.Setters.Add(new Setter(FlowDirectionProperty, System.Globalization.CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft ? System.Windows.FlowDirection.RightToLeft : System.Windows.FlowDirection.LeftToRight));
-            tt.Setters.Add(new Setter(WidthProperty, 220.0));
+            tt.Setters.Add(new Setter(FrameworkElement.FlowDirectionProperty, System.Globalization.CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft ? System.Windows.FlowDirection.RightToLeft : System.Windows.FlowDirection.LeftToRight));
+            tt.Setters.Add(new Setter(FrameworkElement.WidthProperty, 220.0));
             // The style is sealed before it is shared as an application-wide resource.
             tt.Seal();
             Resources.Add(typeof(DevComponents.WpfRibbon.SuperToolTip), tt);
@@ -157,7 +159,7 @@ namespace MineTro
 
             EditingCommands.ToggleBold.InputGestures.Add(new KeyGesture(Key.B, ModifierKeys.Control, MsgStr.Ctrl + "+B"));
             EditingCommands.ToggleItalic.InputGestures.Add(new KeyGesture(Key.I, ModifierKeys.Control, MsgStr.Ctrl + "+I"));
-            ApplicationCommands.Open.InputGestures.Add(new KeyGesture(Key.O, ModifierKeys.Control, MsgStr.Ctrl + "O"));
+            ApplicationCommands.Open.InputGestures.Add(new KeyGesture(Key.O, ModifierKeys.Control, MsgStr.Ctrl + "+O"));
             ApplicationCommands.Print.InputGestures.Add(new KeyGesture(Key.P, ModifierKeys.Control, MsgStr.Ctrl + "+P"));
             ApplicationCommands.SaveAs.InputGestures.Add(new KeyGesture(Key.F12));
             EditingCommands.ToggleUnderline.InputGestures.Add(new KeyGesture(Key.U, ModifierKeys.Control, MsgStr.Ctrl + "+U"));
@@ -286,7 +288,7 @@ namespace MineTro
         {
             foreach (DocumentWindow doc in DocumentWindow.OpenDocuments)
             {
-                if (doc.Document.Filename == file)
+                if (doc.Document != null && doc.Document.Filename == file)
                 {
                     doc.Activate();
                     doc.SelectBranch(select);
@@ -437,16 +439,12 @@ namespace MineTro
 
             foreach (DocumentWindow w in wList)
             {
-                // Quitting stops at the first window that declines to close. Windows closed before
-                // it stay closed, and the application keeps running.
-                if (w.CanCloseDocument())
-                {
-                    w.Close();
-                }
-                else
-                {
+                // Quitting stops at the first window that declines to close (its OnClosing asks
+                // whether to save). Windows closed before it stay closed, and the application keeps
+                // running.
+                w.Close();
+                if (DocumentWindow.OpenDocuments.Contains(w))
                     return;
-                }
             }
             System.Windows.Application.Current.Shutdown();
             #endregion

@@ -32,7 +32,6 @@ using Drawing2D = System.Drawing.Drawing2D;
 using MineTro.Find;
 using MineTro.ErrorReporting;
 using MessageBox = System.Windows.MessageBox;
-using MineTro.Data.Settings;
 using MineTro.Utils;
 using MineTro.Utils.Logging;
 using MineTro.Utils.Collections.Generic;
@@ -136,7 +135,7 @@ namespace MineTro
                 InitializeComponent();
 
 
-                Uri iconUri = new Uri("pack://application:,," + (App.EnablePlatinumFeatures ? "/MineTroPlatinum.ico" :
+                Uri iconUri = new Uri("pack://application:,,," + (App.EnablePlatinumFeatures ? "/MineTroPlatinum.ico" :
                     App.EnableProFeatures ? "/MineTroPro.ico" : "/MineTroExpress.ico"));
 
                 IconBitmapDecoder ibd = new IconBitmapDecoder(iconUri, BitmapCreateOptions.None, BitmapCacheOption.Default);
@@ -160,7 +159,6 @@ namespace MineTro
             CommandBindings.Add(new CommandBinding(Commands.About, command_About_execute));
             CommandBindings.Add(new CommandBinding(Commands.Website, command_Website_execute));
             CommandBindings.Add(new CommandBinding(Commands.NavigateTo, command_NavigateTo_execute));
-            CommandBindings.Add(new CommandBinding(ApplicationCommands.Properties, command_Properties_execute));
             CommandBindings.Add(new CommandBinding(Commands.FormatBackground, command_formatBackground_execute));
             CommandBindings.Add(new CommandBinding(Commands.EditBranchNotes, command_EditBranchNotes_execute));
             CommandBindings.Add(new CommandBinding(Commands.EditScreenScript, command_EditScreenScript_execute));
@@ -194,6 +192,7 @@ namespace MineTro
             columnPanels.Width = new GridLength(0);
             columnSplitter.Width = new GridLength(0);
             docViewer.SelectedGraphicsChanged += new RoutedPropertyChangedEventHandler<ICollection<NMGraphic>>(docViewer_SelectedGraphicsChanged);
+            docViewer.GraphicDoubleClicked += graphicDoubleClicked;
             contextGroupDrawingTools.TabsVisibility = Visibility.Collapsed;
             contextGroupBackgroundStyleEditor.TabsVisibility = Visibility.Collapsed;
 
@@ -380,7 +379,10 @@ namespace MineTro
 
         private void command_SetupOutlineNumbering_execute(object sender, ExecutedRoutedEventArgs e)
         {
-            ShowChildNumberingFormatPanel();
+            // The editor's own levels (its parameter) are set by the map viewer; only a call
+            // without them opens the editor.
+            if (CommandTool.GetParameter(e) == null)
+                ShowChildNumberingFormatPanel();
         }
 
    
@@ -1061,7 +1063,7 @@ namespace MineTro
             string[] split = SaveFileFilter.Split(new char[] { '|' });
             for (int i = 1; i < split.Length; i += 2)
             {
-                if (split[i].Contains(extension))
+                if (split[i] == "*" + extension.ToLower())
                 {
                     return true;
                 }
@@ -1183,7 +1185,7 @@ namespace MineTro
 
 
             // Closing the box without an answer counts as cancel. OK and Yes both save before
-            // closing.
+            // closing, and a save that did not happen (cancelled, demo mode) keeps it open.
             switch (MessageBox.Show(MsgStr.DocumentCloseSaveChanges, MsgStr.Confirmation, MessageBoxButton.YesNoCancel))
             {
                 case MessageBoxResult.Cancel:
@@ -1194,7 +1196,7 @@ namespace MineTro
                 case MessageBoxResult.OK:
                 case MessageBoxResult.Yes:
                     Save();
-                    break;
+                    return Document == null || !Document.IsDirty;
 
                 case MessageBoxResult.No:
                     break;
@@ -1293,7 +1295,7 @@ namespace MineTro
                         // An unknown extension keeps its text and gains .nmind, so "map.txt" is
                         // saved as "map.txt.nmind". This way a native save never writes under a
                         // foreign extension.
-                        file = System.IO.Path.ChangeExtension(file, ext + ".nmind");
+                        file = System.IO.Path.ChangeExtension(file, ext.TrimEnd('.') + ".nmind");
                         break;
                 }
                 if (ext != ".nmtemplate")
@@ -1635,10 +1637,10 @@ namespace MineTro
 
             if (gridPanels.Visibility != Visibility.Visible)
             {
-                columnPanels.Width = new GridLength(gridPanels.ActualWidth);
-                // With the panel area hidden, the splitter takes no space when the panel column
-                // has no width.
-                columnSplitter.Width = new GridLength(gridPanels.ActualWidth == 0 ? 0 : 4);
+                // With the panel area hidden, neither the panel column nor the splitter takes space
+                // (as at start).
+                columnPanels.Width = new GridLength(0);
+                columnSplitter.Width = new GridLength(0);
                 _lastOpenTabIndex = -1;
                 return;
             }

@@ -27,6 +27,13 @@ namespace MineTro
         public NewDocumentWindow()
         {
             InitializeComponent();
+            // The template maps (through the default view below) and their documents, the
+            // categories.
+            listBoxMaps.ItemsSource = DataProvider.TemplateMaps;
+            listBoxDocuments.ItemsSource = _templateDocuments;
+            UpdateTemplateDocuments(null, null);
+            DataProvider.TemplateMaps.CollectionChanged += UpdateTemplateDocuments;
+            Closed += delegate { DataProvider.TemplateMaps.CollectionChanged -= UpdateTemplateDocuments; };
 
             //Grouping by document categories
             var cv = System.Windows.Data.CollectionViewSource.GetDefaultView(DataProvider.TemplateMaps);
@@ -64,6 +71,18 @@ namespace MineTro
                 // marshalled to this window's dispatcher.
                 Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Utils.SimpleAction(UpdateTemplatesLoadingVisibility));
             };
+        }
+
+        readonly System.Collections.ObjectModel.ObservableCollection<NMMapsDoc> _templateDocuments = new System.Collections.ObjectModel.ObservableCollection<NMMapsDoc>();
+
+        /// <summary>
+        /// Every document that template maps come from, once each, in the order they came.
+        /// </summary>
+        private void UpdateTemplateDocuments(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            foreach (NMMap map in DataProvider.TemplateMaps)
+                if (map.Document != null && !_templateDocuments.Contains(map.Document))
+                    _templateDocuments.Add(map.Document);
         }
 
         private void UpdateTemplatesLoadingVisibility()

@@ -7,11 +7,9 @@ using System.Collections.Generic;
 using DevComponents.WpfRibbon;
 using MineTro.Data.Styles;
 using MineTro.Utils;
-using SearchControl.Properties;
 using MineTro.Data;
 using MineTro.GUI;
 using MineTro.Wpf.Controls;
-using MineTro.Language;
 using Style = MineTro.Data.Styles.Style;
 
 namespace MineTro
@@ -64,8 +62,9 @@ namespace MineTro
 			set
 			{
 				// Setting a radio button re-enters this setter through its Checked handler;
-				// assigning the field first makes that call return here.
-				if (Equals(_styleType, value))
+				// assigning the field first makes that call return here. The first setting checks
+				// a radio button even for the default value.
+				if (Equals(_styleType, value) && (radioButtonBackground.IsChecked == true || radioButtonGraphic.IsChecked == true))
 					return;
 				_styleType = value;
 				switch (value)
@@ -137,7 +136,7 @@ namespace MineTro
 			if (item is Style && !ThemeStyleProvider.IsStyleReadonly((item as Style).ID))
 			{
 				var style = item as Style;
-				if (MessageBox.Show(MsgStr.ConfirmDeleteStyle, MsgStr.ConfirmDeleteStyle, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+				if (MessageBox.Show(MsgStr.ConfirmDeleteStyle, MsgStr.Confirmation, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
 					ThemeStyleProvider.DeleteStyle(style);
 			}
 		}

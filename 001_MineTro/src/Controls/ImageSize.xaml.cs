@@ -96,7 +96,8 @@ namespace MineTro.Controls
                 try
                 {
                     input.isUpdating = true;
-                    if (input.KeepRatio)
+                    // From a size of 0 there is no ratio to keep.
+                    if (input.KeepRatio && oldSize != 0)
                         input.ImageHeight *= newSize / oldSize;
                     CommandTool.Execute(input);
                 }
@@ -131,7 +132,7 @@ namespace MineTro.Controls
                     double oldSize = (double)e.OldValue;
                     double newSize = (double)e.NewValue;
                     input.isUpdating = true;
-                    if (input.KeepRatio)
+                    if (input.KeepRatio && oldSize != 0)
                         input.ImageWidth *= newSize / oldSize;
 
                     CommandTool.Execute(input);

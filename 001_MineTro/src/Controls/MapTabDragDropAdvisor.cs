@@ -138,15 +138,15 @@ namespace MineTro.Controls
 		public void OnDropCompleted(UIElement ui, System.Windows.Point dropPoint, IDataObject obj, System.Windows.DragDropEffects effect)
 		{
 			NMMap map = obj.GetData(MemoryMapFormat.Name) as NMMap;
-            int mapIndex = map.Document == null ? 0 : map.Document.Maps.IndexOf(map);
 		    if (map == null)
 		        return;
+            int mapIndex = map.Document == null ? 0 : map.Document.Maps.IndexOf(map);
 
             int dropIndex = this.GetDropIndex(ui, dropPoint);
 
 		    // Copying goes through an XML round trip, so the source map stays in its document
-		    // unchanged.
-		    if (effect == DragDropEffects.Copy || map.Document == null || map.Document != DocViewer.Document)
+		    // unchanged. A map without a document, or a drop on an empty viewer, is always copied.
+		    if (effect == DragDropEffects.Copy || map.Document == null || DocViewer.Document == null)
 		    {
 		        NMMap copy = NMMap.FromXmlCopy(map.XmlCopy());
 		        if (DocViewer.Document == null)

@@ -14,7 +14,6 @@ using MineTro.Utils;
 using MineTro.Search;
 using MineTro.Find;
 using System.Diagnostics.CodeAnalysis;
-using MineTro.Common.Data;
 using System.IO;
 
 namespace MineTro.Controls
@@ -550,7 +549,8 @@ namespace MineTro.Controls
         public bool CanNavigateTo(SearchResultDescriptor obj)
         {
             // GetView creates and caches a view for every map it visits, so this check builds
-            // views for maps that were never opened.
+            // views for maps that were never opened. A closed document has nothing to navigate.
+            if (Document == null) return false;
             foreach (var map in Document.Maps)
             {
                 var view = this.GetView(map);
@@ -566,6 +566,7 @@ namespace MineTro.Controls
         /// <param name="obj"></param>
         public void NavigateTo(SearchResultDescriptor obj)
         {
+            if (Document == null) return;
             foreach (var map in Document.Maps)
             {
                 var view = this.GetView(map);
@@ -573,6 +574,7 @@ namespace MineTro.Controls
                 {
                     this.SelectedMap = map;
                     view.NavigateTo(obj);
+                    break;
                 }
             }
         }
@@ -594,6 +596,7 @@ namespace MineTro.Controls
             }
             else
             {
+                if (Document == null) return false;
                 foreach (var map in Document.Maps)
                 {
                     // Maps are tried in document order. The first map whose view accepts the text
@@ -748,8 +751,30 @@ namespace MineTro.Controls
             this.InitializeComponent();
             _docUI = new NMMapsDocUI();
             _docUI.SetupCommandBinding(this);
+            // Map tabs are dragged to reorder them, or to copy or move a map to another window.
+            MineTro.Wpf.DragAndDrop.DragDropManager.SetDragSourceAdvisor(tabControlMaps, DDAdvisor);
+            MineTro.Wpf.DragAndDrop.DragDropManager.SetDropTargetAdvisor(tabControlMaps, DDAdvisor);
             CommandBindings.Add(new CommandBinding(MineTro.GUI.Commands.Zoom, command_Zoom_exec, command_Zoom_can));
             CommandBindings.Add(new CommandBinding(MineTro.GUI.Commands.FocusTarget, command_FocusTarget));
+            CommandBindings.Add(new CommandBinding(MineTro.GUI.Commands.SetupOutlineNumbering, command_OutlineNumbering_exec, command_OutlineNumbering_can));
+        }
+
+        /// <summary>
+        /// The numbering editor's levels (an OutlineFormat array) become the selected branch's
+        /// children numbering; without levels the command goes on to the window, which opens the
+        /// editor.
+        /// </summary>
+        void command_OutlineNumbering_exec(object sender, ExecutedRoutedEventArgs e)
+        {
+            SelectedBranch.ChildrenOutlineNumberFormatOverride.SetValues((OutlineFormat[])MineTro.Wpf.CommandTool.GetParameter(e));
+        }
+        void command_OutlineNumbering_can(object sender, CanExecuteRoutedEventArgs e)
+        {
+            if (!(MineTro.Wpf.CommandTool.GetParameter(e) is OutlineFormat[])) return;
+            e.Handled = true;
+            e.CanExecute = SelectedBranch != null;
+            if (e.CanExecute)
+                MineTro.Wpf.CommandTool.SetValue(e, SelectedBranch.ChildrenOutlineNumberFormatOverride.ToArray());
         }
 
         void command_Zoom_exec(object sender, ExecutedRoutedEventArgs e)
@@ -777,7 +802,7 @@ namespace MineTro.Controls
         void command_Zoom_can(object sender, CanExecuteRoutedEventArgs e)
         {
             MineTro.Wpf.CommandTool.SetValue(e, Zoom);
-            MineTro.Wpf.CommandTool.SetMinMax(e, 20, 500);
+            MineTro.Wpf.CommandTool.SetMinMax(e, 50, 500);
             // The command is always enabled; the current zoom and its limits are reported back to
             // the command source.
             e.CanExecute = true;

@@ -158,13 +158,13 @@ namespace MineTro.Controls
         {
             switch (format)
             {
-                case OutlineFormat.NumberBold:
+                case OutlineFormat.UpperCaseAlpha:
                     return "B";
-                case OutlineFormat.LowerCaseBold:
+                case OutlineFormat.LowerCaseAlpha:
                     return "b";
-                case OutlineFormat.NumberItalic:
+                case OutlineFormat.UpperCaseRoman:
                     return "I";
-                case OutlineFormat.LowerCaseItalic:
+                case OutlineFormat.LowerCaseRoman:
                     return "i";
                 default:
                     return "2";
@@ -191,7 +191,7 @@ namespace MineTro.Controls
         private void AddTopFormat(object sender, RoutedEventArgs e)
         {
             List<OutlineFormat> f = new List<OutlineFormat>(OutlineFormats);
-            f.Add(OutlineFormat.Number);
+            f.Add(OutlineFormat.Numeric);
             OutlineFormats = f.ToArray();
         }
     }

@@ -18,7 +18,7 @@ namespace MineTro.Controls
             {
                 TabItem item = value as TabItem;
                 ItemsControl tabControl = ItemsControl.ItemsControlFromItemContainer(item);
-                int index = tabControl.Items.IndexOf(item);
+                int index = tabControl.ItemContainerGenerator.IndexFromContainer(item);
 
                 // Example: the tab at index 0 gets 500 and the tab at index 2 gets 498.
                 return 500 - index;

@@ -47,7 +47,7 @@ namespace MineTro.Controls
             "ShortcutChangedEvent",
             RoutingStrategy.Bubble,
             typeof(RoutedPropertyChangedEventHandler<Keys>),
-            typeof(WPFFontDisplay));
+            typeof(WPFShortcut));
 
         public event RoutedPropertyChangedEventHandler<Keys> ShortcutChanged
         {

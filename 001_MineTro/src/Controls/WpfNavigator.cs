@@ -170,7 +170,8 @@ namespace MineTro.Controls
 
             // Light gray fills the margins left by the uniform fit.
             dc.DrawRectangle(W.Media.Brushes.LightGray, null, new Rect(this.RenderSize));
-            if (preview != null && view != null)
+            // An empty scroll size would divide by zero, so only the margins are drawn then.
+            if (preview != null && view != null && !view.AutoScrollMinSize.IsEmpty)
             {
                 Size size = this.RenderSize;
                 D.SizeF min = view.AutoScrollMinSize;

@@ -1,6 +1,5 @@
 using MineTro.Search;
 using MineTro.Data;
-using MineTro.Data.Gdi;
 
 namespace MineTro.Find
 {

@@ -6,6 +6,8 @@ using MineTro.Utils;
 using PowerGui.Controls;
 using PowerGui.Tree;
 using System;
+using TreeNode = PowerGui.Tree.TreeNode;
+using TreeView = PowerGui.Tree.TreeView;
 
 namespace MineTro.ImageLibrary
 {

@@ -17,9 +17,8 @@ namespace MineTro.Panels
 			CultureInfo cInfo = value as CultureInfo;
 			if (cInfo != null)
 			{
-				// CultureInfo has no == overload, so this matches only the very same instance as
-				// DefaultCulture.
-				if (cInfo == WindowSettings.Shared.DefaultCulture)
+				// CultureInfo has no == overload, so the cultures are compared by value.
+				if (cInfo.Equals(WindowSettings.Shared.DefaultCulture))
 						return MsgStr.Default;
 				else
 					return cInfo.DisplayName;

@@ -47,6 +47,7 @@ namespace MineTro.Panels
             DataPref = NMPreferences.Instance;
             KeyController = KeyController.Shared;
             App.BindAppCommmands(this);
+            comboBoxLanguage.SelectedItem = WindowSettings.Shared.PreferedCulture;
 
             // Setting IsChecked fires the Checked or Unchecked handler, which writes the same
             // value back.
@@ -120,6 +121,15 @@ namespace MineTro.Panels
         {
             get { return (KeyController) GetValue(KeyControllerProperty); }
             set  { SetValue(KeyControllerProperty, value); }
+        }
+
+        /// <summary>
+        /// Choosing another language sets it through Commands.SetUILanguage (bound above).
+        /// </summary>
+        private void comboBoxLanguage_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            if (comboBoxLanguage.SelectedItem != null && !comboBoxLanguage.SelectedItem.Equals(WindowSettings.Shared.PreferedCulture))
+                Wpf.CommandTool.Execute(Commands.SetUILanguage, comboBoxLanguage.SelectedItem, this);
         }
 
         #region Accessors

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using MineTro.Commands;
 using MineTro.GUI;
 
 namespace MineTro.Ribbon

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 
 using DevComponents.WpfRibbon;
 
-using Elements=MineTro.GUI.Elements;
 using MineTro.Wpf;
 
 namespace MineTro.Ribbon

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using MineTro.Commands;
 using MineTro.Wpf.Controls;
 
 

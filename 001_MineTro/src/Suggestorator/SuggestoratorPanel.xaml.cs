@@ -75,7 +75,7 @@ EventManager.RegisterRoutedEvent("SearchTermChangedEvent", RoutingStrategy.Bubbl
       sl.Add(branch.EnclosedTextArea.Text.String);
       List<string> ex = new List<string>();
       foreach (NMMapBranch child in branch.Children) {
-        if (!ex.Contains(child.EnclosedTextArea.Text.String)) {
+        if (!ex.Contains(child.EnclosedTextArea.Text.String.Replace(' ', '_'))) {
           //replace " " with '_' in excluded words
           ex.Add(child.EnclosedTextArea.Text.String.Replace(' ', '_'));
         }

@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using DevComponents.DotNetBar;
 using MineTro.Data;
-using MineTro.GUI.Context;
-using MineTro.GUI.UC;
 using MineTro.Properties;
 using PowerGui.DotNetBar;
 
@@ -35,7 +33,7 @@ namespace MineTro.Winforms
         /// </summary>
         public OutlineFormatPanel()
         {
-            _mainButton.Image = Resources.ExpandOverlayImage;
+            _mainButton.Image = MineTro.Properties.Resources.ExpandOverlayImage;
             Items.Add(_mainButton);
 
             _mainButton.Click += _mainButton_Click;
