@@ -72,7 +72,7 @@ namespace MineTro.Licensing
 
         public static readonly DependencyProperty NewsletterProperty =
                 DependencyProperty.Register("Newsletter", typeof(bool), typeof(EnterLicenseKeyWindow),
-                new UIPropertyMetadata(null));
+                new UIPropertyMetadata(false));
 
         private void buttonCancel_Click(object sender, RoutedEventArgs e)
         {

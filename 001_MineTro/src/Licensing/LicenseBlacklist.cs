@@ -54,7 +54,7 @@ namespace MineTro.Licensing
 					return true;
 
 			foreach (string reseller in this.Data.Resellers)
-				if (key.ResellerCode.Equals(reseller, StringComparison.InvariantCultureIgnoreCase))
+				if (string.Equals(key.ResellerCode, reseller, StringComparison.InvariantCultureIgnoreCase))
 					return true;
 
 			if (IsSerialBlacklisted(key.SerialNumber.ToString()))
@@ -63,15 +63,16 @@ namespace MineTro.Licensing
 		}
 
 		/// <summary>
-		/// Both bounds are exclusive and compared as strings, not numbers. With Begin "100" and End
-		/// "200", "150" matches but "100" and "200" do not, and "1500" also matches because ordinal
-		/// comparison goes character by character.
+		/// Both bounds are inclusive and compared as numbers: with Begin "100" and End "200",
+		/// "100", "150" and "200" match, "1500" does not. A bound that is not a number matches
+		/// nothing.
 		/// </summary>
 		private bool IsSerialBlacklisted(string serial)
 		{
+			decimal number, begin, end;
 			foreach (SerialKeyRange range in this.Data.SerialKeys)
-				if (String.Compare(range.Begin, serial, StringComparison.OrdinalIgnoreCase) < 0 &&
-				  String.Compare(serial, range.End, StringComparison.OrdinalIgnoreCase) < 0)
+				if (decimal.TryParse(serial, out number) && decimal.TryParse(range.Begin, out begin) && decimal.TryParse(range.End, out end) &&
+				  begin <= number && number <= end)
 					return true;
 
 			return false;
@@ -174,7 +175,7 @@ namespace MineTro.Licensing
 	}
 
 	/// <summary>
-	/// Begin and End are compared as text by IsSerialBlacklisted, so they are stored unparsed.
+	/// Begin and End are stored as read; IsSerialBlacklisted compares them as numbers.
 	/// </summary>
 	public struct SerialKeyRange
 	{

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 
 namespace MineTro.Licensing
 {
-    /// <summary> Window:- TrialAlertWindow - Shows the trial days expired notifier </summary>
+    /// <summary> Window:- TrialAlertWindow - Shows when the running trial ends </summary>
     public partial class TrialAlertWindow : Window
     {
         /// <summary> Magic Dependency property </summary>  

@@ -20,9 +20,9 @@ namespace MineTro.Licensing
 			{
 				System.DateTime date = (System.DateTime)value;
 				double totalDays = date.Subtract(System.DateTime.Now).TotalDays;
-				// 30 days counts as the full trial: 15 days left gives 50, 0 gives 100 and 3 days
-				// past gives 110. Because of Abs, 45 days left gives 50.
-				return System.Math.Abs(100 - ((totalDays / 30) * (100)));
+				// 30 days counts as the full trial: 15 days left gives 50, 0 gives 100; more than
+				// 30 days left gives 0 and a past end gives 100.
+				return System.Math.Max(0, System.Math.Min(100, 100 - ((totalDays / 30) * (100))));
 			}
 			// Input that is not a date reports the trial as fully used.
 			return 100;
