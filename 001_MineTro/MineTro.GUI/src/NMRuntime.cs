@@ -22,12 +22,6 @@ namespace MineTro.GUI
         /// select the branch in the active window).</summary>
         public static event Action<string, string> OpenMindMapHandler;
 
-        public static void OpenMindMap(string file, string branchToSelect)
-        {
-            Action<string, string> handler = OpenMindMapHandler;
-            if (handler != null) handler(file, branchToSelect);
-        }
-
         public static void ShowDemoModeWarning()
         {
             PowerGui.MessageBoxEx.Show(MsgStr.DemoModeWarning, MsgStr.Problem);
