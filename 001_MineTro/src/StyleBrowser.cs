@@ -70,7 +70,7 @@ namespace MineTro
 				_styleType = value;
 				switch (value)
 				{
-					case StyleType.Graphic:
+					case StyleType.Shape:
 						this.radioButtonGraphic.IsChecked = true;
 						break;
 					default:
@@ -109,9 +109,9 @@ namespace MineTro
 		{
 			// Both radio buttons share this handler.
 			if (this.radioButtonBackground.IsChecked == true)
-				StyleType = StyleType.BackgroundShape;
+				StyleType = StyleType.Background;
 			else if (this.radioButtonGraphic.IsChecked == true)
-				StyleType = StyleType.Graphic;
+				StyleType = StyleType.Shape;
 		}
 
 		private void NMButtonDropDown_Checked(object sender, RoutedEventArgs e)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -6,6 +7,7 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using MineTro.Data.Utils;
+using MineTro.Utils;
 using MineTro.Utils.Logging;
 
 namespace MineTro.Data.Styles
@@ -14,7 +16,7 @@ namespace MineTro.Data.Styles
     /// Style is the class that defines the attributes that applied to both nodes and
     /// edges.
     /// </summary>
-    public class Style : IXmlSerializable, IStyleDataProvider
+    public class Style : IXmlSerializable, IStyleDataProvider, IApplyable
     {
         /// <summary>
         /// Loads from directory.
@@ -70,6 +72,39 @@ namespace MineTro.Data.Styles
         {
             get { return GetValue<string>("NMStyleName"); }
             set { SetValue("NMStyleName", value); }
+        }
+
+        /// <summary>
+        /// The theme the style ships with; null for a custom style.
+        /// </summary>
+        public string ThemeID
+        {
+            get { return GetValue<string>("NMThemeID"); }
+            set { SetValue("NMThemeID", value); }
+        }
+
+        public bool IsThemeStyle
+        {
+            get { return !string.IsNullOrEmpty(ThemeID); }
+        }
+
+        /// <summary>
+        /// A style with a map part styles a map's background; any other styles shapes.
+        /// </summary>
+        public MineTro.Data.Styles.StyleType Type
+        {
+            get
+            {
+                foreach (StylePart part in Parts)
+                    if (part is MapStylePart)
+                        return MineTro.Data.Styles.StyleType.Background;
+                return MineTro.Data.Styles.StyleType.Shape;
+            }
+        }
+
+        public override string ToString()
+        {
+            return Name;
         }
 
 
@@ -232,7 +267,7 @@ namespace MineTro.Data.Styles
             if (typeof(T).IsEnum)
             {
                 Type underlyingType = Enum.GetUnderlyingType(typeof(T));
-                target[key] = Convert.ChangeType(value, Type.GetTypeCode(underlyingType));
+                target[key] = Convert.ChangeType(value, System.Type.GetTypeCode(underlyingType));
                 return;
             }
             target[key] = value;
@@ -275,6 +310,41 @@ namespace MineTro.Data.Styles
                 }
             }
             return false;
+        }
+
+        /// <summary>
+        /// Applies the style as one undo step of the first object's undo manager.
+        /// </summary>
+        void IApplyable.ApplyStyle(IEnumerable objects)
+        {
+            List<object> list = new List<object>();
+            foreach (object o in objects)
+                list.Add(o);
+            IUndoSource source = list.Find(o => o is IUndoSource) as IUndoSource;
+            using (UndoManager.BeginGroup(source, Name))
+            {
+                ApplyStyle(list);
+            }
+        }
+
+        /// <summary>
+        /// The part of that kind, made and added when the style has none yet.
+        /// </summary>
+        public T GetPart<T>() where T : StylePart
+        {
+            foreach (StylePart part in Parts)
+                if (part is T)
+                    return (T)part;
+            foreach (string name in new[] { "map", "graphic", "branch" })
+            {
+                StylePart part = StylePart.CreatePart(name, this);
+                if (part is T)
+                {
+                    Parts.Add(part);
+                    return (T)part;
+                }
+            }
+            return null;
         }
 
         /// <summary>

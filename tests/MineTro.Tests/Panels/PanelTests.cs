@@ -1,0 +1,124 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using MineTro.Data;
+using MineTro.GUI;
+using MineTro.Tests.Data;
+using MineTro.Tests.NRichEdit;
+using MineTro.Tests.PowerGuiControls;
+using PowerGui.Cells;
+using PowerGui.Tree;
+using Xunit;
+using TreeNode = PowerGui.Tree.TreeNode;
+
+namespace MineTro.Tests.Panels
+{
+    /// <summary>The side panels' WinForms cores on a document, as their WPF hosts hold them.</summary>
+    [Collection("WinForms")]
+    public class PanelTests
+    {
+        [Fact]
+        public void NoteTypedForABranchIsItsNoteAndUndoTakesItBack()
+        {
+            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
+            NMMapBranch branch = MapTests.Child(doc.Maps[0].Root, "A");
+            var view = new BranchNotesView();
+            using (GridTreeTests.Show(view))
+            {
+                view.Branch = branch;
+                Ui.Type(view.TextView, "N");
+                Assert.Equal("N", Assert.Single(branch.BranchNotes).Text.String);
+                Ui.Type(view.TextView, "o");
+                Assert.Equal("No", branch.BranchNotes[0].Text.String);
+
+                doc.UndoManager.Undo();
+                Assert.Equal("N", branch.BranchNotes[0].Text.String);
+                doc.UndoManager.Undo();
+                Assert.Empty(branch.BranchNotes);
+            }
+        }
+
+        [Fact]
+        public void OutlineShowsTheBranchesInOrderAndRenamesThem()
+        {
+            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
+            NMMap map = doc.Maps[0];
+            NMMapBranch a = MapTests.Child(map.Root, "A");
+            MapTests.Child(a, "A1");
+            NMMapBranch b = MapTests.Child(map.Root, "B");
+            var view = new OutlineView();
+            using (GridTreeTests.Show(view))
+            {
+                view.Map = map;
+                TreeNode root = Assert.Single(view.Nodes);
+                Assert.Same(map.Root, root.Tag);
+                Assert.Equal(new object[] { a, b }, root.ChildNodes.Select(n => n.Tag).ToArray());
+                Assert.Equal("A1", root.ChildNodes[0].ChildNodes[0].Value);
+
+                NMMapBranch[] chosen = null;
+                view.SelectedBranchesChanged += (s, e) => chosen = e.Value;
+                view.Selection.SelectedNode = root.ChildNodes[1];
+                Assert.Equal(new[] { b }, chosen);
+
+                TreeNode node = root.ChildNodes[0];
+                Assert.True(view.Cells[node].StartEditing(new TreeCellEventArgs(view, node)));
+                ((DefaultTreeCell<TextBox>)view.Cells[node]).Editor.Text = "Alpha";
+                view.EditorManager.StopEditing();
+                Assert.Equal("Alpha", a.EnclosedTextArea.Text.String);
+
+                MapTests.Child(b, "B1");
+                Assert.Equal("B1", view.Nodes[0].ChildNodes[1].ChildNodes[0].Value);
+            }
+        }
+
+        [Fact]
+        public void TaskPanelListsTaskBranchesAndEditsTheirPercentComplete()
+        {
+            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
+            NMMap map = doc.Maps[0];
+            NMMapBranch a = MapTests.Child(map.Root, "A");
+            a.StartDate = new DateTime(2024, 3, 1);
+            a.EndDate = new DateTime(2024, 3, 8);
+            MapTests.Child(map.Root, "No task");
+            NMMapBranch c = MapTests.Child(map.Root, "C");
+            c.Priority = 2;
+            var panel = new TaskPanel();
+            using (GridTreeTests.Show(panel))
+            {
+                panel.Document = doc;
+                Assert.Equal(new[] { a, c }, panel.Branches);
+
+                Assert.True(panel.StartEditing(0, 4));
+                var cell = (NumCell)panel.CellManager[4];
+                cell.NumEditor.Value = 40m;
+                cell.StopEditing();
+                Assert.Equal(40f, a.PercentageComplete);
+
+                NMMapBranch[] chosen = null;
+                panel.SelectedBranchesChanged += (s, e) => chosen = e.Value;
+                panel.Selection.Add(1, 0);
+                Assert.Equal(new[] { c }, chosen);
+            }
+        }
+
+        [Fact]
+        public void ScriptTypedForABranchKeepsTheChosenStyleInTheScreenplay()
+        {
+            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
+            NMMapBranch a = MapTests.Child(doc.Maps[0].Root, "A");
+            var view = new ScreenwritingView();
+            using (GridTreeTests.Show(view))
+            {
+                view.Branch = a;
+                view.SelectedStyle = ScreenWriterXml.SWStyle.CharacterName;
+                Ui.Type(view.TextView, "BOB");
+                Assert.Equal("BOB", a.ScreenwriterText.String);
+                Assert.Equal(ScreenWriterXml.SWStyle.CharacterName, ScreenWriterXml.GetStyle(a.ScreenwriterText.Text, 0));
+
+                global::PowerGui.Text.Document script = a.ToScreenWriterDocument(SW_INCL.ALL_SCRIPT);
+                int line = script.Text.GetLineIndex(script.ToString().IndexOf("BOB"));
+                Assert.Equal(ScreenWriterXml.SWStyle.CharacterName, ScreenWriterXml.GetStyle(script, line));
+            }
+        }
+    }
+}
