@@ -44,7 +44,7 @@ namespace MineTro
     /// This is a main window, containing links to other windows, toolbar and statusbar
     /// Interaction logic for DocumentWindow.xaml
     /// </summary>
-    public partial class DocumentWindow : RibbonWindow , ISearchResultNavigator
+    public partial class DocumentWindow : RibbonWindow , ISearchResultNavigator, IAutoSave
     {
         #region static parts
         #region UndoManagerGroupsProperty
@@ -214,7 +214,7 @@ namespace MineTro
             Closed += new EventHandler(DocumentWindow_Closed);
             // The Home tab is selected after construction finishes, replacing any tab selected
             // while the window was being built.
-            Dispatcher.BeginInvoke(DispatcherPriority.Render, new VoidTarget(delegate
+            Dispatcher.BeginInvoke(DispatcherPriority.Render, new SimpleAction(delegate
                 {
                     ribbonControl.SelectedItem = ribbonTabHome;
                 })
@@ -419,7 +419,7 @@ namespace MineTro
                 DataProvider.Initialize();
                 MineTro.ImageLibrary.ThreadedImageLoader.Initialize(App.EnablePlatinumFeatures);
                 //Process showing the Welcome Tutorial Window
-                Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new VoidTarget(delegate
+                Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new SimpleAction(delegate
                 {
                     if (MineTro.GUI.Tutor.TutorialMessageBox.QueryUserShowTutorials())
                         ShowTutorWindow();
@@ -1258,7 +1258,7 @@ namespace MineTro
                             using (JpgExportDialog jpgDialog = new JpgExportDialog())
                             {
                                 if (jpgDialog.ShowImage(image) == System.Windows.Forms.DialogResult.OK)
-                                    ImageUtil.SaveJpeg(file, image, ImportExportSettings.Shared.JpgExportQuality);
+                                    PowerGui.Utils.ImageUtil.SaveJpeg(file, image, ImportExportSettings.Shared.JpgExportQuality);
                             }
                         }
                         return;
@@ -1282,10 +1282,9 @@ namespace MineTro
                     case ".xps":
                         Logger.Shared.Log(LogSeverity.Error, "Unsupported SaveFile extension", Path.GetExtension(file).ToLower());
                         return;
-                    // A template is registered with the template list and then falls through to
-                    // the native save below. It is kept out of the recent files.
+                    // A template takes the native save below and then joins the template list
+                    // (once it is written). It is kept out of the recent files.
                     case ".nmtemplate":
-                        MineTro.GUI.DataProvider.AddTemplate(file);
                         break;
                     case ".nmind":
 
@@ -1309,6 +1308,8 @@ namespace MineTro
                         System.IO.File.Copy(file, backupFile, true);
                     }
                 Document.Save(file, true);
+                if (ext == ".nmtemplate")
+                    MineTro.GUI.DataProvider.AddTemplate(file);
             }
             catch (Exception e)
             {
@@ -1327,7 +1328,7 @@ namespace MineTro
             {
                 // The first plugin that claims the file does the import. Later plugins are never
                 // asked.
-                foreach (Type pluginType in PluginManager.Instance.ImportPlugins)
+                foreach (Type pluginType in MineTro.GUI.Plugins.PluginManager.Instance.ImportPlugins)
                 {
                     IImport import = Activator.CreateInstance(pluginType) as IImport;
                     if (import.CanImportDocument(file))
@@ -1858,7 +1859,7 @@ namespace MineTro
                 && e.Value.Messages.Length > 0
                 && e.Value.Messages[0] is string)
             {
-                Dispatcher.BeginInvoke(new EmptyAction(delegate
+                Dispatcher.BeginInvoke(new SimpleAction(delegate
                 {
                     this.statusText.Text = e.Value.Messages[0] as string;
                     if (statusTimer == null)
