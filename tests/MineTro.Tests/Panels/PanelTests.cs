@@ -1,4 +1,7 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using MineTro.Data;
@@ -118,6 +121,45 @@ namespace MineTro.Tests.Panels
                 global::PowerGui.Text.Document script = a.ToScreenWriterDocument(SW_INCL.ALL_SCRIPT);
                 int line = script.Text.GetLineIndex(script.ToString().IndexOf("BOB"));
                 Assert.Equal(ScreenWriterXml.SWStyle.CharacterName, ScreenWriterXml.GetStyle(script, line));
+            }
+        }
+    
+        class DropView : NovaView
+        {
+            public void Drag(DragEventArgs e) { OnDragOver(e); }
+            public void Drop(DragEventArgs e) { OnDragDrop(e); }
+        }
+
+        [Fact]
+        public void ImageDroppedFromTheLibraryOnABranchBecomesItsImage()
+        {
+            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
+            NMMapBranch a = MapTests.Child(doc.Maps[0].Root, "A");
+            byte[] png;
+            using (var bmp = new Bitmap(12, 8))
+            using (var stream = new MemoryStream())
+            {
+                bmp.Save(stream, ImageFormat.Png);
+                png = stream.ToArray();
+            }
+            // What the image library's tree puts on a drag.
+            var data = new DataObject();
+            data.SetData(NMDataTypes.NamedImageData, new NamedImageData("dot.png", png));
+            var view = new DropView();
+            using (GridTreeTests.Show(view))
+            {
+                view.Map = doc.Maps[0];
+                view.ShowBranch(a);
+                Rectangle r = view.ToControl(a.MainGraphic.Bounds);
+                Point p = view.PointToScreen(new Point(r.X + r.Width / 2, r.Y + r.Height / 2));
+                var e = new DragEventArgs(data, 0, p.X, p.Y, DragDropEffects.All, DragDropEffects.None);
+                view.Drag(e);
+                Assert.Equal(DragDropEffects.Copy, e.Effect);
+                view.Drop(e);
+                Assert.Equal(new Size(12, 8), a.EnclosedImage.Image.Size);
+
+                doc.UndoManager.Undo();
+                Assert.Null(a.EnclosedImage);
             }
         }
     }

@@ -36,6 +36,7 @@ namespace MineTro.GUI
             MinZoom = 0.2f;
             MaxZoom = 5f;
             Scrolled += delegate { PlaceEditor(); };
+            AllowDrop = true;
         }
 
         #region Map
@@ -187,6 +188,37 @@ namespace MineTro.GUI
         }
 
         public event EventHandler<GenericEventArgs<NMGraphic>> DoubleClicked;
+
+        /// <summary>An image from the image library (a NamedImageData) can be dropped on a branch.</summary>
+        protected override void OnDragOver(DragEventArgs e)
+        {
+            base.OnDragOver(e);
+            e.Effect = e.Data.GetDataPresent(NMDataTypes.NamedImageData) && BranchAt(new Point(e.X, e.Y)) != null
+                ? DragDropEffects.Copy : DragDropEffects.None;
+        }
+
+        protected override void OnDragDrop(DragEventArgs e)
+        {
+            base.OnDragDrop(e);
+            NamedImageData image = e.Data.GetData(NMDataTypes.NamedImageData) as NamedImageData;
+            NMMapBranch branch = BranchAt(new Point(e.X, e.Y));
+            if (image != null && branch != null) SetImage(branch, image);
+        }
+
+        NMMapBranch BranchAt(Point screenPoint)
+        {
+            if (map == null) return null;
+            NMGraphic gr = mapUI.GraphicAt(ToClient(PointToClient(screenPoint)));
+            return gr != null && gr.Branch != null && gr == gr.Branch.MainGraphic ? gr.Branch : null;
+        }
+
+        /// <summary>The image becomes the branch's image, in one undo step.</summary>
+        public void SetImage(NMMapBranch branch, NamedImageData image)
+        {
+            Image picture = PowerGui.Utils.ImageUtil.GetImage(image.Data);
+            if (picture == null) return;
+            branch.EnclosedImage = new NMImage { Image = picture };
+        }
 
         /// <summary>A character typed on a selected branch starts editing and replaces its text.</summary>
         protected override void OnKeyPress(KeyPressEventArgs e)
