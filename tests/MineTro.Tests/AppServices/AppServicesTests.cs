@@ -83,7 +83,12 @@ namespace MineTro.Tests.AppServices
         [Fact]
         public void TemplatesLoadAndSavedTemplatesJoinThem()
         {
+            // xunit's test context runs posted callbacks on the thread pool, in no order; the
+            // application's dispatcher runs them in order, as reading on the worker itself does.
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
             DataProvider.Initialize();
+            SynchronizationContext.SetSynchronizationContext(context);
             Assert.True(SpinWait.SpinUntil(() => !DataProvider.TemplatesLoading, 30000));
             Assert.Contains("Topic", DataProvider.TemplateMaps.Select(RootText));
             Assert.Contains("Project", DataProvider.TemplateMaps.Select(RootText));
