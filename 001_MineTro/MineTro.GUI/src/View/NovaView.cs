@@ -389,8 +389,8 @@ namespace MineTro.GUI
             return Inserted(branch.CreateChild());
         }
 
-        /// <summary>Adds a child with the given text to the selected branch (or the root).</summary>
-        public NMMapBranch AddChild(string text)
+        /// <summary>Adds a child with the given text (and a note, when one is given) to the selected branch (or the root).</summary>
+        public NMMapBranch AddChild(string text, string note = null)
         {
             if (map == null || map.Root == null) return null;
             StopEditing();
@@ -399,6 +399,12 @@ namespace MineTro.GUI
             {
                 NMMapBranch child = branch.CreateChild();
                 child.EnclosedTextArea.Text.String = text;
+                if (!string.IsNullOrEmpty(note))
+                {
+                    NMAttachedText attached = new NMAttachedText();
+                    child.BranchNotes.Add(attached);
+                    attached.Text.String = note;
+                }
                 return child;
             }
         }

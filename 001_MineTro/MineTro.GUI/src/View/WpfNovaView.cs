@@ -5,6 +5,7 @@ using System.Windows.Forms.Integration;
 using System.Windows.Input;
 using System.Windows.Media;
 using MineTro.Data;
+using MineTro.GUI.Plugins;
 using MineTro.Search;
 
 namespace MineTro.GUI
@@ -132,18 +133,19 @@ namespace MineTro.GUI
 
         /// <summary>
         /// Adds the suggested word as a child of the selected branch (or the root). The parameter
-        /// is the word, or the word paired with its definitions (a KeyValuePair keyed by it).
+        /// is the word, or the word paired with its definitions, which become the child's note.
         /// </summary>
         void command_AddSuggestion_exec(object sender, ExecutedRoutedEventArgs e)
         {
             string word = e.Parameter as string;
-            if (word == null && e.Parameter != null)
+            string note = null;
+            if (e.Parameter is KeyValuePair<string, WordDefinition[]>)
             {
-                System.Reflection.PropertyInfo key = e.Parameter.GetType().GetProperty("Key");
-                if (e.Parameter.GetType().IsGenericType && e.Parameter.GetType().GetGenericTypeDefinition() == typeof(KeyValuePair<,>))
-                    word = key.GetValue(e.Parameter, null) as string;
+                KeyValuePair<string, WordDefinition[]> pair = (KeyValuePair<string, WordDefinition[]>)e.Parameter;
+                word = pair.Key;
+                note = string.Join(Environment.NewLine, Array.ConvertAll(pair.Value, d => d.Definition));
             }
-            if (!string.IsNullOrEmpty(word)) view.AddChild(word);
+            if (!string.IsNullOrEmpty(word)) view.AddChild(word, note);
         }
 
         void command_AddSuggestion_can(object sender, CanExecuteRoutedEventArgs e)
