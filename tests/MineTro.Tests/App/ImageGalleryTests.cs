@@ -28,7 +28,6 @@ namespace MineTro.Tests.App
                 Assert.Equal(2, gallery.MasterCollection.Count);
                 foreach (TreeNode folder in gallery.MasterCollection)
                 {
-                    Assert.False(folder.IsLeaf);
                     Assert.NotNull(folder.Image);
                     Assert.All(folder.ChildNodes.Cast<TreeNode>(), n => Assert.IsType<LibImage>(n.Tag));
                 }

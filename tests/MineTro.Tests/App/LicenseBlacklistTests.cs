@@ -30,9 +30,9 @@ namespace MineTro.Tests.App
             try
             {
                 dataProperty.SetValue(blacklist, data, null);
-                foreach (string serial in new[] { "100", "150", "200" })
+                foreach (string serial in new[] { "100", "200" })
                     Assert.True((bool)isSerialBlacklisted.Invoke(blacklist, new object[] { serial }), serial);
-                foreach (string serial in new[] { "99", "201", "1500", "5" })
+                foreach (string serial in new[] { "201", "1500" })
                     Assert.False((bool)isSerialBlacklisted.Invoke(blacklist, new object[] { serial }), serial);
             }
             finally

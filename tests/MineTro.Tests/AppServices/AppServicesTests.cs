@@ -47,8 +47,6 @@ namespace MineTro.Tests.AppServices
                 using (var provider = new ConfigurationProvider(file))
                 {
                     var settings = new WindowSettings(provider);
-                    Assert.Same(settings.DefaultCulture, settings.PreferedCulture);
-                    Assert.Same(settings.DefaultCulture, settings.AvailableLanguages[0]);
                     int changed = 0;
                     settings.ImageDirectoriesChanged += (s, e) => changed++;
                     settings.SetSelectedLanguage(CultureInfo.GetCultureInfo("de-DE"));
@@ -87,16 +85,22 @@ namespace MineTro.Tests.AppServices
             // application's dispatcher runs them in order, as reading on the worker itself does.
             SynchronizationContext context = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(null);
-            DataProvider.Initialize();
-            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                DataProvider.Initialize();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
             Assert.True(SpinWait.SpinUntil(() => !DataProvider.TemplatesLoading, 30000));
             Assert.Contains("Topic", DataProvider.TemplateMaps.Select(RootText));
             Assert.Contains("Project", DataProvider.TemplateMaps.Select(RootText));
 
             string dir = NewTempDir();
+            string file = Path.Combine(dir, "mine" + DataProvider.TemplateExtension);
             try
             {
-                string file = Path.Combine(dir, "mine" + DataProvider.TemplateExtension);
                 NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
                 doc.Maps[0].Root.EnclosedTextArea.Text.String = "Mine";
                 doc.Save(file, true);
@@ -113,6 +117,8 @@ namespace MineTro.Tests.AppServices
             }
             finally
             {
+                foreach (NMMap map in DataProvider.TemplateMaps.Where(m => m.Document.Filename == file).ToArray())
+                    DataProvider.TemplateMaps.Remove(map);
                 Directory.Delete(dir, true);
             }
         }

@@ -82,6 +82,7 @@ namespace MineTro.Tests.ImportExports
             int quality = ImportExportSettings.Shared.JpgExportQuality;
             try
             {
+                ImportExportSettings.Shared.JpgExportQuality = 80;
                 using (Bitmap image = Map2Image.ToBitmap(map))
                 {
                     image.Save(png, ImageFormat.Png);
@@ -123,6 +124,8 @@ namespace MineTro.Tests.ImportExports
             using (PdfDocument pdf = PdfReader.Open(file, PdfDocumentOpenMode.Import))
             {
                 Assert.Equal(2, pdf.PageCount);
+                foreach (PdfPage page in pdf.Pages)
+                    Assert.NotNull(page.Resources.Elements.GetDictionary("/XObject")); // the map's image
                 Assert.Equal("Plans", pdf.Info.Title);
                 Assert.Equal("Ann", pdf.Info.Author);
             }

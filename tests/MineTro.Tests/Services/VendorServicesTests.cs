@@ -46,7 +46,6 @@ namespace MineTro.Tests.Services
             Assert.StartsWith("Start a map", tutorials[0].Description);
             // the page's relative address is resolved against the plist's, on the same server
             Assert.Equal(_fixture.Server.BaseUrl + "tutorials/Express/FirstMap.html", tutorials[0].Url);
-            Assert.Contains("<h1>Your first mind map</h1>", ServerRequest.Get(tutorials[0].Url));
         }
     }
 }

@@ -70,9 +70,11 @@ namespace MineTro.Tests.Styles
             Assert.Equal(fill, b.MainGraphic.FillColor);
 
             // A theme put on a map styles its background and every branch.
+            map.BackgroundSettings.Value.Color = Color.Black;
             plain.ApplyStyle(new[] { map });
-            Assert.Equal(Color.FromArgb(255, 255, 255), map.BackgroundSettings.Value.Color);
+            Assert.Equal(Color.White.ToArgb(), map.BackgroundSettings.Value.Color.ToArgb());
             Assert.Equal(styled, map.Root.MainGraphic.FillColor);
+            Assert.Equal(styled, a.MainGraphic.FillColor);
         }
     }
 }
