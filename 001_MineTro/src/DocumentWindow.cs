@@ -241,6 +241,8 @@ namespace MineTro
             {
                 FrameworkElement fe = toolsPanel.Children[_lastOpenTabIndex] as FrameworkElement;
                 UIElement panelContent = fe.Tag as UIElement;
+                // No panel is open yet, so there is no width to remember before the restored one.
+                _lastOpenTabIndex = -1;
                 if (panelContent != null)
                     ShowPanel(panelContent, Visibility.Visible);
             }
@@ -829,6 +831,9 @@ namespace MineTro
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
+            // The panel still open keeps its width too.
+            if (_lastOpenTabIndex != -1 && _lastOpenTabIndex < _panelWidths.Length && columnPanels.Width.Value > MinimumPanelWidth)
+                _panelWidths[_lastOpenTabIndex] = columnPanels.Width.Value;
             EditorSettings.Shared.LastOpenTabIndex = _lastOpenTabIndex;
             EditorSettings.Shared.PanelWidths = _panelWidths;
             EditorSettings.Shared.MainWindowMaximized = WindowState == WindowState.Maximized;

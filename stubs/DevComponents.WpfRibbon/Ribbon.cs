@@ -3,6 +3,7 @@
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace DevComponents.WpfRibbon
 {
@@ -15,6 +16,9 @@ namespace DevComponents.WpfRibbon
 		static Ribbon()
 		{
 			DefaultStyleKeyProperty.OverrideMetadata(typeof(Ribbon), new FrameworkPropertyMetadata(typeof(Ribbon)));
+			// Like a toolbar, the ribbon is a focus scope: the commands of its controls go to the
+			// element that has the window's focus (the map view), not to the control clicked.
+			FocusManager.IsFocusScopeProperty.OverrideMetadata(typeof(Ribbon), new FrameworkPropertyMetadata(true));
 		}
 
 		readonly Collection<ContextGroup> contextGroups = new Collection<ContextGroup>();

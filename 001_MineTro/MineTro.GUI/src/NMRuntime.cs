@@ -1,5 +1,6 @@
 using System;
 using MineTro.Utils;
+using MineTro.Utils.Logging;
 using PowerGui.Utils;
 
 namespace MineTro.GUI
@@ -29,7 +30,8 @@ namespace MineTro.GUI
 
         public static void LogDemoModeWarningAsStatus()
         {
-            StatusMessageProvider.SetMessage(MsgStr.DemoModeWarning, StatusMessagePriority.High, StatusMessageType.Warning);
+            // Windows show informational log messages in their status bar.
+            Logger.Shared.Log(LogSeverity.Info, MsgStr.DemoModeWarning);
         }
     }
 }

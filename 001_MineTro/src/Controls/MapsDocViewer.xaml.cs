@@ -36,14 +36,15 @@ namespace MineTro.Controls
         {
             get
             {
-                return this._zoom;
+                // The selected map keeps its own zoom (its view and the mouse wheel change it too).
+                return SelectedMap != null ? SelectedMap.ZoomAmount : this._zoom;
             }
             set
             {
                 //増倍率の制限
                 if (value < 50) value = 50;
                 if (value > 500) value = 500;
-                if (_zoom == value) return;
+                if (Zoom == value) return;
                 _zoom = value;
                 // The selected map's view shows the map's zoom.
                 if (SelectedMap != null) SelectedMap.ZoomAmount = (float)value;

@@ -210,5 +210,19 @@ namespace MineTro.Tests.View
                 Assert.False(view.CanNavigateTo(elsewhere));
             }
         }
+
+        [Fact]
+        public void TheViewZoomsAsItsMapAndTheMapKeepsTheViewsZoom()
+        {
+            NMMap map = NMMapsDoc.CreateDefaultDocument().Maps[0];
+            using (Form form = new Form())
+            {
+                NovaView view = Show(form, map, new Size(150, 120));
+                map.ZoomAmount = 150;
+                Assert.Equal(1.5f, view.Zoom);
+                view.Zoom = 2f; // as the mouse wheel zooms
+                Assert.Equal(200f, map.ZoomAmount);
+            }
+        }
     }
 }

@@ -52,14 +52,6 @@ namespace MineTro.GUI
             }
         }
 
-        /// <summary>
-        /// The note being edited: the branch's first note, or the one it gets on first typing.
-        /// </summary>
-        public NMAttachedText Note
-        {
-            get { return _note; }
-        }
-
         private void Note_DocumentChanged(object sender, DocumentEventArgs e)
         {
             _note.Text.Text.DocumentChanged -= Note_DocumentChanged;

@@ -58,11 +58,6 @@ namespace MineTro.GUI
             get { return _branches.AsReadOnly(); }
         }
 
-        public SimpleGridModel Model
-        {
-            get { return _model; }
-        }
-
         public event EventHandler<GenericEventArgs<NMMapBranch[]>> SelectedBranchesChanged;
 
         private static bool HasTaskData(NMMapBranch branch)

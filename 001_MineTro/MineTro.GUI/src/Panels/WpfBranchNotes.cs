@@ -53,7 +53,7 @@ namespace MineTro.GUI
             NMMapBranch branch = obj == null ? null : obj.SourceObject as NMMapBranch;
             if (branch == null || obj.ChunkIndex < 1 || obj.ChunkIndex > branch.BranchNotes.Count)
                 return false;
-            return Branch == null || (branch.Map != null && Branch.Map != null && branch.Map.Document == Branch.Map.Document);
+            return Branch != null && branch.Map != null && Branch.Map != null && branch.Map.Document == Branch.Map.Document;
         }
 
         public void NavigateTo(SearchResultDescriptor obj)

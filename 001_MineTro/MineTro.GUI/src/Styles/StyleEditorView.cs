@@ -41,11 +41,6 @@ namespace MineTro.GUI
             _preview.Map = _sample.Maps[0];
         }
 
-        public NovaView Preview
-        {
-            get { return _preview; }
-        }
-
         public Style Style
         {
             get { return _style; }

@@ -72,11 +72,8 @@ namespace MineTro.GUI
                     Zoom = map.ZoomAmount / 100f;
                 }
                 Invalidate();
-                if (MapChanged != null) MapChanged(this, EventArgs.Empty);
             }
         }
-
-        public event EventHandler MapChanged;
 
         public MapUI MapUI
         {
@@ -88,16 +85,11 @@ namespace MineTro.GUI
             RectangleF area = e.Value;
             area.Inflate(4, 4);
             Invalidate(ToControl(area));
-            if (MapInvalidated != null) MapInvalidated(this, EventArgs.Empty);
         }
-
-        /// <summary>Raised when a part of the map changed, so pictures of it are out of date.</summary>
-        public event EventHandler MapInvalidated;
 
         void map_Changed(object sender, EventArgs e)
         {
             Invalidate();
-            if (MapInvalidated != null) MapInvalidated(this, EventArgs.Empty);
         }
 
         void map_CanvasSizeChanged(object sender, GenericOldNewValueEventArgs<SizeF> e)
@@ -108,6 +100,14 @@ namespace MineTro.GUI
         void map_ZoomAmountChanged(object sender, GenericRoutedOldNewValueEventArgs<float> e)
         {
             Zoom = e.Value / 100f;
+        }
+
+        /// <summary>A zoom of the view's own (the mouse wheel) goes to the map, which keeps it.</summary>
+        protected override void OnZoomChanged(EventArgs e)
+        {
+            base.OnZoomChanged(e);
+            if (map != null && Math.Abs(map.ZoomAmount - Zoom * 100f) > 0.01f)
+                map.ZoomAmount = Zoom * 100f;
         }
 
         /// <summary>The root moved by the canvas growth: the view follows, so the map stays put.</summary>
