@@ -300,8 +300,7 @@ namespace MineTro
             // A missing or empty path gives a new blank map, not an error.
             if ((!String.IsNullOrEmpty(file)) && System.IO.File.Exists(file))
             {
-                w.OpenFile(file);
-                w.SelectBranch(select);
+                w.OpenFile(file, select);
             }
             else
             {

@@ -229,10 +229,13 @@ namespace MineTro
         private void DocumentWindow_Loaded(object sender, RoutedEventArgs e)
         {
             // The widths array must have one entry per status-bar panel button. A stored array
-            // that is too short is discarded rather than padded.
+            // that is too short is discarded rather than padded; its new entries are -1, "no width
+            // yet", as the hide path stores.
             if (_panelWidths == null || _panelWidths.GetLength(0) < toolsPanel.Children.Count)
             {
                 _panelWidths = new double[toolsPanel.Children.Count];
+                for (int i = 0; i < _panelWidths.Length; i++)
+                    _panelWidths[i] = -1;
             }
 
             // _lastOpenTabIndex is -1 when no panel was open. Values outside the button range are
@@ -1326,6 +1329,12 @@ namespace MineTro
 
         public void OpenFile(string file)
         {
+            OpenFile(file, null);
+        }
+
+        /// <summary>The branch named by select is selected once the import has delivered the document.</summary>
+        public void OpenFile(string file, string select)
+        {
             if (String.IsNullOrEmpty(file) || !File.Exists((file)))
                 return;
             // This message is in force only while the plugins are scanned and the worker is
@@ -1399,6 +1408,7 @@ namespace MineTro
                                         {
 
                                             OpenDocument(file, newdoc);
+                                            SelectBranch(select);
 
                                         }
 

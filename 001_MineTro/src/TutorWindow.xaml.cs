@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using MineTro.GUI;
 using MineTro.GUI.Tutor;
 using System.Windows.Forms.Integration;
 using MineTro.ErrorReporting;
@@ -36,7 +37,7 @@ namespace MineTro
         private TutorialData[] LoadData() {
 			// The path segment selects the edition. Platinum takes precedence over Pro; anything
 			// else gets Express.
-			return TutorialDataLoader.LoadFromPList(string.Format("http://www.tutorials.example/Tutorials/Product4/Windows/{0}/TutorComponents.xml", App.EnablePlatinumFeatures ? "Platinum" : (App.EnableProFeatures ? "Pro" : "Express")));
+			return TutorialDataLoader.LoadFromPList(ServiceSettings.Shared.GetTutorialsUrl(App.EnablePlatinumFeatures ? "Platinum" : (App.EnableProFeatures ? "Pro" : "Express")));
         }
     }
 }

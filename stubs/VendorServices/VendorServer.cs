@@ -3,9 +3,11 @@
 //   POST /register     always refuses: no licence key is ever registered here;
 //   GET  /update       the newest version, read from the version file it is given;
 //   POST /feedback     stores the posted form as a text file in the feedback folder, answers "OK";
-//   GET  /tutorials/…  serves the files of the tutorial folder (the shipped one: tutorials/).
+//   GET  /Tutorials/Product4/Windows/…  serves the files of the tutorial folder (the shipped one:
+//                      tutorials/, one subfolder an edition).
 // Start: mono VendorServices.exe [port] [version file] [feedback folder] [tutorial folder];
-// MineTro's ServiceSettings then point at http://127.0.0.1:<port>/register, /update and /feedback.
+// MineTro's ServiceSettings then point at http://127.0.0.1:<port>/register, /update, /feedback and
+// /Tutorials/Product4/Windows.
 using System;
 using System.Collections.Specialized;
 using System.IO;
@@ -21,6 +23,7 @@ namespace VendorServices
 	{
 		readonly HttpListener _listener = new HttpListener();
 		readonly string _versionFile, _feedbackFolder, _tutorialFolder;
+		const string TutorialsPath = "/Tutorials/Product4/Windows/";
 
 		/// <summary>Listens on 127.0.0.1:port; port 0 takes a free port.</summary>
 		public VendorServer(int port, string versionFile, string feedbackFolder, string tutorialFolder)
@@ -79,9 +82,9 @@ namespace VendorServices
 				File.WriteAllText(Path.Combine(_feedbackFolder, name), sb.ToString());
 				Reply(context.Response, 200, "OK");
 			}
-			else if (path.StartsWith("/tutorials/"))
+			else if (path.StartsWith(TutorialsPath))
 			{
-				string file = Path.GetFullPath(Path.Combine(_tutorialFolder, Uri.UnescapeDataString(path.Substring("/tutorials/".Length))));
+				string file = Path.GetFullPath(Path.Combine(_tutorialFolder, Uri.UnescapeDataString(path.Substring(TutorialsPath.Length))));
 				if (file.StartsWith(_tutorialFolder + Path.DirectorySeparatorChar) && File.Exists(file))
 					Reply(context.Response, 200, File.ReadAllText(file), file.EndsWith(".html") ? "text/html" : "text/xml");
 				else
@@ -120,7 +123,7 @@ namespace VendorServices
 				args.Length > 2 ? args[2] : Path.Combine(dir, "feedback"),
 				args.Length > 3 ? args[3] : Path.Combine(dir, "tutorials")))
 			{
-				Console.WriteLine("Vendor services stand-in on {0} (register, update, feedback, tutorials/); Ctrl+C stops it.", server.BaseUrl);
+				Console.WriteLine("Vendor services stand-in on {0} (register, update, feedback, Tutorials/Product4/Windows/); Ctrl+C stops it.", server.BaseUrl);
 				Thread.Sleep(Timeout.Infinite);
 			}
 		}

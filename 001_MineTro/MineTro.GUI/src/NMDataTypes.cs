@@ -7,6 +7,8 @@ namespace MineTro.GUI
     {
         /// <summary>A NamedImageData: an image file's name and bytes.</summary>
         public const string NamedImageData = "MineTro.NamedImageData";
+        /// <summary>A NamedImageData dragged from the adornments library.</summary>
+        public const string AdornmentData = "MineTro.AdornmentData";
         /// <summary>The bytes of an image file.</summary>
         public const string ImageData = "MineTro.ImageData";
     }

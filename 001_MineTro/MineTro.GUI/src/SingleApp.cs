@@ -101,8 +101,10 @@ namespace MineTro.GUI
                 using (BinaryWriter writer = new BinaryWriter(client.GetStream()))
                 {
                     writer.Write(args.Length);
+                    // The first instance has a current folder of its own, so a file goes by its
+                    // full path.
                     foreach (string arg in args)
-                        writer.Write(arg ?? "");
+                        writer.Write(File.Exists(arg) ? Path.GetFullPath(arg) : arg ?? "");
                     writer.Flush();
                 }
             }

@@ -47,7 +47,7 @@ namespace MineTro.Controls
 
         /// <summary>
         /// Always enabled. The real command is queried with the current size only so its undo
-        /// source can be passed on.
+        /// source and range can be passed on.
         /// </summary>
         void cmdNotACommand(object sender, CanExecuteRoutedEventArgs e)
         {
@@ -55,6 +55,8 @@ namespace MineTro.Controls
             CommandCanExecuteParameter parameter = new CommandCanExecuteParameter(CommandParameter);
             CommandTool.CanExecute(this, parameter);
             CommandTool.SetUndoSource(e, parameter.UndoSource);
+            if (parameter.Minimum.HasValue && parameter.Maximum.HasValue)
+                CommandTool.SetMinMax(e, parameter.Minimum.Value, parameter.Maximum.Value);
         }
 
         public bool KeepRatio

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms.Integration;
+using MineTro.GUI;
 using MineTro.Resources;
 using MineTro.Utils;
 
@@ -38,6 +39,7 @@ namespace MineTro.ImageLibrary
             {
                 if (contentType == value) return;
                 contentType = value;
+                gallery.DragType = value == LibraryType.AdornmentLibrary ? NMDataTypes.AdornmentData : NMDataTypes.NamedImageData;
                 Reload();
             }
         }

@@ -31,9 +31,11 @@ namespace MineTro.Tests.AppServices
                 Assert.NotNull(first);
                 // A second instance finds the port taken: it is no server and sends instead.
                 Assert.Null(SingleAppChannel.TryListen(first.Port, a => { }));
-                SingleAppChannel.Send(first.Port, new[] { "map.nmind", "Ideas", "" });
+                // a file that exists goes by its full path, as the first instance has another folder
+                string file = Path.GetFileName(typeof(SingleAppChannel).Assembly.Location);
+                SingleAppChannel.Send(first.Port, new[] { file, "map.nmind", "Ideas", "" });
                 Assert.True(done.Wait(10000));
-                Assert.Equal(new[] { "map.nmind", "Ideas", "" }, received);
+                Assert.Equal(new[] { Path.GetFullPath(file), "map.nmind", "Ideas", "" }, received);
             }
         }
 

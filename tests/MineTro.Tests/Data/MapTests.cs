@@ -29,6 +29,8 @@ namespace MineTro.Tests.Data
             NMMap map = Assert.Single(doc.Maps);
             Assert.True(doc.IsDefault);
             Assert.Equal("Mind Map", map.Root.EnclosedTextArea.Text.String);
+            // the map tabs show a map by its text
+            Assert.Equal("Mind Map", map.ToString());
             PointF middle = Geometry.Middle(map.Root.BranchBounds);
             Assert.Equal(map.CanvasSize.Width / 2, middle.X, 0);
             Assert.Equal(map.CanvasSize.Height / 2, middle.Y, 0);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using MineTro.Data;
 using MineTro.Data.Graphics;
+using MineTro.Utils;
 using MineTro.Utils.Logging;
 using PowerGui.Text;
 using Xunit;
@@ -53,6 +54,11 @@ namespace MineTro.Tests.Data
             doc.Maps.Add(fromBranch);
             Assert.Equal("Sub", fromBranch.Root.Children.Single().EnclosedTextArea.Text.String);
             Assert.NotNull(fromBranch.Root.EnclosedImage.Image);
+            // the new map's root stands where a new map's root stands, on a canvas that holds it all
+            PointF middle = Geometry.Middle(fromBranch.Root.BranchBounds);
+            Assert.Equal(fromBranch.CanvasSize.Width / 2, middle.X, 0);
+            Assert.Equal(fromBranch.CanvasSize.Height / 2, middle.Y, 0);
+            Assert.True(new RectangleF(PointF.Empty, fromBranch.CanvasSize).Contains(fromBranch.GetDrawingBoundsForAllGraphics()));
         }
 
         [Fact]
@@ -88,7 +94,11 @@ namespace MineTro.Tests.Data
                 NMMapBranch a = MapTests.Child(doc.Maps[0].Root, "A");
                 a.HasBoundary = true;
                 a.StartDate = new DateTime(2022, 5, 6, 7, 8, 9);
+                // an export-style save leaves the document changed, a save under its own name clean
+                doc.Save(file, false);
+                Assert.True(doc.IsDirty);
                 doc.Save(file, true);
+                Assert.False(doc.IsDirty);
                 Assert.Equal(4f, NMDocumentPackageHelper.GetVersion(file));
 
                 NMMapsDoc opened = NMMapsDoc.Open(file, null);

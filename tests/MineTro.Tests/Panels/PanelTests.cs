@@ -131,7 +131,7 @@ namespace MineTro.Tests.Panels
         }
 
         [Fact]
-        public void ImageDroppedFromTheLibraryOnABranchBecomesItsImage()
+        public void ImageDroppedFromTheLibraryOnABranchBecomesItsImageAndAnAdornmentIsAdded()
         {
             NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
             NMMapBranch a = MapTests.Child(doc.Maps[0].Root, "A");
@@ -142,9 +142,6 @@ namespace MineTro.Tests.Panels
                 bmp.Save(stream, ImageFormat.Png);
                 png = stream.ToArray();
             }
-            // What the image library's tree puts on a drag.
-            var data = new DataObject();
-            data.SetData(NMDataTypes.NamedImageData, new NamedImageData("dot.png", png));
             var view = new DropView();
             using (GridTreeTests.Show(view))
             {
@@ -152,14 +149,28 @@ namespace MineTro.Tests.Panels
                 view.ShowBranch(a);
                 Rectangle r = view.ToControl(a.MainGraphic.Bounds);
                 Point p = view.PointToScreen(new Point(r.X + r.Width / 2, r.Y + r.Height / 2));
-                var e = new DragEventArgs(data, 0, p.X, p.Y, DragDropEffects.All, DragDropEffects.None);
-                view.Drag(e);
-                Assert.Equal(DragDropEffects.Copy, e.Effect);
-                view.Drop(e);
+                // What the image library's tree puts on a drag, under the graphics' or the adornments' type.
+                Action<string> drop = type =>
+                {
+                    var data = new DataObject();
+                    data.SetData(type, new NamedImageData("dot.png", png));
+                    var e = new DragEventArgs(data, 0, p.X, p.Y, DragDropEffects.All, DragDropEffects.None);
+                    view.Drag(e);
+                    Assert.Equal(DragDropEffects.Copy, e.Effect);
+                    view.Drop(e);
+                };
+                drop(NMDataTypes.NamedImageData);
                 Assert.Equal(new Size(12, 8), a.EnclosedImage.Image.Size);
-
                 doc.UndoManager.Undo();
                 Assert.Null(a.EnclosedImage);
+
+                drop(NMDataTypes.AdornmentData);
+                Assert.Null(a.EnclosedImage);
+                NMEnclosedGraphic adornment = Assert.Single(a.EnclosedGraphics, g => !g.IsOutlineNumber);
+                Assert.Equal("dot.png", adornment.Name);
+                Assert.Contains(adornment.Graphic, doc.Maps[0].AllGraphics(true));
+                doc.UndoManager.Undo();
+                Assert.DoesNotContain(adornment, a.EnclosedGraphics);
             }
         }
     }

@@ -12,7 +12,7 @@ namespace MineTro.Tests.Services
     /// </summary>
     public sealed class VendorServerFixture : IDisposable
     {
-        readonly string _registrationUrl, _updateUrl, _feedbackUrl;
+        readonly string _registrationUrl, _updateUrl, _feedbackUrl, _tutorialsUrl;
 
         public VendorServerFixture()
         {
@@ -27,9 +27,11 @@ namespace MineTro.Tests.Services
             _registrationUrl = settings.RegistrationUrl;
             _updateUrl = settings.UpdateUrl;
             _feedbackUrl = settings.FeedbackUrl;
+            _tutorialsUrl = settings.TutorialsUrl;
             settings.RegistrationUrl = Server.BaseUrl + "register";
             settings.UpdateUrl = Server.BaseUrl + "update";
             settings.FeedbackUrl = Server.BaseUrl + "feedback";
+            settings.TutorialsUrl = Server.BaseUrl + "Tutorials/Product4/Windows";
         }
 
         public VendorServer Server { get; private set; }
@@ -43,6 +45,7 @@ namespace MineTro.Tests.Services
             settings.RegistrationUrl = _registrationUrl;
             settings.UpdateUrl = _updateUrl;
             settings.FeedbackUrl = _feedbackUrl;
+            settings.TutorialsUrl = _tutorialsUrl;
             Server.Dispose();
             Directory.Delete(Folder, true);
         }

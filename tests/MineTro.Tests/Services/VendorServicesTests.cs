@@ -40,12 +40,12 @@ namespace MineTro.Tests.Services
         [Fact]
         public void TutorialsAreLoadedFromTheShippedPList()
         {
-            string url = _fixture.Server.BaseUrl + "tutorials/Express/TutorComponents.xml";
-            TutorialData[] tutorials = TutorialDataLoader.LoadFromPList(url);
+            // the address TutorWindow builds for the Express edition
+            TutorialData[] tutorials = TutorialDataLoader.LoadFromPList(ServiceSettings.Shared.GetTutorialsUrl("Express"));
             Assert.Equal(new[] { "Your first mind map", "Styles and shapes" }, tutorials.Select(t => t.Title));
             Assert.StartsWith("Start a map", tutorials[0].Description);
             // the page's relative address is resolved against the plist's, on the same server
-            Assert.Equal(_fixture.Server.BaseUrl + "tutorials/Express/FirstMap.html", tutorials[0].Url);
+            Assert.Equal(_fixture.Server.BaseUrl + "Tutorials/Product4/Windows/Express/FirstMap.html", tutorials[0].Url);
         }
     }
 }

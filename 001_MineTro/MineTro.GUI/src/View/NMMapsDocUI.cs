@@ -180,7 +180,10 @@ namespace MineTro.GUI
                 Image image = settings.Image;
                 if (image == null) continue;
                 e.CanExecute = true;
-                CommandTool.SetValue(e, settings.ImageSize.IsEmpty ? (SizeF)image.Size : settings.ImageSize);
+                SizeF size = settings.ImageSize.IsEmpty ? (SizeF)image.Size : settings.ImageSize;
+                CommandTool.SetValue(e, size);
+                // The sliders reach the larger of the map's canvas and the image's current size.
+                CommandTool.SetMinMax(e, 1, Math.Max(Math.Max(map.CanvasSize.Width, map.CanvasSize.Height), Math.Max(size.Width, size.Height)));
                 CommandTool.SetUndoSource(e, map);
                 break;
             }

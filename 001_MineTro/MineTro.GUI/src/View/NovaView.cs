@@ -189,11 +189,12 @@ namespace MineTro.GUI
 
         public event EventHandler<GenericEventArgs<NMGraphic>> DoubleClicked;
 
-        /// <summary>An image from the image library (a NamedImageData) can be dropped on a branch.</summary>
+        /// <summary>An image or an adornment from the image library (a NamedImageData) can be dropped on a branch.</summary>
         protected override void OnDragOver(DragEventArgs e)
         {
             base.OnDragOver(e);
-            e.Effect = e.Data.GetDataPresent(NMDataTypes.NamedImageData) && BranchAt(new Point(e.X, e.Y)) != null
+            e.Effect = (e.Data.GetDataPresent(NMDataTypes.NamedImageData) || e.Data.GetDataPresent(NMDataTypes.AdornmentData))
+                && BranchAt(new Point(e.X, e.Y)) != null
                 ? DragDropEffects.Copy : DragDropEffects.None;
         }
 
@@ -203,6 +204,8 @@ namespace MineTro.GUI
             NamedImageData image = e.Data.GetData(NMDataTypes.NamedImageData) as NamedImageData;
             NMMapBranch branch = BranchAt(new Point(e.X, e.Y));
             if (image != null && branch != null) SetImage(branch, image);
+            NamedImageData adornment = e.Data.GetData(NMDataTypes.AdornmentData) as NamedImageData;
+            if (adornment != null && branch != null) branch.CreateAdornment(adornment.Name, adornment.Data);
         }
 
         NMMapBranch BranchAt(Point screenPoint)

@@ -307,6 +307,12 @@ namespace MineTro.Data
                 return GetUserName();
             }
         }
+
+        /// <summary>The map tabs, the map picker and the template list show a map by this.</summary>
+        public override string ToString()
+        {
+            return UserName;
+        }
         /// <summary>
         /// An explicit MapName wins. Otherwise the root's text is flattened, trimmed and cut to 80
         /// characters with "..." appended. An empty root text gives "".

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.Xml.Serialization;
@@ -89,13 +90,20 @@ namespace MineTro.Data
         private EventHandler<GenericEventArgs<NMGraphic>> jr;
         private EventHandler<GenericEventArgs<NMImage>> js;
 
-        /// <summary>A new map whose root is a copy of this branch with its subtree and resources.</summary>
+        /// <summary>
+        /// A new map whose root is a copy of this branch with its subtree and resources, made as
+        /// NMMapsDoc.AddDefaultMap makes a map: the root centred on a page-sized canvas, then the
+        /// canvas updated.
+        /// </summary>
         public NMMap MapFromBranch()
         {
             NMMap map = new NMMap();
+            map.CanvasSize = map.GetPageSize();
             NMMapBranch root = Clone();
+            root.BranchLocation = new PointF(map.CanvasSize.Width / 2f - root.BranchSize.Width / 2f, map.CanvasSize.Height / 2f - root.BranchSize.Height / 2f);
             map.Root = root;
             root.AdoptLocalResources();
+            map.UpdateCanvas();
             return map;
         }
     }

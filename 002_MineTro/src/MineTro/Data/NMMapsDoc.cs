@@ -2493,8 +2493,8 @@ namespace MineTro.Data
 
         /// <summary>
         /// The file is created or overwritten before any data is written. If saving to the stream
-        /// fails, the file can be left truncated. Filename is changed only when saveFileName is
-        /// true, so an export-style save keeps the current name.
+        /// fails, the file can be left truncated. Filename is changed, and the document left clean,
+        /// only when saveFileName is true, so an export-style save keeps the current name and state.
         /// </summary>
         public void Save(string filePath, bool saveFileName)
         {
@@ -2505,6 +2505,13 @@ namespace MineTro.Data
             using (Stream stream = File.Create(filePath))
             {
                 Save(stream);
+            }
+            if (saveFileName)
+            {
+                // Saving is no edit: marking clean adds no undo step.
+                UndoManager.BeginDisableRegistration();
+                IsDirty = false;
+                UndoManager.EndDisableRegistration();
             }
         }
 
