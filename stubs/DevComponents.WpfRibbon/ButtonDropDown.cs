@@ -9,8 +9,8 @@ namespace DevComponents.WpfRibbon
 	/// <summary>
 	/// A button showing its Header. A click (template part PART_Button) raises Click and, when the
 	/// button has items, opens or closes the popup that shows them; PopupOpened and PopupClosed
-	/// bubble from the button as the popup opens and closes, and a click on one of the items closes
-	/// it. A button without items whose Checked event is handled checks itself when clicked (a
+	/// bubble from the button as the popup opens and closes, and a click on any button among the
+	/// items closes it. A button without items whose Checked event is handled checks itself when clicked (a
 	/// "show all" choice that other choices clear through IsChecked); Checked is raised whenever
 	/// IsChecked turns true.
 	/// </summary>
@@ -25,6 +25,7 @@ namespace DevComponents.WpfRibbon
 		public ButtonDropDown()
 		{
 			AddHandler(ClickEvent, new RoutedEventHandler(item_Click));
+			AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(item_Click));
 		}
 
 		public static readonly RoutedEvent ClickEvent =
@@ -120,7 +121,8 @@ namespace DevComponents.WpfRibbon
 
 		void item_Click(object sender, RoutedEventArgs e)
 		{
-			// A click on one of the items (bubbling up from the popup) ends the drop-down.
+			// A click on one of the items, a drop-down or a plain button (bubbling up from the
+			// popup), ends the drop-down. The button's own part marks its click handled.
 			if (e.Source != this && IsDropDownOpen)
 				IsDropDownOpen = false;
 		}

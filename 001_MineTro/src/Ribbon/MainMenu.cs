@@ -12,6 +12,8 @@ namespace MineTro.Ribbon
             // Loads the XAML that creates mruPanel and buttonNew.
             InitializeComponent();
             buttonNew.Click += delegate { CommandTool.Execute(ApplicationCommands.New, null, this); };
+            // Templates are offered where the Save As dialog offers them.
+            buttonSaveAsTemplate.Visibility = App.EnableProFeatures ? Visibility.Visible : Visibility.Collapsed;
             // The recent files are listed afresh each time the menu opens.
             AddHandler(PopupOpenedEvent, new RoutedEventHandler(delegate { UpdateRecentFiles(); }));
             UpdateRecentFiles();

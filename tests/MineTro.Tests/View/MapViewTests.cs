@@ -6,6 +6,7 @@ using MineTro.Data;
 using MineTro.GUI;
 using MineTro.GUI.ImportExports;
 using MineTro.Search;
+using PowerGui.Text;
 using Xunit;
 
 namespace MineTro.Tests.View
@@ -69,6 +70,26 @@ namespace MineTro.Tests.View
             Control target = (Control)view.Editor ?? view;
             Message m = Message.Create(target.Handle, 0x0100, (IntPtr)(int)keys, IntPtr.Zero);
             target.PreProcessMessage(ref m);
+        }
+
+        [Fact]
+        public void FontButtonsToggleAndStepTheBranchesTextInOneUndoStep()
+        {
+            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
+            NMMapBranch a = Child(doc.Maps[0].Root, GRAPHIC_CLASS.RECTANGLE, "A"), b = Child(doc.Maps[0].Root, GRAPHIC_CLASS.RECTANGLE, "B");
+            NMMapBranch[] branches = { a, b };
+            Func<NMMapBranch, TextStyle> style = x => new TextStyle(x.EnclosedTextArea.Text.Text.TextStyle.GetAttributes(0).ToHashtable());
+            BranchTextStyle.Toggle(branches, StyleFlag.Bold);
+            Assert.All(branches, x => Assert.True(style(x).Bold));
+            BranchTextStyle.Toggle(branches, StyleFlag.Bold);
+            Assert.All(branches, x => Assert.False(style(x).Bold));
+            BranchTextStyle.Toggle(branches, StyleFlag.Underline);
+            Assert.Equal(1, style(b).Underline);
+            float size = style(a).ActualEmSize;
+            BranchTextStyle.StepFontSize(branches, 1);
+            Assert.All(branches, x => Assert.Equal(size + 1, style(x).ActualEmSize));
+            doc.UndoManager.Undo();
+            Assert.All(branches, x => Assert.Equal(size, style(x).ActualEmSize));
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Input;
+using EditingCommands = System.Windows.Documents.EditingCommands;
 using System.Windows.Media;
 using MineTro.Data;
 using Style = MineTro.Data.Styles.Style;
@@ -15,9 +16,9 @@ namespace MineTro.GUI
 {
     /// <summary>
     /// The commands that act on the content of the selected maps, bound on the element holding
-    /// their views: the edit commands go to the map view the command comes from; font size,
-    /// background image size and styles change the selected branches, or else the selected maps,
-    /// and report the current value back through CommandTool.
+    /// their views: the edit commands go to the map view the command comes from; font size, bold,
+    /// italic, underline, background image size and styles change the selected branches, or else
+    /// the selected maps, and report the current value back through CommandTool.
     /// </summary>
     public class NMMapsDocUI
     {
@@ -43,6 +44,11 @@ namespace MineTro.GUI
             b.Add(new CommandBinding(ApplicationCommands.Delete, (s, e) => ViewOf(e).Delete(), (s, e) => Can(e, v => v.CanDelete)));
             b.Add(new CommandBinding(ApplicationCommands.SelectAll, (s, e) => ViewOf(e).SelectAll(), (s, e) => Can(e, v => v.Map != null)));
             b.Add(new CommandBinding(Commands.FontSize, FontSize_Executed, FontSize_CanExecute));
+            b.Add(new CommandBinding(EditingCommands.ToggleBold, (s, e) => ToggleTextStyle(e, StyleFlag.Bold), TextStyle_CanExecute));
+            b.Add(new CommandBinding(EditingCommands.ToggleItalic, (s, e) => ToggleTextStyle(e, StyleFlag.Italic), TextStyle_CanExecute));
+            b.Add(new CommandBinding(EditingCommands.ToggleUnderline, (s, e) => ToggleTextStyle(e, StyleFlag.Underline), TextStyle_CanExecute));
+            b.Add(new CommandBinding(EditingCommands.IncreaseFontSize, (s, e) => StepFontSize(e, 1), TextStyle_CanExecute));
+            b.Add(new CommandBinding(EditingCommands.DecreaseFontSize, (s, e) => StepFontSize(e, -1), TextStyle_CanExecute));
             b.Add(new CommandBinding(Commands.SetBackgroundImageSize, SetBackgroundImageSize_Executed, BackgroundImage_CanExecute));
             b.Add(new CommandBinding(Commands.ResetBackgroundImageSize, ResetBackgroundImageSize_Executed, BackgroundImage_CanExecute));
             b.Add(new CommandBinding(Commands.ApplyStyle, ApplyStyle_Executed, ApplyStyle_CanExecute));
@@ -127,15 +133,7 @@ namespace MineTro.GUI
                 view.Editor.EmSize = size;
                 return;
             }
-            List<NMMapBranch> branches = Branches(e);
-            if (branches.Count == 0) return;
-            IDictionary style = new TextStyle { EmSize = size }.ToHashtable(StyleFlag.EmSize);
-            using (MineTro.Utils.UndoManager.BeginGroup(branches[0]))
-                foreach (NMMapBranch branch in branches)
-                {
-                    PowerGui.Text.Document text = branch.EnclosedTextArea.Text.Text;
-                    text.ApplyTextStyles(0, text.Length, style);
-                }
+            BranchTextStyle.Change(Branches(e), style => style.Add(new TextStyle { EmSize = size }.ToHashtable(StyleFlag.EmSize)));
         }
 
         void FontSize_CanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -150,6 +148,42 @@ namespace MineTro.GUI
                 if (font != null) CommandTool.SetValue(e, font.SizeInPoints);
             }
             CommandTool.SetUndoSource(e, Document);
+        }
+
+        #endregion
+
+        #region Bold, italic, underline and font size steps
+
+        void TextStyle_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = Branches(e).Count > 0;
+            CommandTool.SetUndoSource(e, Document);
+        }
+
+        /// <summary>In the text being edited the selection toggles as the editor's own keys do.</summary>
+        void ToggleTextStyle(ExecutedRoutedEventArgs e, StyleFlag flag)
+        {
+            NovaView view = ViewOf(e);
+            if (view != null && view.IsEditing)
+            {
+                TextView editor = view.Editor;
+                if (flag == StyleFlag.Bold) editor.Bold = !editor.Bold;
+                else if (flag == StyleFlag.Italic) editor.Italic = !editor.Italic;
+                else editor.Underline = (byte)(editor.Underline == 0 ? 1 : 0);
+                return;
+            }
+            BranchTextStyle.Toggle(Branches(e), flag);
+        }
+
+        void StepFontSize(ExecutedRoutedEventArgs e, int step)
+        {
+            NovaView view = ViewOf(e);
+            if (view != null && view.IsEditing)
+            {
+                if (step > 0) view.Editor.SelectionBigger(); else view.Editor.SelectionSmaller();
+                return;
+            }
+            BranchTextStyle.StepFontSize(Branches(e), step);
         }
 
         #endregion
