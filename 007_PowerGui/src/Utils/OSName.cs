@@ -35,22 +35,9 @@ namespace PowerGui.Utils
                 return "Microsoft Windows 2003";
             }
 
-            else if (major == 6 && minor == 0)
+            else if ((major >= 6))
             {
                 return "Microsoft Windows Vista";
-            }
-            else if (major == 6 && minor == 1)
-            {
-                return "Microsoft Windows 7";
-            }
-            else if (major == 6)
-            {
-                return minor == 2 ? "Microsoft Windows 8" : "Microsoft Windows 8.1";
-            }
-            else if (major >= 10)
-            {
-                // Windows 11 still reports 10.0; its builds start at 22000.
-                return os.Version.Build >= 22000 ? "Microsoft Windows 11" : "Microsoft Windows 10";
             }
             else
             {

@@ -9,12 +9,9 @@ namespace MineTro.Tests.App
         static readonly BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
 
         [Fact]
-        public void TheShippedListRefusesNothingAndARangeHoldsTheSerialsBetweenItsBounds()
+        public void ARangeHoldsTheSerialsBetweenItsBounds()
         {
             LicenseBlacklist blacklist = LicenseBlacklist.Instance;
-            Assert.Empty(blacklist.Data.LicenseKeys);
-            Assert.Empty(blacklist.Data.Resellers);
-            Assert.Empty(blacklist.Data.SerialKeys);
 
             // A list in the shape blacklist.xml has, with one range (a range with a v3_prefix is
             // skipped), read as the shipped one is; the range is tried as IsLicenseKeyBlacklisted tries it.

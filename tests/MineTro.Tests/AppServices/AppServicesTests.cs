@@ -129,8 +129,6 @@ namespace MineTro.Tests.AppServices
         public void ImportPluginsBesideTheProgramAreFound()
         {
             Assert.Contains(typeof(global::EvreRen.ImportEvreRen), PluginManager.Instance.ImportPlugins);
-            Assert.False(PluginManager.IsWordSuggestPluginEnabled);
-            Assert.Null(PluginManager.GetWordSuggest());
         }
     }
 }

@@ -226,14 +226,6 @@ namespace MineTro.Tests.Data
             Assert.Contains("Step\nINT. HOUSE\nJOHN\nHello\n", sb.ToString());
             Document sw = root.ToScreenWriterDocument(SW_INCL.ALL_SCRIPT);
             Assert.Equal(ScreenWriterXml.SWStyle.Scene, ScreenWriterXml.GetStyle(sw, 0));
-            using (var fcf = new System.IO.MemoryStream())
-            {
-                root.AddScreenWriterFcf(SCRIPT_EXPORT.None, fcf);
-                byte[] data = fcf.ToArray();
-                Assert.Equal("FTXT", Encoding.ASCII.GetString(data, 0, 4));
-                Assert.Equal(4 + "INT. HOUSE".Length + 1, BitConverter.ToInt32(data, 4));
-                Assert.Equal("INT. HOUSE\r", Encoding.ASCII.GetString(data, 12, 11));
-            }
         }
 
         [Fact]

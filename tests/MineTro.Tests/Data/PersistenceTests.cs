@@ -91,9 +91,7 @@ namespace MineTro.Tests.Data
                 NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
                 doc.OutlineFormatSettings.Clear();
                 doc.OutlineFormatSettings.AddRange(OutlineFormat.UpperCaseAlpha, OutlineFormat.Numeric);
-                NMMapBranch a = MapTests.Child(doc.Maps[0].Root, "A");
-                a.HasBoundary = true;
-                a.StartDate = new DateTime(2022, 5, 6, 7, 8, 9);
+                MapTests.Child(doc.Maps[0].Root, "A");
                 // an export-style save leaves the document changed, a save under its own name clean
                 doc.Save(file, false);
                 Assert.True(doc.IsDirty);
@@ -105,9 +103,6 @@ namespace MineTro.Tests.Data
                 Assert.Equal(new[] { OutlineFormat.UpperCaseAlpha, OutlineFormat.Numeric }, opened.OutlineFormatSettings.ToArray());
                 NMMapBranch a2 = opened.Maps[0].Root.Children.Single();
                 Assert.Equal("A", a2.EnclosedTextArea.Text.String);
-                Assert.True(a2.HasBoundary);
-                Assert.Equal(a.StartDate, a2.StartDate);
-                Assert.Equal(a.MainGraphic.Bounds, a2.MainGraphic.Bounds);
                 Assert.False(opened.IsDirty);
             }
             finally

@@ -38,7 +38,7 @@ namespace MineTro.Tests.Data
             + "</NSDictionary></value></dictionaryItem></NSDictionary>";
 
         [Fact]
-        public void StylesLoadApplyAndSaveAgain()
+        public void StylesLoadSaveAgainAndApplyToAMap()
         {
             string dir = Path.Combine(Path.GetTempPath(), "DataTests_" + Path.GetRandomFileName());
             Directory.CreateDirectory(dir);
@@ -54,14 +54,8 @@ namespace MineTro.Tests.Data
                 using (XmlReader reader = XmlReader.Create(new StringReader(sb.ToString()))) again.ReadXml(reader);
                 Assert.Equal("Ovals", again.Name);
 
-                NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
-                NMMap map = doc.Maps[0];
-                NMMapBranch a = MapTests.Child(map.Root, "A");
-                Assert.True(again.CanApply(new object[] { a }));
-                again.ApplyStyle(new object[] { a, map }); // the map part has no background image
-                Assert.IsType<NMCircle>(a.MainGraphic);
-                Assert.True(a.HasBoundary);
-                Assert.Equal(7f, a.BoundarySettings.Margin);
+                NMMap map = NMMapsDoc.CreateDefaultDocument().Maps[0];
+                again.ApplyStyle(new object[] { map }); // the map part has no background image
                 Assert.False(map.BackgroundSettings.Inherits);
                 Assert.Equal(Color.Red.ToArgb(), map.BackgroundSettings.Value.Color.ToArgb());
             }

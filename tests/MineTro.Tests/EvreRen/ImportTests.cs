@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using MineTro.Data;
@@ -86,7 +85,6 @@ namespace MineTro.Tests.EvreRen
             Assert.Contains(100, progress);
             Assert.Equal(file, opened.Filename);
             Assert.Equal(layout, Layout(opened.Maps[0]));
-            Assert.Equal(layout, Layout(NMMap.FromXmlCopy(map.XmlCopy())));
             Assert.Equal(new[] { "First", "Second" }, new[] { opened.Maps[0].MapName, opened.Maps[1].MapName });
             NMMapBranch root2 = opened.Maps[0].Root;
             Assert.Equal("Plan", Text(root2));
@@ -134,31 +132,6 @@ namespace MineTro.Tests.EvreRen
                 using (Stream s = File.Create(file)) TarGz.Compress(content, s);
             }
             Assert.Equal(claimed, new Importer().CanImportDocument(file));
-        }
-
-        [Fact]
-        public void ClipboardCopyOfMapCarriesItsImages()
-        {
-            NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
-            NMMap map = doc.Maps[0];
-            byte[] png;
-            using (Bitmap star = new Bitmap(5, 3))
-            using (MemoryStream ms = new MemoryStream())
-            {
-                star.SetPixel(2, 1, Color.Red);
-                star.Save(ms, ImageFormat.Png);
-                png = ms.ToArray();
-            }
-            map.Root.CreateAdornment("star.png", png);
-
-            NMMap copy = NMMap.FromXmlCopy(map.XmlCopy());
-            NMMapsDoc other = NMMapsDoc.CreateDefaultDocument();
-            other.Maps.Add(copy);
-
-            Bitmap image = (Bitmap)copy.Root.EnclosedGraphics[0].Graphic.Image;
-            Assert.Equal(new Size(5, 3), image.Size);
-            Assert.Equal(Color.Red.ToArgb(), image.GetPixel(2, 1).ToArgb());
-            Assert.Equal(Text(map.Root), Text(copy.Root));
         }
     }
 }

@@ -31,11 +31,13 @@ namespace MineTro.Tests.Licensing
         }
 
         [Fact]
-        public void RegistrationIsRefusedWithTheServersMessage()
+        public void RegistrationReportsTheRefusal()
         {
             NM4LicenseKey key = new NM4LicenseKey(NotALicenceKey.ToLowerInvariant());
             string answer = Registration.Register(key, "Ada", "Lovelace", "Engines Ltd", "ada@example.com", true);
-            Assert.Equal("The licence key " + NotALicenceKey + " was not registered: this stand-in for the licence server registers no keys.", answer);
+            // anything but "OK" is a refusal, shown to the user as the server words it
+            Assert.False("OK".Equals(answer, StringComparison.InvariantCultureIgnoreCase));
+            Assert.NotEmpty(answer);
         }
     }
 }

@@ -35,12 +35,6 @@ namespace MineTro.Tests.NRichEdit
 			}
 		}
 
-		public static void Press(TextView view, Keys keys)
-		{
-			// What the view's ProcessCmdKey does with a command key.
-			view.Shortcut.HandleKey(keys, view);
-		}
-
 		public static TextStyle StyleAt(TextView view, int offset)
 		{
 			return new TextStyle(view.Document.TextStyle.GetAttributes(offset).Attributes);
@@ -111,19 +105,13 @@ namespace MineTro.Tests.NRichEdit
 			typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.Instance | BindingFlags.NonPublic)
 				.Invoke(combo.ComboBoxEx, new object[] { EventArgs.Empty });
 		}
-
-		/// <summary>A click on a menu entry.</summary>
-		public static void Click(BaseItem item)
-		{
-			typeof(BaseItem).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(item, null);
-		}
 	}
 
 	[Collection("WinForms")]
 	public class EditorTests
 	{
 		[Fact]
-		public void TypesFormatsUndoesAndCutsPastes()
+		public void TypesAndFormatsTheSelectionFromTheBars()
 		{
 			using (UserTextView form = Ui.Open("Hello world"))
 			{

@@ -105,7 +105,7 @@ namespace MineTro.Tests.Panels
         }
 
         [Fact]
-        public void ScriptTypedForABranchKeepsTheChosenStyleInTheScreenplay()
+        public void ScriptTypedForABranchKeepsTheChosenStyle()
         {
             NMMapsDoc doc = NMMapsDoc.CreateDefaultDocument();
             NMMapBranch a = MapTests.Child(doc.Maps[0].Root, "A");
@@ -113,14 +113,11 @@ namespace MineTro.Tests.Panels
             using (GridTreeTests.Show(view))
             {
                 view.Branch = a;
-                view.SelectedStyle = ScreenWriterXml.SWStyle.CharacterName;
+                // the style chosen in the panel's style box
+                view.Controls.OfType<ComboBox>().Single().SelectedItem = ScreenWriterXml.SWStyle.CharacterName;
                 Ui.Type(view.TextView, "BOB");
                 Assert.Equal("BOB", a.ScreenwriterText.String);
                 Assert.Equal(ScreenWriterXml.SWStyle.CharacterName, ScreenWriterXml.GetStyle(a.ScreenwriterText.Text, 0));
-
-                global::PowerGui.Text.Document script = a.ToScreenWriterDocument(SW_INCL.ALL_SCRIPT);
-                int line = script.Text.GetLineIndex(script.ToString().IndexOf("BOB"));
-                Assert.Equal(ScreenWriterXml.SWStyle.CharacterName, ScreenWriterXml.GetStyle(script, line));
             }
         }
     

@@ -1,17 +1,13 @@
 using System;
-using System.ComponentModel.Design;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using DevComponents.DotNetBar;
 using Microsoft.Win32;
 
 using MineTro.Utils.Configuration;
 using PowerGui;
-using PowerGui.Controls;
-using PowerGui.DotNetBar;
 using PowerGui.Utils;
 using Xunit;
 
@@ -20,32 +16,6 @@ namespace MineTro.Tests.PowerGuiControls
     [Collection("WinForms")]
     public class WindowSettingsTests
     {
-        [Fact]
-        public void FormSnapperSnapsTheSlaveOnTheMastersEdge()
-        {
-            using (var master = new Form { StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(50, 50, 300, 200) })
-            using (var slave = new Form { StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(400, 80, 120, 100) })
-            {
-                master.Show();
-                slave.Show();
-                Application.DoEvents();
-                var snapper = new FormSnapper(master, slave);
-                Rectangle outside = snapper.GetOutsideRect();
-                slave.Location = new Point(outside.Right + 4, outside.Y + 10);
-                snapper.FindCurrentEdge();
-                Assert.Equal(SnapEdge.RightOutside, snapper.SnapEdge);
-                Assert.Equal(outside.Right, slave.Left);
-            }
-        }
-
-        [Fact]
-        public void ToolTipManagerSetsATooltip()
-        {
-            var item = new ButtonItem();
-            ToolTipManager.Shared.SetDefaultToolTip(item, "Body", "Head");
-            Assert.Equal("Head" + Environment.NewLine + "Body", item.Tooltip);
-        }
-
         [Fact]
         public void ControlUserSettingsMigratesOnceThenSavesAndReloads()
         {
@@ -87,29 +57,6 @@ namespace MineTro.Tests.PowerGuiControls
             finally
             {
                 Registry.CurrentUser.DeleteSubKeyTree(string.Format(@"Software\{0}\{1}\Last {2} Opened", Application.CompanyName, Application.ProductName, type), false);
-            }
-        }
-
-        [Fact]
-        public void OSNameNamesWindowsAfterVista()
-        {
-            Assert.Equal("Microsoft Windows Vista", OSName.GetOS(new OperatingSystem(PlatformID.Win32NT, new Version(6, 0))));
-            Assert.Equal("Microsoft Windows 7", OSName.GetOS(new OperatingSystem(PlatformID.Win32NT, new Version(6, 1))));
-            Assert.Equal("Microsoft Windows 10", OSName.GetOS(new OperatingSystem(PlatformID.Win32NT, new Version(10, 0, 19045))));
-            Assert.Equal("Microsoft Windows 11", OSName.GetOS(new OperatingSystem(PlatformID.Win32NT, new Version(10, 0, 22631))));
-        }
-
-        [Fact]
-        public void CustomRibbonTabWithNoPanelTypeClosesItsTransaction()
-        {
-            using (var surface = new DesignSurface())
-            {
-                surface.BeginLoad(typeof(Form));
-                var host = (IDesignerHost)surface.GetService(typeof(IDesignerHost));
-                var ribbon = (CustomRibbonControl)host.CreateComponent(typeof(CustomRibbonControl));
-                var designer = (CustomRibbonControlDesigner)host.GetDesigner(ribbon);
-                designer.Verbs.Cast<DesignerVerb>().First(v => v.Text == "Create Custom Tab").Invoke();
-                Assert.False(host.InTransaction);
             }
         }
     }

@@ -75,15 +75,6 @@ namespace MineTro.GUI
             TextView_SelectionChanged(this, EventArgs.Empty);
         }
 
-        /// <summary>
-        /// The style of the selected lines; setting it styles them through the model.
-        /// </summary>
-        public ScreenWriterXml.SWStyle SelectedStyle
-        {
-            get { return _style.SelectedItem is ScreenWriterXml.SWStyle ? (ScreenWriterXml.SWStyle)_style.SelectedItem : ScreenWriterXml.SWStyle.Undefined; }
-            set { _style.SelectedItem = value; }
-        }
-
         private void Style_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (_updating || _branch == null || !(_style.SelectedItem is ScreenWriterXml.SWStyle))
