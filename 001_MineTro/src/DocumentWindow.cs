@@ -104,6 +104,7 @@ namespace MineTro
         private void DocumentWindow_Closed(object sender, EventArgs e)
         {
             OpenDocuments.Remove(this);
+            Logger.Shared.LogWritten -= new EventHandler<GenericEventArgs<LogMessage>>(Shared_LogWritten);
         }
         static bool firstWindow = true;
 
@@ -1324,6 +1325,7 @@ namespace MineTro
             catch (Exception e)
             {
                 Logger.Shared.Log(LogSeverity.Error, "Writing Error", Path.GetExtension(file).ToLower(), e);
+                MessageBox.Show(e.Message, MsgStr.Problem, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
