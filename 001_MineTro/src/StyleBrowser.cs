@@ -92,6 +92,9 @@ namespace MineTro
 		{
 			((ButtonDropDown)this.buttonNoFilter).IsChecked = this.listBoxThemes.SelectedIndex == -1;
 			// Only theme styles whose ThemeID is among the selected themes pass.
+			if (this.listBoxThemes.SelectedIndex == -1)
+				this.Filter = null;
+			else
 			this.Filter = style =>
 			{
 				List<string> sList = new List<string>();
@@ -119,8 +122,8 @@ namespace MineTro
 			{
 				if (listBoxThemes != null)
 				{
-					// Clearing the selection raises SelectionChanged, which installs a theme
-					// filter; resetting Filter afterwards makes the unfiltered view win.
+					// Clearing the selection raises SelectionChanged; resetting Filter
+					// afterwards makes the unfiltered view win.
 					if (this.listBoxThemes.SelectedIndex != -1)
 						this.listBoxThemes.SelectedIndex = -1;
 					this.Filter = null;
