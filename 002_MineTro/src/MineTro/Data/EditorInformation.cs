@@ -81,7 +81,7 @@ namespace MineTro.Data
             XPathNavigator nav = doc.CreateNavigator();
             XPathNavigator current = null;
             
-            current = nav.SelectSingleNode("application");
+            current = nav.SelectSingleNode("*/application");
             if (current != null)
             {
                 this._applicationInformation = new ApplicationInformation();
@@ -91,7 +91,7 @@ namespace MineTro.Data
                 this._applicationInformation.ReadXml(current.ReadSubtree());
             }
 
-            current = nav.SelectSingleNode("platform");
+            current = nav.SelectSingleNode("*/platform");
             if (current != null)
             {
                 this._platformInformation = new PlatformInformation();
