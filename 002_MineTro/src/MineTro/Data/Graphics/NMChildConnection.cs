@@ -145,12 +145,14 @@ namespace MineTro.Data.Graphics
             get
             {
                 // Resolves the reference on first access after loading, once the branch belongs to
-                // a map. Assigning through the setter here also marks the connection dirty and
-                // records an undo step.
+                // a map. The field is assigned directly, so the connection is not marked dirty and
+                // no undo step is recorded.
                 if (this._parentGraphic == null && this.ParentGraphicNumber != 0
                     && this.Branch != null && this.Branch.Map != null)
                 {
-                    this.ParentGraphic = this.Branch.Map.FindGraphic(this.ParentGraphicNumber);
+                    this._parentGraphic = this.Branch.Map.FindGraphic(this.ParentGraphicNumber);
+                    if (this._parentGraphic != null)
+                        this._parentGraphic.GraphicNumberChanged += this._parentGraphic_GraphicNumberChanged;
                 }
 
                 return this._parentGraphic;
@@ -233,7 +235,9 @@ namespace MineTro.Data.Graphics
                 if (this._childGraphic == null && this._childGraphicNumber != 0
                     && this.Branch != null && this.Branch.Map != null)
                 {
-                    this.ChildGraphic = this.Branch.Map.FindGraphic(this.ChildGraphicNumber);
+                    this._childGraphic = this.Branch.Map.FindGraphic(this.ChildGraphicNumber);
+                    if (this._childGraphic != null)
+                        this._childGraphic.GraphicNumberChanged += this._childGraphic_GraphicNumberChanged;
                 }
 
                 return this._childGraphic;
