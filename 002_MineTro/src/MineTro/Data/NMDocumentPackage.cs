@@ -182,6 +182,8 @@ namespace MineTro.Data {
 			using (Stream fs = File.Create(path)) {
 				StreamHelper.Copy(reader, fs);
 			}
+			this._dataCache.Remove(name);
+			this._imageCache.Remove(name);
 		}
 
 		/// <summary>
@@ -194,6 +196,8 @@ namespace MineTro.Data {
 			if (path != null && File.Exists(path)) {
 				File.Delete(path);
 			}
+			this._dataCache.Remove(name);
+			this._imageCache.Remove(name);
 		}
 
 		/// <summary>
