@@ -359,9 +359,9 @@ namespace MineTro.Data
             if (Map != null)
             {
                 Map.EndUpdateBoundary();
-                // If an outer boundary update is still open after this end, the boundary is
-                // invalidated now rather than waiting for the outermost end.
-                if (Map.IsUpdatingBoundary)
+                // The boundary is invalidated once the outermost boundary update has ended,
+                // rather than after every nested end.
+                if (!Map.IsUpdatingBoundary)
                     InvalidateBoundary(true);
             }
         }
