@@ -152,6 +152,9 @@ namespace MineTro.Tests.ImportExports
             byte[] data = File.ReadAllBytes(fcf);
             Assert.Equal("FTXT", Encoding.ASCII.GetString(data, 0, 4));
             InOrder(Encoding.ASCII.GetString(data), "INT. HOUSE\r", "EXT. GARDEN\r");
+            // each paragraph's element code stands before its text: 1 for a scene, 7 for general
+            int scene = Encoding.ASCII.GetString(data).IndexOf("INT. HOUSE");
+            Assert.Equal(1, BitConverter.ToInt32(data, scene - 4));
         }
     }
 }

@@ -80,6 +80,15 @@ namespace MineTro.Data
 							// holds only the inner words.
 							str = "(" + str + ")";
 							break;
+						case ScreenWriterXml.SWStyle.Scene:
+						case ScreenWriterXml.SWStyle.Action:
+						case ScreenWriterXml.SWStyle.CharacterName:
+						case ScreenWriterXml.SWStyle.Dialogue:
+						case ScreenWriterXml.SWStyle.Transition:
+						case ScreenWriterXml.SWStyle.Shot:
+						case ScreenWriterXml.SWStyle.Title:
+						case ScreenWriterXml.SWStyle.General:
+							break;
 						// Older ScreenWriter doesn't support indents.  It just recognizes these styles.
 						case ScreenWriterXml.SWStyle.Undefined:
 						default:
@@ -534,10 +543,10 @@ namespace MineTro.Data
 			{
 				// Creates the screenwriter text on first access.
 				if ( _screenwriterText == null ) {
-					// Assigning through the setter rather than the field subscribes to
-					// TextChanged, records an undo step and marks the branch dirty on first
-					// access.
-					ScreenwriterText = new NMRichText ( this );
+					// The field is set directly and subscribed to TextChanged, so first access
+					// records no undo step and leaves the branch clean.
+					_screenwriterText = new NMRichText ( this );
+					_screenwriterText.TextChanged += _screenwriterText_DocumentChanged;
 				}
 
 				return _screenwriterText;
