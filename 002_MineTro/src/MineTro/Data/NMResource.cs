@@ -712,6 +712,12 @@ namespace MineTro.Data {
 			XPathDocument doc = new XPathDocument( reader );
 			XPathNavigator nav = doc.CreateNavigator();
 
+			// When WriteXml's own NMResource element sits inside the serializer's wrapper, the
+			// paths below are looked up from the outer element instead of the document root.
+			XPathNavigator outer = nav.SelectSingleNode( "NMResource" );
+			if (outer != null && outer.SelectSingleNode( "NMResource" ) != null)
+				nav = outer;
+
 			XPathNavigator node = null;
 
 			node = nav.SelectSingleNode( "NMResource/resourceIdentifier" );
