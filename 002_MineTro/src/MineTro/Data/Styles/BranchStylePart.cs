@@ -44,6 +44,10 @@ namespace MineTro.Data.Styles {
 						branch.BranchType = this.BranchType;
 					}
 
+					if (this.ApplyConnectionStyle && branch.ConnectionGraphic != null) {
+						branch.ConnectionGraphic.Style = this.ConnectionStyle;
+					}
+
 					if (this.ApplyEnclosedImage) {
 						// The branch's existing image holder is reused so only its Image changes.
 						// A new holder is assigned to the branch only when the branch had none.
