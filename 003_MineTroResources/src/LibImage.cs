@@ -36,6 +36,7 @@ namespace MineTro.Resources {
         /// </summary>
         static Object nullimage = new Object();
 
+        [NonSerialized]
         Object minimage;
 
         List<String> keywords = new List<String>();
