@@ -86,6 +86,12 @@ namespace MineTro.Tests.Utils
                     Assert.True(crawler.MoveNext(5) && crawler.MoveNext(3));
                     Assert.Equal(7f, crawler.CurrentPoint.Y, 3);
                     Assert.Equal(new SizeF(0, 1), crawler.CurrentTangent);
+                    Assert.False(crawler.MoveNext(5));
+                }
+                // the first point moves to the right of (3, 4) by 2
+                using (GraphicsPath offset = PathCrawler.Offset(path, 2))
+                {
+                    Assert.Equal(new PointF(-1.6f, 1.2f), offset.PathPoints[0]);
                 }
             }
         }

@@ -19,9 +19,10 @@ namespace MineTro.Utils.Drawing.Drawing2D
             section = new GraphicsPath();
             iterator = new GraphicsPathIterator(path);
             bool closed;
-            // NextSubpath returns the start index of the next subpath, or 0 once the last one has
-            // been read; MoveNext stops on that 0.
+            // NextSubpath returns the number of points in the subpath it reads; subpathIndex counts
+            // the subpaths read so far, and MoveNext stops after the last one.
             this.nextStart = iterator.NextSubpath(section, out closed);
+            this.subpathIndex = 1;
             // A negative lambda means the section has not been entered yet; the first move puts
             // the crawler on its first point without using up any distance.
             lambda = -1;
@@ -49,14 +50,16 @@ namespace MineTro.Utils.Drawing.Drawing2D
             PathCrawler result = (PathCrawler)this.MemberwiseClone();
             result.section = new GraphicsPath();
             result.iterator = new GraphicsPathIterator(path);
-            // Replays the subpaths until the clone's iterator has reached the same nextStart as
-            // this one, so both sit in the same section.
+            // Replays the subpaths until the clone's iterator has read as many subpaths as this
+            // one, so both sit in the same section.
+            int read = 0;
             do
             {
                 bool closed;
                 result.nextStart = result.iterator.NextSubpath(result.section, out closed);
+                read++;
             }
-            while (result.nextStart != this.nextStart);
+            while (read < this.subpathIndex);
             return result;
         }
 
@@ -92,7 +95,7 @@ namespace MineTro.Utils.Drawing.Drawing2D
             PointF[] ep;
             Byte[] types;
 
-            Offset(path, offset, out types, out ep, out np);
+            Offset(path, offset, out types, out np, out ep);
 
             #region "preparation de la liste"
             List<PointF> Pts = new List<PointF>(np.Length);
@@ -176,7 +179,9 @@ namespace MineTro.Utils.Drawing.Drawing2D
             // the two segment directions at a corner.
             for (i = 1; i < (points.Length - 1); i++)
             {
-                delta = Geometry.Deplacement(points[i - 1], points[i + 1]);
+                int prev = ((types[i] & 0x07) == 0) ? i : i - 1;
+                int next = ((types[i + 1] & 0x07) == 0) ? i : i + 1;
+                delta = Geometry.Deplacement(points[prev], points[next]);
                 // Rotating (dx, dy) to (-dy, dx) gives the normal. In screen coordinates, with y
                 // pointing down, that is the right side of the direction of travel. For example, a
                 // step of (10, 0) gives a normal of (0, 10), which is scaled to the offset length.
@@ -307,7 +312,7 @@ namespace MineTro.Utils.Drawing.Drawing2D
 
             // If the other crawler is in a different subpath or is behind this one, the vector is
             // taken to the end of this crawler's current section.
-            if (nextStart != crawler2.nextStart || crawler2.lambda < this.lambda)
+            if (subpathIndex != crawler2.subpathIndex || crawler2.lambda < this.lambda)
             {
                 p2 = currentPoints[currentPoints.Length - 1];
             }
@@ -337,10 +342,11 @@ namespace MineTro.Utils.Drawing.Drawing2D
 
             // When the current section runs out, the leftover distance is not carried over: each
             // new section starts at its first point.
-            while (nextStart != 0)
+            while (subpathIndex < iterator.SubpathCount)
             {
                 bool closed;
                 nextStart = iterator.NextSubpath(section, out closed);
+                subpathIndex++;
                 lambda = -1;
                 section.Flatten();
                 currentPoints = section.PathPoints;
@@ -472,6 +478,7 @@ namespace MineTro.Utils.Drawing.Drawing2D
 
         PointF[] currentPoints;
         int nextStart;
+        int subpathIndex;
         float lambda = -1;
         private PointF currentPoint;
         private SizeF currentTangent;
