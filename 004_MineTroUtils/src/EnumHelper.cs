@@ -80,8 +80,8 @@ namespace MineTro.Utils {
 			var values = new List<T>(set);
 			int pos = values.IndexOf(value);
 			if(pos != -1) {
-				// After the last value it wraps to the first: in {A, B, C}, C gives A.
-				pos = (pos + 1 < values.Count) ? pos + 1 : 0;
+				// After the last value the same value is returned: in {A, B, C}, C gives C.
+				pos = (pos + 1 < values.Count) ? pos + 1 : pos;
 				return values[pos];
 			}
 
