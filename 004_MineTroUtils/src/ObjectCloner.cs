@@ -102,7 +102,8 @@ namespace MineTro.Utils {
 				FieldInfo[] infos = currentType.GetFields(
 					BindingFlags.Public |
 					BindingFlags.NonPublic |
-					BindingFlags.Instance
+					BindingFlags.Instance |
+					BindingFlags.DeclaredOnly
 				);
 
 				foreach(FieldInfo info in infos) {
@@ -124,7 +125,7 @@ namespace MineTro.Utils {
 					// is filled rather than replaced. If the constructor leaves it null, the field
 					// is logged and skipped. Arrays are excluded here and copied by
 					// GetClonedValue.
-					if(deepClone && (interfaceType != null) && !(sourceValue is Array)) {
+					if(deepClone && (interfaceType != null) && (sourceValue != null) && !(sourceValue is Array)) {
 						// if field is a list, we should allocate it otherwise the
 						// caller responsibility to do that
 						IList sourceList = sourceValue as IList;
@@ -159,7 +160,8 @@ namespace MineTro.Utils {
 				PropertyInfo[] infos = currentType.GetProperties(
 					BindingFlags.Public |
 					BindingFlags.NonPublic |
-					BindingFlags.Instance
+					BindingFlags.Instance |
+					BindingFlags.DeclaredOnly
 				);
 
 				foreach(PropertyInfo info in infos) {
@@ -184,7 +186,7 @@ namespace MineTro.Utils {
 
 					object sourceValue = info.GetValue(obj, null);
 					Type interfaceType = info.PropertyType.GetInterface("System.Collections.IList", true);
-					if((interfaceType != null) && (deepClone != false)) {
+					if((interfaceType != null) && (sourceValue != null) && (deepClone != false)) {
 						// if field is a list, we should allocate it otherwise the
 						// caller responsibility to do that
 						IList sourceList = sourceValue as IList;
