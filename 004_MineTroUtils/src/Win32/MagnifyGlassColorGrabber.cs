@@ -212,8 +212,8 @@ namespace MineTro.Utils.Win32
                 g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
 
                 // The area is Width/4 by Height/4, which is 16x16. It is taken from the cached
-                // capture starting at Bounds.X + 32 - 11 and Bounds.Y + 32 - 11, that is 21 pixels
-                // right of and below the window's top-left corner.
+                // capture, in virtual-screen coordinates, starting 17 pixels right of and below the
+                // window's top-left corner, so that once scaled by 4 the hotspot shows the cursor pixel.
                 int scaleFactor = 4;
                 using (Bitmap magnifiedArea = new Bitmap(Width / scaleFactor, Height / scaleFactor))
                 {
@@ -222,13 +222,15 @@ namespace MineTro.Utils.Win32
                         mg.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
                         mg.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
                         Rectangle sourceBounds = new Rectangle(0, 0, magnifiedArea.Width, magnifiedArea.Height);
-                        RectangleF targetBounds = new RectangleF(Bounds.X + Width / 2 - _relativeMouseCursorPoint.X / 2,
-                            Bounds.Y + Height / 2 - _relativeMouseCursorPoint.Y / 2,
+                        RectangleF targetBounds = new RectangleF(Bounds.X - SystemInformation.VirtualScreen.X + _relativeMouseCursorPoint.X - _relativeMouseCursorPoint.X / scaleFactor,
+                            Bounds.Y - SystemInformation.VirtualScreen.Y + _relativeMouseCursorPoint.Y - _relativeMouseCursorPoint.Y / scaleFactor,
                             magnifiedArea.Width,
                                                          magnifiedArea.Height);
                         mg.DrawImage(_pseudoScreenshot, sourceBounds, targetBounds, GraphicsUnit.Pixel);
                     }
-                    g.DrawImageUnscaledAndClipped(magnifiedArea, new Rectangle(0, 0, Width, Height));
+                    g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
+                    g.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.Half;
+                    g.DrawImage(magnifiedArea, new Rectangle(0, 0, Width, Height));
                 }
 
             }
