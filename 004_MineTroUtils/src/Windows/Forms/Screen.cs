@@ -96,8 +96,7 @@ namespace MineTro.Utils.Windows.Forms
           if (i > 0)
             rc = allScreens[i].WorkingArea;
 
-          var bmp = new Bitmap(rc.Width, rc.Height, PixelFormat.Format32bppArgb);
-          bmp = CaptureScreenPortion(rc);
+          var bmp = CaptureScreenPortion(rc);
           bmpScreenshots[i] = bmp;
         }
       }
