@@ -561,8 +561,9 @@ namespace MineTro.Utils
 			// Incremental hull. Each point keeps the hull vertices whose outgoing edge still has
 			// it strictly inside. At the edge where visibility begins, the point is inserted after
 			// that edge's start.
-			for (int i=d2+1; i<points.Count; i++) 
+			for (int i=d1+1; i<points.Count; i++) 
 			{
+				if (i==d2) continue;
 				sdmpled.Clear();
 				// simpled is read while sdmpled is rebuilt, and then the two swap. This reuses
 				// both lists without allocating a new one for each point.
@@ -617,8 +618,8 @@ namespace MineTro.Utils
 		/// <remarks>if null ==> exception</remarks>
 		public static bool IsConvexPolygon(IEnumerable<PointF> poly)
 		{
-			// The loop ignores zero-length steps. The closing edge from the last point back to the
-			// first is never tested.
+			// The loop ignores zero-length steps. The turns at the closing edge, from the last point
+			// back to the first, are tested after the loop.
 			if (poly==null) throw new ArgumentNullException();
 			
 			// on ittère sur les points
@@ -626,6 +627,8 @@ namespace MineTro.Utils
 			int state=0;
 			PointF last=new PointF();
 			SizeF type=new SizeF();
+			PointF first=new PointF();
+			SizeF firstType=new SizeF();
 			foreach (PointF p in poly)
 			{
 				switch (state)
@@ -633,6 +636,7 @@ namespace MineTro.Utils
 					// premier point
 					case 0:
 						last=p;
+						first=p;
 						state=1;
 						break;
 
@@ -643,6 +647,7 @@ namespace MineTro.Utils
 						last=p;
 						if (Geometry.ScalarProduct(type,type)!=0)
 						{
+							firstType=type;
 							state=2;							
 						}
 						break;
@@ -679,6 +684,16 @@ namespace MineTro.Utils
 				}
 			}
 			// c'est un polygone qui a au moins trois sommets distinctes
+			if (state>=3)
+			{
+				SizeF typec=Geometry.Deplacement(last,first);
+				if (Geometry.ScalarProduct(typec,typec)!=0)
+				{
+					if (Geometry.VectorProduct(type,typec)*sens<0) return false;
+					type=typec;
+				}
+				if (Geometry.VectorProduct(type,firstType)*sens<0) return false;
+			}
 			return state>=3;
 		}
 		
@@ -691,8 +706,10 @@ namespace MineTro.Utils
 			// ou être disjoint
 			
 			PointF pref=new PointF();
-			// The axes are the edges of poly1 only, and the closing edge is not used. The
-			// separating-axis test is therefore one-sided, which leaves the axes of poly2 untried.
+			// The axes are the edges of poly1, then those of poly2, and the closing edges are not
+			// used.
+			for (int pass=0; pass<2; pass++)
+			{
 			bool peace=true;
 			foreach (PointF p in poly1) 
 			{
@@ -765,6 +782,10 @@ namespace MineTro.Utils
 				if (!inter) return false;
 				pref=p;
 			}
+			IEnumerable<PointF> swap=poly1;
+			poly1=poly2;
+			poly2=swap;
+			}
 			return true;
 		}
 
@@ -782,6 +803,7 @@ namespace MineTro.Utils
 			
 			// first one
 			PointF p0=new PointF();
+			PointF first=new PointF();
 			bool Begin=true;
 			foreach (PointF v0 in poly1) 
 			{
@@ -789,6 +811,7 @@ namespace MineTro.Utils
 				{
 					Begin=false;
 					p0=v0;
+					first=v0;
 					continue;
 				}
 				
@@ -812,7 +835,14 @@ namespace MineTro.Utils
 	
 				p0=v0;
 			}
-			// An empty polygon or a single point returns true. The closing edge is not checked.
+			// The closing edge, from the last point back to the first, is checked last.
+			SizeF vc=Geometry.Deplacement(p0,first);
+			if (!peace && Geometry.ScalarProduct(vc,vc)!=0)
+			{
+				float resc=Geometry.VectorProduct(vc,Geometry.Deplacement(p0,point));
+				if (previous*resc<0) return false;
+			}
+			// An empty polygon or a single point returns true.
 			return true;
 		}
 	
@@ -1134,10 +1164,12 @@ namespace MineTro.Utils
 		/// <summary>retourne les points d'intersection avec les droites définies par p1p2 et le rectangle</summary>		
 		public static bool RectIntersectsLineAt(RectangleF rect, PointF p1, PointF p2, out PointF result1, out PointF result2)
 		{
-			// The rectangle's closing edge is never tested, because the generic routine walks
-			// consecutive pairs only.
+			// The generic routine walks consecutive pairs only, so the first vertex is repeated
+			// to close the rectangle.
+			List<PointF> vertices=new List<PointF>(Geometry.GetVertices(rect));
+			vertices.Add(vertices[0]);
 			return Geometry.ConvexPolygonIntersectsLineAt(
-				Geometry.GetVertices(rect),
+				vertices,
 				p1,p2,
 				out result1, out result2);		
 		}		
@@ -1194,9 +1226,9 @@ namespace MineTro.Utils
 			// retour comme si pas intersection
 			if (det==0) 
 			{
-				// Parallel normals with equal constants mean the same line. Empty normals, which
-				// come from coincident points, never count.
-				sameline=(op1Z==op2Z && !line1.IsEmpty && !line2.IsEmpty);
+				// Parallel lines where a point of line 2 satisfies the equation of line 1 are the
+				// same line. Empty normals, which come from coincident points, never count.
+				sameline=(Geometry.ScalarProduct(line1,new SizeF(line2_1))==op1Z && !line1.IsEmpty && !line2.IsEmpty);
 				result=PointF.Empty;
 				return false;
 			}
@@ -1234,15 +1266,17 @@ namespace MineTro.Utils
 					line0,line1,
 					out itersect,out sameline))
 				{
-					// The first two hits with edge lines are returned. These are the infinite
-					// lines, so a hit can lie outside the edge itself.
-					if (md==0)
+					// The first two hits that lie on the edges themselves are returned.
+					SizeF edge=Geometry.Deplacement(polyFirst,polySecond);
+					float along=Geometry.ScalarProduct(Geometry.Deplacement(polyFirst,itersect),edge);
+					bool onEdge=along>=0 && along<=Geometry.ScalarProduct(edge,edge);
+					if (onEdge && md==0)
 					{
 						inter0=itersect;
 						inter1=itersect;
 						md=1;
 					}
-					else if (md==1)
+					else if (onEdge && md==1 && itersect!=inter0)
 					{
 						inter1=itersect;
 						return true;

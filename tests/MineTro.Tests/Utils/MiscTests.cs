@@ -75,6 +75,8 @@ namespace MineTro.Tests.Utils
             Assert.True(Geometry.DoesConvexPolygonsIntersect(square, shifted(5)));
             Assert.False(Geometry.DoesConvexPolygonsIntersect(square, shifted(20)));
             Assert.Equal(new PointF(10, 5), Geometry.RectIntersectsSegmentAt(new RectangleF(0, 0, 10, 10), new PointF(5, 5), new PointF(15, 5)));
+            // a point in line with the first two still widens the outline
+            Assert.Contains(new PointF(5, 0), Geometry.GetOutline(new[] { new PointF(0, 0), new PointF(1, 0), new PointF(5, 0), new PointF(0, 1) }));
 
             using (var path = new GraphicsPath())
             {
