@@ -87,9 +87,9 @@ namespace MineTro.Utils
 		/// </summary>
 		public virtual T Value
 		{
-			// On a thread that never set a value, the slot holds null, so the cast fails for
-			// non-nullable value types.
-			get { return (T)Thread.GetData(slot) ; }
+			// On a thread that never set a value, the slot holds null, so the default value
+			// of T is returned.
+			get { object data = Thread.GetData(slot); return data == null ? default(T) : (T)data; }
 			set { Thread.SetData(slot, value); }
 		}
 
