@@ -105,7 +105,7 @@ namespace PowerGui.Controls {
 							region.Size
 						);
 						Region clip = graphics.Clip;
-						graphics.Clip = new Region(new Rectangle(area.X, area.Y + dPix - y, area.Width, control.Height));
+						graphics.Clip = new Region(new Rectangle(area.X, area.Y + dPix - y, area.Width, area.Height - dPix + y));
 						graphics.DrawImageUnscaled(bitmap, 0, dPix - y);
 						graphics.Clip = clip;
 						Thread.Sleep(20);
