@@ -91,9 +91,8 @@ namespace PowerGui.Controls
             }
             set
             {
-                // Checks the current interval, not the incoming value, so a negative value is
-                // accepted once the interval is non-negative.
-                if (clicInterval < 0) throw new ArgumentOutOfRangeException("value", value + " < 0");
+                // Rejects a negative incoming value.
+                if (value < 0) throw new ArgumentOutOfRangeException("value", value + " < 0");
                 clicInterval = value;
             }
         }
