@@ -453,7 +453,7 @@ namespace PowerGui.Controls
 
         private void GrabSv(Point mouseLocation)
         {
-            if ( _renderBitmap != null )
+            if ( _renderBitmap != null && _triangleBitmap != null )
             {
                 Point location = mouseLocation;
                 if (!IsPointInTriangle(mouseLocation))
