@@ -86,9 +86,9 @@ namespace PowerGui.Controls
             {
                 _selectionInProgress = true;
                 int itemIndex = _comboBox.SelectedIndex;
-                // Index 0 is skipped: the top item is already the most recent favorite, so
-                // choosing it changes neither the list order nor SelectedFontname.
-                if (itemIndex > 0 && itemIndex < _comboBox.Items.Count)
+                // Index -1 means nothing is selected; every real item, including the top one,
+                // updates SelectedFontname.
+                if (itemIndex >= 0 && itemIndex < _comboBox.Items.Count)
                 {
                     Font selectedFont = _comboBox.Items[itemIndex] as Font;
 
