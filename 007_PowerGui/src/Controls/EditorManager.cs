@@ -164,7 +164,9 @@ namespace PowerGui.Controls
 						editControl.Parent = edit_popup;
 						editControl.Location = new Point(0,0);
 						// The popup is sized before Popup so that the location rules use the
-						// editor's size.
+						// requested size, or the editor's size when none is given.
+						if (!size.IsEmpty)
+							editControl.Size = size;
 						edit_popup.Size = editControl.Size;
 
 						edit_popup.Popup(Host, rect);
