@@ -199,14 +199,12 @@ namespace PowerGui.Controls
 			{
 				case ListSelectionMode.Multiple:
 					{
-						// For committed ranges only the span from the first minimum to the last
-						// maximum is tested.
-						if (selections.Count > 0)
+						// Each committed range is tested for overlap with the interval.
+						for (int i = 0; i < selections.Count; i++)
 						{
-							Range first = selections[0];
-							Range last = selections[selections.Count - 1];
+							Range item = selections[i];
 
-							if (!(min_index > last.Maximum || max_index < first.Minimum)) return true;
+							if (!(min_index > item.Maximum || max_index < item.Minimum)) return true;
 						}
 						goto case ListSelectionMode.Range;
 					}
@@ -304,7 +302,8 @@ namespace PowerGui.Controls
 				Range item = selections[index];
 				if (item.Maximum < range.Minimum) break;
 				selections.Remove(item);
-				selections.Add(new Range(item.Minimum, range.Minimum - 1));
+				if (item.Minimum < range.Minimum)
+					selections.Add(new Range(item.Minimum, range.Minimum - 1));
 				if (item.Maximum > range.Maximum)
 					selections.Add(new Range(range.Maximum + 1, item.Maximum));
 			}
