@@ -111,8 +111,10 @@ namespace PowerGui.Controls {
 		#region validation
 		protected override void OnValidating(System.ComponentModel.CancelEventArgs e) {
 			base.OnValidating(e);
-			e.Cancel = !TryUpdateValueFromText();
-			if (e.Cancel) OnNotValidating(e);
+			if (!TryUpdateValueFromText()) {
+				e.Cancel = true;
+				OnNotValidating(e);
+			}
 		}
 		protected virtual void OnNotValidating(System.ComponentModel.CancelEventArgs e) {
 			if(e.Cancel) {
@@ -188,7 +190,8 @@ namespace PowerGui.Controls {
 			if(value != null && value != "") {
 				try {
 					return decimal.Parse(value, System.Globalization.NumberStyles.Any);
-				} catch(FormatException) {}
+				} catch(FormatException) {
+				} catch(OverflowException) {}
 			}
 			if(AcceptNull) return null;
 			return DefaultValue;
@@ -200,8 +203,8 @@ namespace PowerGui.Controls {
 			if(s.StartsWith("-")) s = s.Substring(1);
 			if(s.StartsWith(".")) s = "0" + s;
 			if(s.Length == 0) return true;
-			decimal? d = ToNumber(s);
-			return d != null && d >= 0;
+			decimal d;
+			return decimal.TryParse(s, System.Globalization.NumberStyles.Any, null, out d) && d >= 0;
 		}
 
 		public decimal? ConstrainNumber(decimal? value) {
@@ -265,7 +268,7 @@ namespace PowerGui.Controls {
 				// default <= max.
 				if(max < min) max = min;
 				if(defaultValue < min) defaultValue = min;
-				Value = Value;
+				Value = ConstrainNumber(Value);
 			}
 		}
 
@@ -277,7 +280,7 @@ namespace PowerGui.Controls {
 				max = value;
 				if(min > max) min = max;
 				if(defaultValue > max) defaultValue = max;
-				Value = Value;
+				Value = ConstrainNumber(Value);
 			}
 		}
 
@@ -287,7 +290,7 @@ namespace PowerGui.Controls {
 			set {
 				if(precision == value) return;
 				precision = value;
-				Value = Value;
+				Value = ConstrainNumber(Value);
 				ReformatText();
 			}
 		}
@@ -299,7 +302,7 @@ namespace PowerGui.Controls {
 			set {
 				if(acceptNull == value) return;
 				acceptNull = value;
-				Value = Value;
+				Value = ConstrainNumber(Value);
 			}
 		}
 

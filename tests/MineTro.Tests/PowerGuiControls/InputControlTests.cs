@@ -14,6 +14,11 @@ namespace MineTro.Tests.PowerGuiControls
             public void Type(char c) { OnKeyPress(new KeyPressEventArgs(c)); }
         }
 
+        class Num : NumTextBox
+        {
+            public bool Type(char c) { var e = new KeyPressEventArgs(c); OnKeyPress(e); return e.Handled; }
+        }
+
         [Fact]
         public void TimeEditorTakesTypedMinutes()
         {
@@ -30,7 +35,7 @@ namespace MineTro.Tests.PowerGuiControls
         [Fact]
         public void NumTextBoxParsesTheTextOnValidation()
         {
-            var box = new NumTextBox { Precision = 1, Maximum = 100 };
+            var box = new Num { Precision = 1, Maximum = 100 };
             using (var f = new Form())
             {
                 f.Controls.Add(box);
@@ -39,6 +44,13 @@ namespace MineTro.Tests.PowerGuiControls
                 Assert.Equal(12.5m, box.Value);
                 box.Value = 7m;
                 Assert.Equal("7.0", box.Text);
+                // a lower maximum brings the value down to it
+                box.Maximum = 5;
+                Assert.Equal(5m, box.Value);
+                // a digit that would take the number past decimal's range is refused
+                box.Text = new string('9', 28);
+                box.SelectionStart = 28;
+                Assert.True(box.Type('9'));
             }
         }
     }
