@@ -109,7 +109,7 @@ namespace PowerGui.Controls
                 if ((int)msg.WParam == 0)
                 {
                     // It has deactivated
-                    this.OnPopupCancel(new PopupCancelEventArgs(filter.Popup));
+                    this.CancelEditing();
                 }
             }
         }
