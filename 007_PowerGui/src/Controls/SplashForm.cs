@@ -29,6 +29,12 @@ namespace PowerGui.Controls
 			if (localUiThread == null)
 				return;
 
+			// Wait until the splash thread has created the window, since BeginInvoke needs a handle.
+			while (!this.IsHandleCreated && localUiThread.IsAlive)
+				Thread.Sleep(10);
+			if (!this.IsHandleCreated)
+				return;
+
 			// The form belongs to the splash thread, so closing has to be marshalled through
 			// BeginInvoke; ShowDialog then returns and the thread ends.
 			this.BeginInvoke(new MethodInvoker(delegate() {
