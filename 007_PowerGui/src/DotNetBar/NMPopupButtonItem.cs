@@ -88,7 +88,9 @@ namespace PowerGui.DotNetBar {
 								// On popdown, the button collapses, the unload event fires, and
 								// child controls are disposed and removed, so the next load starts
 								// empty.
-								foreach(Control ctl in PopupContainerControl.Controls) {
+								Control[] children = new Control[PopupContainerControl.Controls.Count];
+								PopupContainerControl.Controls.CopyTo(children, 0);
+								foreach(Control ctl in children) {
 									ctl.Dispose(); // clean up events
 								}
 								PopupContainerControl.Controls.Clear();
