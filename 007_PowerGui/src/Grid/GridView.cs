@@ -173,7 +173,7 @@ namespace PowerGui.Grid
 		/// <summary>
 		/// Control how the columns should be resized with the mouse.
 		/// </summary>
-		[Category("Behavior"), Description("Control how the columns should be resized with the mouse."), DefaultValue(ResizeMode.ResizeWithGrid)]
+		[Category("Behavior"), Description("Control how the columns should be resized with the mouse."), DefaultValue(ResizeMode.ResizeWithHeader)]
 		public ResizeMode ResizeColumnMode
 		{
 			get { return resizeColumnMode; }
@@ -500,7 +500,7 @@ namespace PowerGui.Grid
 				next = new CellLocation(next.Row + 1, 0);
 			else if(next.Column < 0)
 				next = new CellLocation(next.Row -1, numcols -1);
-			if(!IsValid(pos))
+			if(!IsValid(next) || IsHeader(next))
 				return;
 			EditorManager.StopEditing();
 			FocusedCell = next;
@@ -543,6 +543,12 @@ namespace PowerGui.Grid
 			// whole control is repainted.
 			if(e.ChangedIndex <= 0) {
 				Invalidate();
+				Size s0 = AutoScrollMinSize;
+				float w0 = ColumnWidth.Sizes.SumTo(GridModel.NumColumns);
+				if(ShowRowHeader)
+					w0 += ColumnWidth.Sizes[-1];
+				s0.Width = (int)Math.Round(w0);
+				AutoScrollMinSize = s0;
 				return;
 			}
 			if(e.ChangedIndex >= GridModel.NumColumns)
@@ -1164,10 +1170,14 @@ namespace PowerGui.Grid
 				client.Intersect(e.ClipRectangle);
 				RectangleF clip = ToClient(client);
 				// The visible clip is widened by one pixel on each side and clamped into the grid,
-				// so cells cut by the clip edge are still painted. With an empty model this gives
-				// -1 as the maximum and the loops run zero times.
+				// so cells cut by the clip edge are still painted. With an empty model the maximum
+				// is set below the minimum and the loops run zero times.
 				CellLocation minc = GetNearestCell(GetCellAt(clip.X -1, clip.Y -1));
 				CellLocation maxc = GetNearestCell(GetCellAt(clip.Right +1, clip.Bottom +1));
+				if(GridModel.NumRows == 0)
+					maxc.Row = minc.Row - 1;
+				if(GridModel.NumColumns == 0)
+					maxc.Column = minc.Column - 1;
 				PointF mouse = ToClient(PointToClient( Control.MousePosition));
 				Brush alter = null;
 				if(alternateColor.A > 0)

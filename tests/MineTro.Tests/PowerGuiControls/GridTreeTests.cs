@@ -70,6 +70,10 @@ namespace MineTro.Tests.PowerGuiControls
                 cell.NumEditor.Value = 42m;
                 cell.StopEditing();
                 Assert.Equal(42m, model[1, 1]);
+                // Tab on the last cell leaves the focus there
+                grid.FocusedCell = new CellLocation(2, 1);
+                grid.EditNextCell(true);
+                Assert.Equal(new CellLocation(2, 1), grid.FocusedCell);
 
                 float width = grid.ColumnWidth.Sizes[0];
                 Rectangle h = grid.ToControl((RectangleF)grid.GetHeaderRect(new CellLocation(-1, 0)));
