@@ -394,7 +394,7 @@ namespace PowerGui.Text
 		/// It can be null, in which case it is the same as <see cref="Remove(int,int)"/>.</param>
 		public void Replace(int offset, int len, ReadOnlyDocument doc)
 			{
-			Replace(offset, len, doc.document);
+			Replace(offset, len, doc == null ? null : doc.document);
 			}
 
 		/// <summary>
