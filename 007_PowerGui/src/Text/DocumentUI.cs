@@ -885,7 +885,8 @@ namespace PowerGui.Text
 				if (prevlr != null)
 				{
 					ea.Line = prevlr;
-					lr.GetCharBoxInfo(ea, sOffset, out x, out cw, out dh, out rh);
+					prevlr.GetCharBoxInfo(ea, Math.Max(0, offset - 1 - prevlr.TextOffset), out x, out cw, out dh, out rh);
+					x += (this.WordWrap ? prevlr.LineStart : 0) + prevlr.Indent;
 					// The previous box runs leftward from the right edge of the char box, which is
 					// why the width is negated.
 					x += cw;
