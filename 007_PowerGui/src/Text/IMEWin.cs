@@ -31,7 +31,7 @@ namespace PowerGui.Text {
 		public static extern int ImmReleaseContext(IntPtr hWnd, IntPtr hIMC);
 
 		/// <summary>[Win32] Sets the font used for IME composition.</summary>
-		[DllImport("imm32.dll")]
+		[DllImport("imm32.dll", CharSet=CharSet.Auto)]
 		public static extern Int32 ImmSetCompositionFont(IntPtr hIMC, ref LOGFONT lplf);
 
 		#endregion
