@@ -184,10 +184,10 @@ namespace PowerGui.Text
 		public void Reset(int offset, int len)
 		{
 			int index = IndexAtOffset(offset);
-			if (objects[index].Location < offset)
+			if (index < 0 || objects[index].Location < offset)
 				++index;
 			int endIndex = IndexAtOffset(offset+len);
-			if (objects[endIndex].Location == offset+len)
+			if (endIndex < 0 || objects[endIndex].Location != offset+len)
 				++endIndex;
 			
 			if (endIndex > index)
