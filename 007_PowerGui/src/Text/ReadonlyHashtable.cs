@@ -336,23 +336,24 @@ namespace PowerGui.Text
 			uint result = 0;
 
 			object value;
-			// Before each key and each value, the 32-bit accumulator is rotated left by 4. uint
-			// keeps the right shift logical, so 0x80000001 rotates to 0x00000018. A null value
-			// adds nothing but still rotates.
+			// Each pair is hashed on its own: the key's 32-bit hash is rotated left by 4 and the
+			// value's hash is XORed in. uint keeps the right shift logical, so 0x80000001 rotates
+			// to 0x00000018. A null value adds nothing. The pair hashes are then summed.
 			foreach(object key in data.Keys)
 			{
-				// keys and values are combined with rotating shifts so that
-				// equal combinations of objects produce equal hash codes
-				result = result << 4 | result >> 28;
-				result ^= (uint)key.GetHashCode();
-				result = result << 4 | result >> 28;
+				// each pair is combined with a rotating shift and the pairs are summed, so
+				// equal combinations of objects produce equal hash codes in any order
+				uint pair = (uint)key.GetHashCode();
+				pair = pair << 4 | pair >> 28;
 
 				value = data[key];
 
 				if(value != null)
 				{
-					result ^= (uint)value.GetHashCode();
+					pair ^= (uint)value.GetHashCode();
 				}
+
+				result += pair;
 			}
 
 			return (int)result;
