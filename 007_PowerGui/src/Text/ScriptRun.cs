@@ -65,8 +65,8 @@ public class ScriptRun {
 		}
 
 		int trail;
-		Script.XToCP(dx, LogClusts, VisualAttribs, Advances, A, out trail, out int cpos);
-		return trail;
+		Script.XToCP(dx, LogClusts, VisualAttribs, Advances, A, out int cpos, out trail);
+		return cpos + trail;
 	}
 	
 	public int XToCP(float x, out int trailing) {
