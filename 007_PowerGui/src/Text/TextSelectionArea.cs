@@ -79,8 +79,10 @@ namespace PowerGui.Text
 		/// <returns></returns>
 		public Rectangle GetBounds()
 		{
-			// Ceiling rounds each field up on its own: (0.5, 0.5, 2.2, 2.2) becomes (1, 1, 3, 3).
-			return Rectangle.Ceiling(GetBoundsF());
+			// Left and top round down, right and bottom round up, so the box covers the whole area.
+			RectangleF b = GetBoundsF();
+			return Rectangle.FromLTRB((int)Math.Floor(b.Left), (int)Math.Floor(b.Top),
+				(int)Math.Ceiling(b.Right), (int)Math.Ceiling(b.Bottom));
 		}
 
 		/// <summary>
