@@ -197,7 +197,7 @@ namespace PowerGui.Text {
 		}
 
 		public TextStyle ToSubscript() {
-			TextStyle style = this;
+			TextStyle style = (TextStyle) Clone();
 			using (Bitmap image = new Bitmap(1, 1)) {
 				using (Graphics g = Graphics.FromImage(image)) {
 					// The font metrics are taken on a 1x1 bitmap because only a device context is
@@ -220,7 +220,7 @@ namespace PowerGui.Text {
 		}
 
 		public TextStyle ToSuperscript() {
-			TextStyle style = this;
+			TextStyle style = (TextStyle) Clone();
 			using (Bitmap image = new Bitmap(1, 1)) {
 				using (Graphics g = Graphics.FromImage(image)) {
 					using (GdiGraphics gi = new GdiGraphics(GdiUnit.Document, FontQuality.GridFit, g)) {
