@@ -376,7 +376,9 @@ namespace PowerGui.Tree
 
 		public virtual void Clear()
 		{
-			// Cleared nodes keep their parentNodeCollection, and no NodeRemoved events are raised.
+			// Cleared nodes are detached from this collection, and no NodeRemoved events are raised.
+			foreach (TreeNode node in nodes)
+				node.parentNodeCollection = null;
 			nodes.Clear();
 			Height = 0;
 			ChildrenWidth = 0;
