@@ -188,11 +188,11 @@ namespace NRichEdit
 		{
 			if (ignoreChange) return;
 			float f;
-			if (float.TryParse(comboFontSize.ComboBoxEx.Text, out f)) comboFontSize.ComboBoxEx.SelectedItem = EmSize = f;
+			if (float.TryParse(comboFontSize.ComboBoxEx.Text, out f)) EmSize = f;
 			else
 			{
 				ignoreChange = true;
-				try { comboFontSize.ComboBoxEx.SelectedItem = EmSize; }
+				try { comboFontSize.ComboBoxEx.Text = EmSize.ToString(); }
 				finally { ignoreChange = false; }
 			}
 		}
@@ -232,11 +232,11 @@ namespace NRichEdit
 			switch (e.KeyCode & Keys.KeyCode)
 			{
 				case Keys.Return:
-					if (float.TryParse(tb.Text, out size)) { tb.SelectedItem = EmSize = size; break; }
+					if (float.TryParse(tb.Text, out size)) { EmSize = size; break; }
 					goto case Keys.Escape;
 				case Keys.Escape:
 					ignoreChange = true;
-					try { tb.SelectedItem = EmSize; }
+					try { tb.Text = EmSize.ToString(); }
 					finally { ignoreChange = false; }
 					return;
 			}
@@ -526,7 +526,7 @@ namespace NRichEdit
 					if (trackKerning != null) trackKerning.Value = (int)Kerning;
 					if (trackBaseline != null) trackBaseline.Value = (int)BaseLine;
 
-					if (comboFontSize != null) comboFontSize.SelectedItem = EmSize;
+					if (comboFontSize != null) comboFontSize.Text = EmSize.ToString();
 					if (comboFont != null) comboFont.SelectedFontname = FontFamily;
 
 					// Paste is enabled only when DocExchange can build a document from the
