@@ -207,9 +207,12 @@ namespace MineTro.Data.Graphics
           // need to try and find it again.
           // we cannot do this in setCGN since that's only going to be called while
           // loading; and the graphics are not yet loaded then.
+          // The field is assigned directly, so finding it marks nothing dirty and records no undo step.
           if (this.Branch != null && this.Branch.Map != null)
           {
-            ChildGraphic = this.Branch.Map.FindGraphic(ConnectedGraphicNumber);
+            _connectedGraphic = this.Branch.Map.FindGraphic(ConnectedGraphicNumber);
+            if (_connectedGraphic != null)
+              _connectedGraphic.GraphicNumberChanged += new EventHandler(_connectedGraphic_GraphicNumberChanged);
           }
         }
         return _connectedGraphic;
