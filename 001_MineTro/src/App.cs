@@ -18,13 +18,10 @@ using PGUI=PowerGui;
 using PowerGui.Utils;
 using System.Windows.Markup;
 using System.Reflection;
-using System.Windows.Input;
 using MineTro.ErrorReporting;
-using MineTro.GUI;
 using System.Windows.Forms;
 using MineTro.Data;
 using MineTro.Wpf.Controls;
-using System.Windows.Documents;
 using System.Net.NetworkInformation;
 using System.Globalization;
 namespace MineTro
