@@ -117,18 +117,18 @@ namespace MineTro.Data.Utils
             // thick make it bold, and oblique or italic make it italic.
             TextStyle style = new TextStyle();
             style.FontFamily = FontForMACOSXName(macname, FontFamily.GenericSansSerif).Name;
-            foreach (string sip in macname.Split('-'))
+            foreach (string part in macname.Split('-'))
             {
-                string str4 = sip.ToLower();
-                if ((str4.IndexOf("bold") > -1) || (str4.IndexOf("wide") > -1))
+                string lowerPart = part.ToLower();
+                if ((lowerPart.IndexOf("bold") > -1) || (lowerPart.IndexOf("wide") > -1))
                 {
                     style.Bold = true;
                 }
-                if ((str4.IndexOf("oblique") > -1) || (str4.IndexOf("italic") > -1))
+                if ((lowerPart.IndexOf("oblique") > -1) || (lowerPart.IndexOf("italic") > -1))
                 {
                     style.Italic = true;
                 }
-                if ((str4.IndexOf("bold") > -1) || (str4.IndexOf("thick") > -1))//special hack for cocoa font
+                if ((lowerPart.IndexOf("bold") > -1) || (lowerPart.IndexOf("thick") > -1))//special hack for cocoa font
                 {
                     style.Bold = true;
                 }
