@@ -221,12 +221,12 @@ namespace MineTro.Utils.Win32
                     {
                         mg.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
                         mg.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
-                        Rectangle sourceBounds = new Rectangle(0, 0, magnifiedArea.Width, magnifiedArea.Height);
-                        RectangleF targetBounds = new RectangleF(Bounds.X - SystemInformation.VirtualScreen.X + _relativeMouseCursorPoint.X - _relativeMouseCursorPoint.X / scaleFactor,
+                        Rectangle targetBounds = new Rectangle(0, 0, magnifiedArea.Width, magnifiedArea.Height);
+                        RectangleF sourceBounds = new RectangleF(Bounds.X - SystemInformation.VirtualScreen.X + _relativeMouseCursorPoint.X - _relativeMouseCursorPoint.X / scaleFactor,
                             Bounds.Y - SystemInformation.VirtualScreen.Y + _relativeMouseCursorPoint.Y - _relativeMouseCursorPoint.Y / scaleFactor,
                             magnifiedArea.Width,
                                                          magnifiedArea.Height);
-                        mg.DrawImage(_pseudoScreenshot, sourceBounds, targetBounds, GraphicsUnit.Pixel);
+                        mg.DrawImage(_pseudoScreenshot, targetBounds, sourceBounds, GraphicsUnit.Pixel);
                     }
                     g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
                     g.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.Half;
