@@ -19,9 +19,8 @@ namespace MineTro.Utils.Drawing.Drawing2D
             section = new GraphicsPath();
             iterator = new GraphicsPathIterator(path);
             bool closed;
-            // NextSubpath returns the number of points in the subpath it reads; subpathIndex counts
-            // the subpaths read so far, and MoveNext stops after the last one.
-            this.nextStart = iterator.NextSubpath(section, out closed);
+            // subpathIndex counts the subpaths read so far, and MoveNext stops after the last one.
+            iterator.NextSubpath(section, out closed);
             this.subpathIndex = 1;
             // A negative lambda means the section has not been entered yet; the first move puts
             // the crawler on its first point without using up any distance.
@@ -56,7 +55,7 @@ namespace MineTro.Utils.Drawing.Drawing2D
             do
             {
                 bool closed;
-                result.nextStart = result.iterator.NextSubpath(result.section, out closed);
+                result.iterator.NextSubpath(result.section, out closed);
                 read++;
             }
             while (read < this.subpathIndex);
@@ -345,7 +344,7 @@ namespace MineTro.Utils.Drawing.Drawing2D
             while (subpathIndex < iterator.SubpathCount)
             {
                 bool closed;
-                nextStart = iterator.NextSubpath(section, out closed);
+                iterator.NextSubpath(section, out closed);
                 subpathIndex++;
                 lambda = -1;
                 section.Flatten();
@@ -477,7 +476,6 @@ namespace MineTro.Utils.Drawing.Drawing2D
         GraphicsPathIterator iterator;
 
         PointF[] currentPoints;
-        int nextStart;
         int subpathIndex;
         float lambda = -1;
         private PointF currentPoint;
