@@ -233,7 +233,34 @@ namespace PowerGui.Text {
         public static Document GetDocumentStream(byte[] bytes) {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = 
                 new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            // The bytes may come from another application, so only the types a document is made
+            // of are bound.
+            formatter.Binder = new DocumentBinder();
             return (Document) formatter.Deserialize(new MemoryStream(bytes));
+        }
+
+        /// <summary>
+        /// Binds PowerGui's types, enums, colors and lists of those; any other type stops the
+        /// stream with a SerializationException.
+        /// </summary>
+        sealed class DocumentBinder : System.Runtime.Serialization.SerializationBinder {
+            public override Type BindToType(string assemblyName, string typeName) {
+                Type type = Type.GetType(typeName + ", " + assemblyName, true);
+                if (!IsDocumentType(type)) {
+                    throw new System.Runtime.Serialization.SerializationException(typeName);
+                }
+                return type;
+            }
+
+            static bool IsDocumentType(Type type) {
+                foreach (Type arg in type.GetGenericArguments()) {
+                    if (!IsDocumentType(arg)) {
+                        return false;
+                    }
+                }
+                return type.Assembly == typeof(Document).Assembly || type.IsEnum || type == typeof(Color)
+                    || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>));
+            }
         }
 
         /// <summary>

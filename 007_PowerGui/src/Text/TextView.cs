@@ -873,8 +873,9 @@ namespace PowerGui.Text {
             Color hlcolor = HighlightColor;
             int apos = SelectionAnchor.Offset;
             int lpos = SelectionLeading.Offset;
-            if (HideSelection) {
-                // -1 for both ends means no selection is painted while HideSelection is set.
+            if (HideSelection && !ContainsFocus) {
+                // -1 for both ends means no selection is painted while HideSelection is set and
+                // the view has no focus.
                 apos = lpos = -1;
             }
             if (!ContainsFocus) {

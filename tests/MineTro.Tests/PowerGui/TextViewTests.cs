@@ -1,5 +1,9 @@
 using System;
+using System.Collections;
 using System.Drawing;
+using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using PowerGui.Text;
 using PowerGui.Utils;
@@ -82,7 +86,37 @@ namespace MineTro.Tests.PowerGui
 				Assert.False(StyleAt(view, 6).Italic);
 				Press(view, Keys.Control | Keys.Z);
 				Assert.Equal("Hello world!!", view.Document.ToString());
+
+				// A document stream from outside brings its document; one of any other object is refused.
+				DataObject data = new DataObject(DocExchange.DocumentStream, DocExchange.GetDocumentStream(view.Document));
+				Assert.Equal("Hello world!!", DocExchange.GetDocument(null, null, data).ToString());
+				MemoryStream other = new MemoryStream();
+				new BinaryFormatter().Serialize(other, new ArrayList { "x" });
+				data = new DataObject(DocExchange.DocumentStream, other.ToArray());
+				Assert.Throws<SerializationException>(() => DocExchange.GetDocument(null, null, data));
+
+				// HideSelection hides the selection only while the view has no focus.
+				view.HideSelection = true;
+				view.Select(0, 5);
+				view.Focus();
+				Application.DoEvents();
+				Assert.True(view.ContainsFocus);
+				Assert.True(HighlightPixels(view) > 0);
 			}
+		}
+
+		static int HighlightPixels(TextView view)
+		{
+			int count = 0;
+			using (Bitmap bitmap = new Bitmap(view.Width, view.Height))
+			{
+				view.DrawToBitmap(bitmap, new Rectangle(Point.Empty, bitmap.Size));
+				for (int x = 0; x < 100; x++)
+					for (int y = 0; y < 20; y++)
+						if (bitmap.GetPixel(x, y).ToArgb() == view.HighlightColor.ToArgb())
+							count++;
+			}
+			return count;
 		}
 	}
 }
