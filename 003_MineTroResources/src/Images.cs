@@ -114,10 +114,11 @@ namespace MineTro.Resources {
                                 tar.CopyEntryContents(ms);
 
                                 // If an archive holds more than one metaData.plist, the last one
-                                // read is used. Root is its directory plus '/'.
+                                // read is used. Root is its entry name's folder part, empty at the
+                                // archive's root.
                                 if (Path.GetFileName(entryFile).ToLower() == "metadata.plist") {
                                     details = new ImageLibrary();
-                                    details.Root = Path.GetDirectoryName(entryFile) + "/";
+                                    details.Root = entryFile.Substring(0, entryFile.Length - Path.GetFileName(entryFile).Length);
                                     ms.Position = 0;
                                     details.LoadXml(ms);
                                     continue;
@@ -179,7 +180,7 @@ namespace MineTro.Resources {
 
                                 if (Path.GetFileName(entryFile).ToLower() == "metadata.plist") {
                                     details = new ImageLibrary();
-                                    details.Root = Path.GetDirectoryName(entryFile) + "/";
+                                    details.Root = entryFile.Substring(0, entryFile.Length - Path.GetFileName(entryFile).Length);
                                     ms.Position = 0;
                                     details.LoadXml(ms);
                                     continue;

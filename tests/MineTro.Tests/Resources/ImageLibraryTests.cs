@@ -84,7 +84,11 @@ namespace MineTro.Tests.Resources
             // The tar catalogue's name differs in case: it is found all the same.
             var zip = Images.Load(Zip(Entries("metaData.plist")), Images.ArchiveFormat.Zip, false);
             var tgz = Images.Load(TarGz(Entries("METADATA.PLIST")), Images.ArchiveFormat.TGz, false);
-            foreach (var lib in new[] { zip, tgz })
+            // A catalogue at the archive's root finds its images too.
+            var atRoot = Entries("metaData.plist").ToDictionary(e => e.Key.Substring("Lib/".Length), e => e.Value);
+            var rootZip = Images.Load(Zip(atRoot), Images.ArchiveFormat.Zip, false);
+            var rootTgz = Images.Load(TarGz(atRoot), Images.ArchiveFormat.TGz, false);
+            foreach (var lib in new[] { zip, tgz, rootZip, rootTgz })
             {
                 // Only catalogued images, under their localized folder path (one '/' a part), and
                 // again under each of their other categories.
