@@ -119,6 +119,9 @@ namespace MineTro.Tests.Data
 
             PointF inside = Geometry.Middle(a.MainGraphic.Bounds);
             Assert.Same(a.MainGraphic, map.GraphicUnderPoint(inside, null));
+            // A graphic that encloses another is passed over when only selectable ones count.
+            map.Root.MainGraphic.EnclosedGraphic = map.Root.EnclosedTextArea;
+            Assert.Same(a.MainGraphic, map.GraphicUnderPoint(inside, null, true));
             Assert.False(a.MainGraphic.HitTest(new PointF(a.MainGraphic.Bounds.Left + 1, a.MainGraphic.Bounds.Top + 1), false)); // outside the ellipse
             RectangleF r = a.MainGraphic.Bounds;
             Assert.Equal(NMKnob.LowerRight, a.MainGraphic.KnobAt(new PointF(r.Right, r.Bottom)));

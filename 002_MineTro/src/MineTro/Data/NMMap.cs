@@ -1863,10 +1863,10 @@ namespace MineTro.Data
                     if (onlySelectable && !gr.CanBeSelected()) 
                         continue;
 
-                    // In selectable-only mode, reaching a graphic that encloses another graphic
-                    // stops the whole search and returns null.
+                    // In selectable-only mode, a graphic that encloses another graphic is
+                    // skipped, as it is not selected itself.
                     if(onlySelectable && gr.EnclosedGraphic != null)
-                        return null;
+                        continue;
                     if (gr.HitTest(point, localSelectedGraphics.Contains(gr)))
                     {
                         return gr;
