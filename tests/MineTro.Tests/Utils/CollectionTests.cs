@@ -82,6 +82,22 @@ namespace MineTro.Tests.Utils
         }
 
         [Fact]
+        public void NMListTellsBoundViewsOfEveryChange()
+        {
+            var list = new NMList<string> { "a", "c" };
+            var log = new List<string>();
+            list.CollectionChanged += (s, e) => log.Add(e.Action + (e.NewStartingIndex >= 0 ? "@" + e.NewStartingIndex : ""));
+            list.Insert(1, "b");
+            list[0] = "z";
+            list.Reverse();
+            list.Sort();
+            list.SwapElement(0, 1);
+            list.Add(null);
+            list.Clear();
+            Assert.Equal(new[] { "Add@1", "Remove", "Add@0", "Reset", "Reset", "Reset", "Add@3", "Remove", "Remove", "Remove", "Reset" }, log);
+        }
+
+        [Fact]
         public void NMListIListAddReturnsIndex()
         {
             IList list = new NMList<string> { "a", "b" };

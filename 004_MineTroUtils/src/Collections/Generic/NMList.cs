@@ -70,7 +70,7 @@ namespace MineTro.Utils.Collections.Generic
                 return;
             this.OnItemAdding(item, index);
             this.InnerList.Insert(index, item);
-            this.OnItemAdded(item);
+            this.OnItemAdded(item, index);
             this.OnListChanged();
         }
 
@@ -112,7 +112,7 @@ namespace MineTro.Utils.Collections.Generic
                 this.OnItemAdding(value, index);
                 this.InnerList[index] = value;
                 this.OnItemRemoved(oldValue, index);
-                this.OnItemAdded(value);
+                this.OnItemAdded(value, index);
                 this.OnListChanged();
             }
         }
@@ -134,6 +134,7 @@ namespace MineTro.Utils.Collections.Generic
                 return;
             this.InnerList.Reverse(index, count);
             OnListChanged();
+            OnCollectionReset();
         }
 
         /// <summary>
@@ -174,7 +175,7 @@ namespace MineTro.Utils.Collections.Generic
         public virtual void Sort(int index, int count, Comparison<T> comparison)
         {
             // Each swap during the sort would raise ListChanged. Suppression collapses them into
-            // at most one event when the sort ends.
+            // at most one ListChanged and one CollectionChanged Reset when the sort ends.
             this.BeginSuppressListChangedEvent();
             try
             {
@@ -268,6 +269,7 @@ namespace MineTro.Utils.Collections.Generic
             InnerList[index0] = InnerList[index1];
             InnerList[index1] = item;
             OnListChanged();
+            OnCollectionReset();
         }
 
         /// <summary>Adds the specified items to the list.</summary>
@@ -315,7 +317,7 @@ namespace MineTro.Utils.Collections.Generic
                         this.RemoveAt(last);
                 }
                 // While suppression is active, this Reset is only counted; it adds to the count
-                // that triggers a ListChanged, and no CollectionChanged Reset is raised.
+                // that triggers a ListChanged and a CollectionChanged Reset when suppression ends.
                 this.OnCollectionReset();
             }
             finally
@@ -495,8 +497,8 @@ namespace MineTro.Utils.Collections.Generic
         }
 
         /// <summary>
-        /// A single ListChanged is raised when the outermost End is reached, and only if at least
-        /// one event was held back. An End without a matching Begin throws an exception.
+        /// A single ListChanged and a CollectionChanged Reset are raised when the outermost End is
+        /// reached, and only if at least one event was held back. An End without a matching Begin throws an exception.
         /// </summary>
         protected void EndSuppressListChangedEvent()
         {
@@ -509,6 +511,7 @@ namespace MineTro.Utils.Collections.Generic
             if (this._supressListChangedEventLevel == 0 && this._suppressedEventCount > 0)
             {
                 this.OnListChanged();
+                this.OnCollectionReset();
             }
         }
         #endregion
@@ -574,7 +577,7 @@ namespace MineTro.Utils.Collections.Generic
         /// <summary>
         /// Raises the ItemAdded event.
         /// </summary>
-        protected virtual void OnItemAdded(T item)
+        protected virtual void OnItemAdded(T item, int index)
         {
             if (this.ItemAdded != null)
             {
@@ -584,7 +587,7 @@ namespace MineTro.Utils.Collections.Generic
             if (this.CollectionChanged != null)
             {
                 this.CollectionChanged(this, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(
-                    System.Collections.Specialized.NotifyCollectionChangedAction.Add, item));
+                    System.Collections.Specialized.NotifyCollectionChangedAction.Add, item, index));
             }
         }
 
