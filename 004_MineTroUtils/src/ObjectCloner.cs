@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Collections;
 using MineTro.Utils.Logging;
 
@@ -67,14 +68,28 @@ namespace MineTro.Utils {
 			// always prefers IDeepCloneable, so an IDeepCloneable.Clone implementation can call
 			// back here without recursing into itself.
 			if((type.GetInterface(typeof(IDeepCloneable).FullName) == null) || ignoreTopLevelIDeepcloneableImplementation) {
-				// Passing true allows a non-public parameterless constructor; a type without any
-				// parameterless constructor throws MissingMethodException.
-				object retVal = Activator.CreateInstance(type, true);
-				// Fields are copied before properties, so a [CloneProperty] setter runs last and
-				// can overwrite what the field copy wrote.
-				CloneFields(obj, retVal, deepClone);
-				CloneProperties(obj, retVal, deepClone);
-				return retVal;
+				// An object met again while its clone is being filled, as through a back
+				// reference, gets that same clone.
+				object retVal;
+				if(clones != null && clones.TryGetValue(obj, out retVal))
+					return retVal;
+				bool outermost = clones == null;
+				if(outermost)
+					clones = new ConditionalWeakTable<object, object>();
+				try {
+					// Passing true allows a non-public parameterless constructor; a type without
+					// any parameterless constructor throws MissingMethodException.
+					retVal = Activator.CreateInstance(type, true);
+					clones.Add(obj, retVal);
+					// Fields are copied before properties, so a [CloneProperty] setter runs last
+					// and can overwrite what the field copy wrote.
+					CloneFields(obj, retVal, deepClone);
+					CloneProperties(obj, retVal, deepClone);
+					return retVal;
+				} finally {
+					if(outermost)
+						clones = null;
+				}
 			}
 
 			return (obj as IDeepCloneable).Clone(deepClone);
@@ -268,13 +283,16 @@ namespace MineTro.Utils {
 			}
 
 			if(deepClone) {
-				// No record of visited objects is kept, so two references to one object end up
-				// pointing at two separate copies.
+				// Within one clone, references to one object point at one copy.
 				return Clone(value, deepClone);
 			}
 
 			return value;
 		}
+
+		// The clones made so far by the clone under way on this thread.
+		[ThreadStatic]
+		static ConditionalWeakTable<object, object> clones;
 
 		static Type typeNonClonedAttribute = typeof(NonClonedAttribute);
 		static Type typeDelegate = typeof(Delegate);

@@ -17,6 +17,22 @@ namespace MineTro.Tests.Utils
 {
     public class MiscTests
     {
+        class ClonedNode
+        {
+            public ClonedNode Parent;
+            public List<ClonedNode> Children = new List<ClonedNode>();
+        }
+
+        [Fact]
+        public void DeepCloneKeepsBackReferences()
+        {
+            var root = new ClonedNode();
+            root.Children.Add(new ClonedNode { Parent = root });
+            var copy = (ClonedNode)ObjectCloner.Clone(root, true);
+            Assert.NotSame(root.Children[0], copy.Children[0]);
+            Assert.Same(copy, copy.Children[0].Parent);
+        }
+
         [Fact]
         public void LicenceKeyTextAndTea()
         {
