@@ -44,11 +44,12 @@ namespace MineTro.Utils {
 		/// langword="false"/>, it doesn't.</param>
 		public static void ExecuteShell(string command, bool waitForCompletion) {
 			// UseShellExecute makes the shell pick the registered handler for a URL or mailto
-			// text, so no executable path is needed.
+			// text, so no executable path is needed. No process comes back when a running one
+			// takes the command, and then there is nothing to wait for.
 			Process process = Process.Start(new ProcessStartInfo(command) {
 				UseShellExecute = true
 			});
-			if(waitForCompletion)
+			if(waitForCompletion && process != null)
 				process.WaitForExit();
 		}
 

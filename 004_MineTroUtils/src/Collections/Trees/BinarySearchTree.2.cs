@@ -34,18 +34,14 @@ namespace MineTro.Utils.Collections.Trees
                 {
                     Node<T> inserted = Root.Create(item);
                     inserted.Parent = spot;
-                    // Only a left insertion can create a new minimum. LastNode is updated here
-                    // only when spot was both the first and the last node.
+                    // Only a left insertion can create a new minimum, and only a right one a new
+                    // maximum.
                     if (c < 0)
                     {
                         spot.Left = inserted;
                         if (spot.Equals(Root.FirstNode))
                         {
                             Root.FirstNode = inserted;
-                        }
-                        if (spot.Equals(Root.LastNode))
-                        {
-                            Root.LastNode = inserted;
                         }
                     }
                     else
