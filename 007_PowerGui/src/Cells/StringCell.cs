@@ -246,8 +246,7 @@ namespace PowerGui.Cells
 			set
 			{
 				// Values that are neither null nor decimal are converted; a value Convert cannot
-				// handle because of an ArgumentException leaves the editor empty. Other conversion
-				// exceptions still propagate.
+				// handle (not a number, or of a type it cannot convert) leaves the editor empty.
 				if (value == null)
 				{
 					EditingDecimal = null;
@@ -262,7 +261,7 @@ namespace PowerGui.Cells
 					{
 						EditingDecimal = Convert.ToDecimal(value);
 					}
-					catch (ArgumentException)
+					catch (Exception ex) when (ex is ArgumentException || ex is FormatException || ex is InvalidCastException || ex is OverflowException)
 					{
 						EditingDecimal = null;
 					}

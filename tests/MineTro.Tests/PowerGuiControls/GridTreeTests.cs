@@ -70,6 +70,11 @@ namespace MineTro.Tests.PowerGuiControls
                 cell.NumEditor.Value = 42m;
                 cell.StopEditing();
                 Assert.Equal(42m, model[1, 1]);
+                // A value that is no number opens an empty editor.
+                model[2, 0] = "n/a";
+                Assert.True(grid.StartEditing(2, 0));
+                Assert.Null(cell.NumEditor.Value);
+                cell.CancelEditing();
                 // Tab on the last cell leaves the focus there
                 grid.FocusedCell = new CellLocation(2, 1);
                 grid.EditNextCell(true);
