@@ -39,13 +39,19 @@ namespace MineTro.Tests.PowerGui
 		[Fact]
 		public void ParserReadsBareBoldAndItalicAndDefaultSize()
 		{
-			Document doc = DocExchange.FromRtf(null, null, "{\\rtf1 {\\b\\i on}{\\b0 off}\\u8364?}");
-			Assert.Equal("onoff\u20ac", doc.ToString());
+			Document doc = DocExchange.FromRtf(null, null, "{\\rtf1 {\\b\\i on}{\\b0 off}\\u8364?\\'80{\\strike\\ul s\\strike0\\ul0 t}}");
+			Assert.Equal("onoff\u20ac\u20acst", doc.ToString());
+			Assert.Equal(1, StyleAt(doc, 7).Strikeout);
+			Assert.Equal(1, StyleAt(doc, 7).Underline);
+			Assert.Equal(0, StyleAt(doc, 8).Strikeout);
+			Assert.Equal(0, StyleAt(doc, 8).Underline);
 			Assert.True(StyleAt(doc, 0).Bold);
 			Assert.True(StyleAt(doc, 1).Italic);
 			Assert.False(StyleAt(doc, 2).Bold);
 			// RTF's default size is 24 half-points.
 			Assert.Equal(12f, StyleAt(doc, 2).EmSize);
+			// A hex escape is read in the document's code page.
+			Assert.Equal("\u0439", DocExchange.FromRtf(null, null, "{\\rtf1\\ansi\\ansicpg1251 \\'e9}").ToString());
 		}
 	}
 }

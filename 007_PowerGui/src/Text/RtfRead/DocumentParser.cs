@@ -14,10 +14,13 @@ namespace PowerGui.Text.RtfRead
 		RtfStyle currentStyle;
 		Document result;
 		int skip;
+		// \ansi text is in Windows-1252 unless \ansicpg names another code page.
+		System.Text.Encoding codePage;
 		
 		public void Translate(Document toAppend, RtfTree rtf)
 		{
 			result = toAppend;
+			codePage = System.Text.Encoding.GetEncoding(1252);
 			
 			fontNames = rtf.GetFontTable();
 			colorTable = rtf.GetColorTable();
@@ -122,14 +125,13 @@ namespace PowerGui.Text.RtfRead
 		bool TranslateControl(RtfTreeNode node, bool isText)
 		{
 			switch (node.NodeKey) {
-			// Parameter holds the hex byte value, which is appended as a char without any
-			// code-page conversion.
+			// Parameter holds the hex byte value, which is read in the document's code page.
 			case "'": // Charset (Hex)
 				if (isText) {
 					if (skip > 0) {
 						skip--;
 					} else {
-						currentStyle.Append(result, new string((char)node.Parameter, 1));
+						currentStyle.Append(result, codePage.GetString(new byte[] { (byte)node.Parameter }));
 					}
 				}
 				break;
@@ -167,6 +169,9 @@ namespace PowerGui.Text.RtfRead
 					currentStyle.Append(result, "'");
 				}
 				break;
+			case "ansicpg":
+				codePage = System.Text.Encoding.GetEncoding(node.Parameter);
+				break;
 			case "uc":
 				if (node.HasParameter)
 					currentStyle.unicodeANSICount = node.Parameter;
@@ -200,7 +205,7 @@ namespace PowerGui.Text.RtfRead
 				currentStyle.isItalic = (!node.HasParameter || node.Parameter > 0);
 				break;
 			case "ul":
-				currentStyle.underline = 1;
+				currentStyle.underline = (byte)((node.HasParameter && node.Parameter == 0) ? 0 : 1);
 				break;
 			case "uldb":
 				currentStyle.underline = 2;
@@ -216,7 +221,7 @@ namespace PowerGui.Text.RtfRead
 				}
 				break;
 			case "strike":
-				currentStyle.strikeout = 1;
+				currentStyle.strikeout = (byte)((node.HasParameter && node.Parameter == 0) ? 0 : 1);
 				break;
 			case "striked":
 				currentStyle.strikeout = (byte)((node.HasParameter && node.Parameter == 1) ? 2 : 0);
