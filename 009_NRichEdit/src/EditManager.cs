@@ -159,13 +159,15 @@ namespace NRichEdit
 						FontFamily = ((System.Windows.Forms.ComboBox)((DevComponents.DotNetBar.ComboBoxItem)sender).ComboBoxEx).SelectedItem.ToString();
 						break;
 					}
-				// Font size comes from the combo text; Convert.ToInt32 throws if that text is not
-				// a whole number.
+				// Font size comes from the combo text; text that is not a whole number leaves the
+				// size as it is.
 				case "comboFontSize":
 					{						
 						if (dontFeedbackCombo)
 							break;
-						EmSize = Convert.ToInt32(((DevComponents.DotNetBar.ComboBoxItem)sender).ControlText);
+						int size;
+						if (int.TryParse(((DevComponents.DotNetBar.ComboBoxItem)sender).ControlText, out size))
+							EmSize = size;
 						break;
 					}
 				case "bBold":

@@ -36,6 +36,12 @@ namespace MineTro.Tests.NRichEdit
 				Assert.False(bold.Checked);
 				Assert.Equal(10f, size.SelectedItem);
 				Assert.Equal(view.FontFamily, font.SelectedItem);
+
+				// Size text that is no whole number leaves the size as it is.
+				size.ControlText = "10.5";
+				typeof(System.Windows.Forms.ComboBox).GetMethod("OnSelectionChangeCommitted", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+					.Invoke(size.ComboBoxEx, new object[] { System.EventArgs.Empty });
+				Assert.Equal(10f, view.EmSize);
 			}
 		}
 	}
