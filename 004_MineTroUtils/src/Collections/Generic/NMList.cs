@@ -498,7 +498,8 @@ namespace MineTro.Utils.Collections.Generic
 
         /// <summary>
         /// A single ListChanged and a CollectionChanged Reset are raised when the outermost End is
-        /// reached, and only if at least one event was held back. An End without a matching Begin throws an exception.
+        /// reached, and only if at least one event was held back. An End without a matching Begin
+        /// throws an exception.
         /// </summary>
         protected void EndSuppressListChangedEvent()
         {
